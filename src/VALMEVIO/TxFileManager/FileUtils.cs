@@ -1,0 +1,25 @@
+namespace VALMEVIO.TxFileManager
+{
+	using System;
+	using System.IO;
+
+	internal static class FileUtils
+	{
+		private static readonly string tempFolder = Path.Combine(Path.GetTempPath(), "CdFileMgr");
+
+		public static void EnsureTempFolderExists()
+		{
+			if (!Directory.Exists(tempFolder))
+			{
+				Directory.CreateDirectory(tempFolder);
+			}
+		}
+
+		public static string GetTempFileName(string extension)
+		{
+			Guid guid = Guid.NewGuid();
+			string str = guid.ToString().Substring(0, 16);
+			return Path.Combine(tempFolder, str) + extension;
+		}
+	}
+}
