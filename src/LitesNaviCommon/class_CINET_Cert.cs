@@ -526,7 +526,7 @@ where
 ",
 str_SqlEscape(str_publickey_algorithm), str_SqlEscape(str_issuer));
 
-                    if (IsReady(dttb_root_group_code))
+                    if (class_GalveVia_Aggregate.IsReady(dttb_root_group_code))
                     {
                         foreach (DataRow dr in dttb_root_group_code.Rows)
                         {
@@ -544,7 +544,7 @@ order by
 ",
 dr["root_group_code"]);
 
-                            if (IsReady(dttb_cert_root))
+                            if (class_GalveVia_Aggregate.IsReady(dttb_cert_root))
                             {
                                 // Rows[0] and Rows[1] come from ordering by cert_root_priority. A
                                 // group with fewer than two roots throws here, and the outer catch
@@ -626,7 +626,7 @@ dr["root_group_code"]);
 
             // The private key code is read only when a row exists for this cert_code. A cert_code
             // of -1 finds no row.
-            if (IsReady(dttb_个数秘密键有))
+            if (class_GalveVia_Aggregate.IsReady(dttb_个数秘密键有))
             {
                 int_cert_private_code = (int)dttb_个数秘密键有.Rows[0]["cert_private_code"];
             }
@@ -1101,7 +1101,7 @@ dr["root_group_code"]);
             // For example, "sha256RSA (01:ab-cd)" becomes "01ABCD". Null gives an empty string.
             if (cert_serial_number != null)
             {
-                return (Delete(cert_serial_number, "sha1RSA", "sha256RSA", "(", ")",
+                return (class_GalveVia_Aggregate.Delete(cert_serial_number, "sha1RSA", "sha256RSA", "(", ")",
                     " ", "　", @":", "：", "-")).ToUpper();
             }
             else
@@ -1173,7 +1173,7 @@ dr["root_group_code"]);
             }
 
             // Right_Delete with 1 removes the final character, which is the trailing colon.
-            str_serial_number = (Right_Delete(sb.ToString(), 1));
+            str_serial_number = (class_GalveVia_Aggregate.Right_Delete(sb.ToString(), 1));
 
 
             // An empty serial after cleaning is never searched, because it would match at any
@@ -1191,9 +1191,9 @@ dr["root_group_code"]);
                 {
                     // Text after "File=" is kept, and then everything from the next CRLF is cut.
                     // The file name must therefore be followed by a line break.
-                    All = Mid(All, num + TaeSert.Length + 1);
+                    All = class_GalveVia_Aggregate.Mid(All, num + TaeSert.Length + 1);
 
-                    All = Right_Delete(All, (All.Length - All.IndexOf("\r\n")));
+                    All = class_GalveVia_Aggregate.Right_Delete(All, (All.Length - All.IndexOf("\r\n")));
 
 
                     class_Developer_LorviDor.Console_Write(

@@ -13,7 +13,7 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using class_Standard_Instance;
+using static VALMEVIO.class_Standard_Instance;
 using Microsoft.VisualBasic;
 using Microsoft.VisualBasic.CompilerServices;
 using static VALMEVIO.class_Developer_LorviDor;
@@ -85,7 +85,7 @@ namespace VALMEVIO
 		/// <summary>
 		/// 月の終わり
 		/// </summary>
-		public static DateTime dtt_End_Of_Month(DateTime dtt_Target)
+		public static DateTime dtt_End_Of_Month(this DateTime dtt_Target)
         { return new DateTime(dtt_Target.Year, dtt_Target.Month, int_Days_In_Month(dtt_Target)); }
 
 		/// <summary>
@@ -115,7 +115,7 @@ namespace VALMEVIO
 		/// <summary>
 		/// Date型に変換
 		/// </summary>
-		public static DateTime dtt_Parse(object obj_Target)
+		public static DateTime dtt_Parse(this object obj_Target)
 		{
 			string str_Date = ToStr(obj_Target);
 			if (String.IsNullOrWhiteSpace(str_Date)) { return default; }
@@ -411,7 +411,7 @@ namespace VALMEVIO
         /// <param name="str_FullPath"></param>
         /// <param name="bol_CreateSubDirectory">不足分のパスを生成</param>
         /// <returns></returns>
-        public static bool bol_CreateDirectory(string str_FullPath, bool bol_CreateSubDirectory = true)
+        public static bool bol_CreateDirectory(this string str_FullPath, bool bol_CreateSubDirectory = true)
         {
             string str_PMD_Name = "bol_CreateDirectory";
             class_ArgsCheck cls_ArgsCheck = new class_ArgsCheck(str_PMD_Name);
@@ -446,7 +446,7 @@ namespace VALMEVIO
         /// <param name="str_Target_FullPath"></param>
         /// <param name="bol_PerfectDelete">ディレクトリを完全に削除（ゴミ箱に送らない）</param>
         /// <returns></returns>
-        public static bool bol_File_And_Directory_Delete(string str_Target_FullPath, bool bol_BeforeQuestion = false, bool bol_PerfectDelete = true, bool bol_FailureMessage = false)
+        public static bool bol_File_And_Directory_Delete(this string str_Target_FullPath, bool bol_BeforeQuestion = false, bool bol_PerfectDelete = true, bool bol_FailureMessage = false)
         {
             string str_PMD_Name = "CreateDirectory";
             if (!bol_string_check(str_PMD_Name, str_Target_FullPath)) { return false; }

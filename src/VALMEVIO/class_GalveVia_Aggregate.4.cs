@@ -7,7 +7,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
-using class_Standard_Instance;
+using static VALMEVIO.class_Standard_Instance;
 using VALMEVIO.db;
 using static VALMEVIO.db.MR;
 using static VALMEVIO.class_GalveVia_Core;

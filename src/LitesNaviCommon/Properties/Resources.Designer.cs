@@ -1,0 +1,98 @@
+namespace LitesNaviCommon.Properties {
+    using System;
+    
+    
+    /// <summary>
+    ///   ローカライズされた文字列などを検索するための、厳密に型指定されたリソース クラスです。
+    /// </summary>
+    // このクラスは StronglyTypedResourceBuilder クラスが ResGen
+    // または Visual Studio のようなツールを使用して自動生成されました。
+    // メンバーを追加または削除するには、.ResX ファイルを編集して、/str オプションと共に
+    // ResGen を実行し直すか、または VS プロジェクトをビルドし直します。
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        /// <summary>
+        ///   このクラスで使用されているキャッシュされた ResourceManager インスタンスを返します。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("LitesNaviCommon.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        /// <summary>
+        ///   厳密に型指定されたこのリソース クラスを使用して、すべての検索リソースの現在のスレッドの CurrentUICulture
+        ///   プロパティをオーバーライドします。
+        /// </summary>
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
+        /// <summary>
+        ///   DROP INDEX IX_送受信インデックス履歴 ON 送受信インデックス履歴 に類似しているローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string IX_送受信インデックス履歴_01_Drop {
+            get {
+                return ResourceManager.GetString("IX_送受信インデックス履歴_01_Drop", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   CREATE NONCLUSTERED INDEX IX_送受信インデックス履歴 ON 送受信インデックス履歴 (取引コ [残りの文字列は切り詰められました] に類似しているローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string IX_送受信インデックス履歴_02_Create {
+            get {
+                return ResourceManager.GetString("IX_送受信インデックス履歴_02_Create", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   DROP INDEX IX_送受信インデックス履歴Ｂ ON 送受信インデックス履歴Ｂ に類似しているローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string IX_送受信インデックス履歴Ｂ_01_Drop {
+            get {
+                return ResourceManager.GetString("IX_送受信インデックス履歴Ｂ_01_Drop", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   CREATE NONCLUSTERED INDEX IX_送受信インデックス履歴Ｂ ON 送受信インデックス履歴Ｂ (取 [残りの文字列は切り詰められました] に類似しているローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string IX_送受信インデックス履歴Ｂ_02_Create {
+            get {
+                return ResourceManager.GetString("IX_送受信インデックス履歴Ｂ_02_Create", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Public Declare Function  [残りの文字列は切り詰められました] に類似しているローカライズされた文字列を検索します。
+        /// </summary>
+        internal static string VB6_Words {
+            get {
+                return ResourceManager.GetString("VB6_Words", resourceCulture);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace VALMEVIO
+{
+    /// <summary>モニター</summary>
+    public class class_Monitor
+    {
+    }
+}

@@ -1,0 +1,73 @@
+#!/bin/bash
+# Start/stop script for the loopback test mail server: real Debian postfix (SMTP, Dovecot SASL) + dovecot (POP3),
+# configured by the templates beside this script (main.cf, master.cf, dovecot.conf, passwd). Runs as root, no systemd.
+#
+# Usage: mailserver.sh start [RUNDIR]   write runtime configs into RUNDIR, (re)start both servers, wait for the ports
+#        mailserver.sh stop [RUNDIR]    stop both servers (the maildir in RUNDIR is kept)
+#        mailserver.sh status [RUNDIR]  exit 0 when every port answers
+# RUNDIR: default $MAIL_RUNDIR or /tmp/security-mail (must not sit under a 0700 folder such as /root).
+# Ports on 127.0.0.1 (environment overrides):
+#   MAIL_SMTP_PORT=10025        SMTP, AUTH PLAIN LOGIN CRAM-MD5, STARTTLS offered
+#   MAIL_SMTPS_PORT=10465       SMTP with TLS on connect (self-signed certificate)
+#   MAIL_SMTP_LOGIN_PORT=10026  SMTP offering AUTH PLAIN LOGIN only
+#   MAIL_SMTP_PLAIN_PORT=10027  SMTP offering AUTH PLAIN only
+#   MAIL_POP3_PORT=10110        POP3 (USER/PASS, no TLS)
+# Any recipient in any domain lands in RUNDIR/Maildir, which POP3 serves for every account in ./passwd.
+# Needs: postfix dovecot-core dovecot-pop3d openssl.
+set -e
+HERE=$(cd "$(dirname "$0")" && pwd)
+CMD=${1:-status}
+RUNDIR=${2:-${MAIL_RUNDIR:-/tmp/security-mail}}
+SMTP_PORT=${MAIL_SMTP_PORT:-10025}
+SMTPS_PORT=${MAIL_SMTPS_PORT:-10465}
+SMTP_LOGIN_PORT=${MAIL_SMTP_LOGIN_PORT:-10026}
+SMTP_PLAIN_PORT=${MAIL_SMTP_PLAIN_PORT:-10027}
+POP3_PORT=${MAIL_POP3_PORT:-10110}
+PORTS="$SMTP_PORT $SMTPS_PORT $SMTP_LOGIN_PORT $SMTP_PLAIN_PORT $POP3_PORT"
+MAILUID=$(id -u nobody); MAILGID=$(id -g nobody)
+
+answers() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
+allup() { for p in $PORTS; do answers "$p" || return 1; done; }
+
+stop() {
+    [ -f "$RUNDIR/postfix/main.cf" ] && postfix -c "$RUNDIR/postfix" stop >/dev/null 2>&1 || true
+    if [ -f "$RUNDIR/dovecot-run/master.pid" ]; then
+        pid=$(cat "$RUNDIR/dovecot-run/master.pid"); kill "$pid" 2>/dev/null || true
+        i=0; while kill -0 "$pid" 2>/dev/null && [ $i -lt 50 ]; do sleep 0.1; i=$((i+1)); done
+    fi
+    rm -rf "$RUNDIR/dovecot-run"
+}
+
+subst() {
+    sed -e "s|@RUNDIR@|$RUNDIR|g" -e "s|@UID@|$MAILUID|g" -e "s|@GID@|$MAILGID|g" \
+        -e "s|@SMTP_PORT@|$SMTP_PORT|g" -e "s|@SMTPS_PORT@|$SMTPS_PORT|g" -e "s|@POP3_PORT@|$POP3_PORT|g" \
+        -e "s|@SMTP_LOGIN_PORT@|$SMTP_LOGIN_PORT|g" -e "s|@SMTP_PLAIN_PORT@|$SMTP_PLAIN_PORT|g" "$HERE/$1" > "$2"
+}
+
+start() {
+    stop
+    mkdir -p "$RUNDIR/postfix" "$RUNDIR/queue" "$RUNDIR/data" "$RUNDIR/dovecot-state" "$RUNDIR/tls" "$RUNDIR/Maildir"
+    chmod 755 "$RUNDIR"
+    chown postfix "$RUNDIR/data"
+    chown "$MAILUID:$MAILGID" "$RUNDIR/Maildir"
+    [ -f "$RUNDIR/tls/key.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+        -keyout "$RUNDIR/tls/key.pem" -out "$RUNDIR/tls/cert.pem" >/dev/null 2>&1
+    subst main.cf "$RUNDIR/postfix/main.cf"
+    subst master.cf "$RUNDIR/postfix/master.cf"
+    subst dovecot.conf "$RUNDIR/dovecot.conf"
+    cp "$HERE/passwd" "$RUNDIR/passwd"
+    postfix -c "$RUNDIR/postfix" start
+    dovecot -c "$RUNDIR/dovecot.conf"
+    i=0; until allup; do
+        i=$((i+1)); [ $i -lt 100 ] || { echo "mail servers did not answer; see $RUNDIR/*.log" >&2; exit 1; }
+        sleep 0.1
+    done
+    echo "mail servers up in $RUNDIR (SMTP $SMTP_PORT, SMTPS $SMTPS_PORT, LOGIN/PLAIN $SMTP_LOGIN_PORT/$SMTP_PLAIN_PORT, POP3 $POP3_PORT)"
+}
+
+case "$CMD" in
+    start) start ;;
+    stop) stop ;;
+    status) allup ;;
+    *) echo "usage: $0 start|stop|status [RUNDIR]" >&2; exit 2 ;;
+esac
