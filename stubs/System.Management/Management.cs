@@ -159,7 +159,7 @@ namespace System.Management
                 case "win32_processor.l3cachesize": return Cache("3");
 
                 case "win32_logicaldisk.drivetype": return (uint)new DriveInfo("/").DriveType; // System.IO.DriveType は WMI の DriveType と同じ番号
-                case "win32_logicaldisk.filesystem": return new DriveInfo("/").DriveFormat;
+                case "win32_logicaldisk.filesystem": return File.ReadLines("/proc/mounts").Select(l => l.Split(' ')).Last(f => f[1] == "/")[2];
                 case "win32_logicaldisk.volumename": return Run("findmnt", "-n -o LABEL /").FirstOrDefault()?.Trim();
                 case "win32_logicaldisk.volumeserialnumber":
                     var buf = new byte[256];
