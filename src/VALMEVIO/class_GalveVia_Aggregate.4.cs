@@ -360,10 +360,9 @@ namespace VALMEVIO
                 });
                 outcsv.AppendLine(string.Join(str_separator, str_Values));
             }
-            // The builder ends every line with AppendLine, so two characters are trimmed to drop
-            // the final newline; this assumes Environment.NewLine is CRLF as on Windows, and with
-            // no header and no rows the text is empty before trimming.
-            return Right_Delete(outcsv.ToString(), 2);
+            // The builder ends every line with AppendLine, so one Environment.NewLine is trimmed to
+            // drop the final newline; with no header and no rows the text is empty before trimming.
+            return Right_Delete(outcsv.ToString(), Environment.NewLine.Length);
         }
 
         /// <summary>

@@ -397,7 +397,7 @@ namespace VALMEVIO
         // LeftB(文字列,バイト制限)
         public static string LeftB(this string str_Target, int int_CapacityByte)
         {
-            while (LengthB(str_Target) > int_CapacityByte) str_Target = str_Target.Right_Delete(1);
+            while (!string.IsNullOrEmpty(str_Target) && LengthB(str_Target) > int_CapacityByte) str_Target = str_Target.Remove(str_Target.Length - 1);
             return str_Target;
         }
 
@@ -450,7 +450,7 @@ namespace VALMEVIO
         // RightB(文字列,バイト制限)
         public static string RightB(this string str_Target, int int_CapacityByte)
         {
-            while (str_Target.LengthB() > int_CapacityByte) str_Target = str_Target.Left_Delete(1);
+            while (!string.IsNullOrEmpty(str_Target) && str_Target.LengthB() > int_CapacityByte) str_Target = str_Target.Substring(1);
             return str_Target;
         }
 
@@ -556,7 +556,7 @@ namespace VALMEVIO
         }
         public static int int_CountString(class_Standard_Instance.StringBuilder_MR strb_Target, params string[] str_Search)
         {
-            return int_CountString(strb_Target, str_Search);
+            return int_CountString(strb_Target.strb, str_Search);
         }
         // 与えた文字が何個見つかるかを返す
         public static int int_CountCharcter(string str_Target, params char[] chrA_Search)
@@ -674,11 +674,11 @@ namespace VALMEVIO
             int int_Right = str_Target.IndexOf(str_Left) + str_Left.Length;
             if (!ArgsCheck.bol_int_minus_check(int_Right)) return null;
             // 指定した文字よりも後の文字をすべて取り出したい
-            if (str_Right == null) return str_Target.Mid(int_Right);
+            if (str_Right == null) return str_Target.Mid(int_Right + 1);
 
             // 指定したところまで
             int int_Left = str_Target.IndexOf(str_Right, int_Right);
-            if (!ArgsCheck.bol_int_minus_check(int_Left)) return str_Target.Mid(int_Right);
+            if (!ArgsCheck.bol_int_minus_check(int_Left)) return str_Target.Mid(int_Right + 1);
             // Mid is 1-based, hence the + 1. For example, "[abc]" with "[" and "]": int_Right = 1
             // and int_Left = 4, so Mid(2, 3) gives "abc".
             return str_Target.Mid(int_Right + 1, int_Left - int_Right);
@@ -804,13 +804,13 @@ namespace VALMEVIO
         // 指数表記の文字列を検査する
         public static string str_E_plus__Adjustment(this string str_Target)
         {
-            // All dots are removed before the exponent check. The method returns this dot-free
-            // string whether the parse succeeds or fails.
+            // All dots are removed before the exponent check. The parsed value is returned, or the
+            // dot-free string when the parse fails.
             str_Target = str_Target.Replace(".", "");
             try
             {
                 // e が入っている場合、文字列の検査で + が引っ掛かる
-                double.Parse(str_Target, System.Globalization.NumberStyles.AllowExponent).ToString("0");
+                str_Target = double.Parse(str_Target, System.Globalization.NumberStyles.AllowExponent).ToString("0");
             }
             catch (System.Exception e)
             {

@@ -120,9 +120,8 @@ namespace SqlServerStandIn
         static readonly HashSet<string> keywords = new HashSet<string>(@"
 SELECT FROM WHERE AND OR NOT NULL IS IN ON JOIN LEFT RIGHT INNER OUTER CROSS FULL AS ORDER BY GROUP HAVING UNION ALL DISTINCT
 CASE WHEN THEN ELSE END LIKE ESCAPE BETWEEN EXISTS INSERT INTO VALUES UPDATE SET DELETE WITH OVER PARTITION ASC DESC CREATE DROP
-TABLE VIEW INDEX UNIQUE PRIMARY KEY CONSTRAINT DEFAULT REFERENCES FOREIGN CHECK COLLATE LIMIT OFFSET EXCEPT INTERSECT CAST IF
-TEMP TRIGGER BEFORE AFTER INSTEAD OF FOR EACH ROW BEGIN COMMIT ROLLBACK TRANSACTION SAVEPOINT RELEASE ROWS RANGE UNBOUNDED
-PRECEDING FOLLOWING CURRENT NULLS FIRST LAST FILTER RECURSIVE ADD COLUMN ALTER RENAME TO GLOB MATCH ROWID CASCADE RESTRICT ACTION NO
+TABLE VIEW INDEX UNIQUE PRIMARY KEY CONSTRAINT DEFAULT CHECK COLLATE EXCEPT INTERSECT CAST IF BEGIN COMMIT ROLLBACK TRANSACTION
+ROWS RANGE UNBOUNDED PRECEDING FOLLOWING CURRENT ROW ADD COLUMN ALTER
 ".Split((char[])null, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
 
         static readonly HashSet<string> functions = new HashSet<string>(@"
@@ -252,24 +251,31 @@ CREATE DROP ALTER TRUNCATE USE EXEC EXECUTE BACKUP RESTORE DBCC DECLARE PRINT BE
                 if(d == 0)
                 {
                     if(k.Is(";")) { flush(); continue; }
-                    if(cur.Count > 0 && !IfHeaderOpen(cur))
-                    {
-                        bool start = false;
-                        if(k.Is("SET") && j + 1 < t.Count && setOptions.Contains(t[j + 1].T) && !cur[0].Is("ALTER")) start = true;
-                        else if(k.K == TK.Word && starters.Contains(k.T) && !cur[cur.Count - 1].Is("WITH") && !(cur[0].Is("BEGIN") && cur.Count == 1)
-                            && !(k.Is("IF") && cur[cur.Count - 1].Is("ELSE")) && !cur[cur.Count - 1].Is("BY") && !cur[cur.Count - 1].Is("INSTEAD")
-                            && !(k.Is("BEGIN") || k.Is("COMMIT") || k.Is("ROLLBACK")) || (k.Is("BEGIN") && j + 1 < t.Count && (t[j + 1].Is("TRAN") || t[j + 1].Is("TRANSACTION")))
-                            || ((k.Is("COMMIT") || k.Is("ROLLBACK")) && !cur[cur.Count - 1].Is("WITH")))
-                            start = true;
-                        else if(cur[0].Is("SET") && cur.Count >= 2 && setOptions.Contains(cur[1].T) && (cur[cur.Count - 1].Is("ON") || cur[cur.Count - 1].Is("OFF")))
-                            start = true;
-                        if(start) flush();
-                    }
+                    if(cur.Count > 0 && !IfHeaderOpen(cur) && StartsHere(cur, t, j)) flush();
                 }
                 cur.Add(k);
             }
             flush();
             return r;
+        }
+
+        // does token j begin a new statement after the tokens in cur?
+        static bool StartsHere(List<Tok> cur, List<Tok> t, int j)
+        {
+            Tok k = t[j], prev = cur[cur.Count - 1];
+            if(cur[0].Is("SET") && cur.Count >= 2 && setOptions.Contains(cur[1].T))
+            {
+                if(prev.Is("ON") || prev.Is("OFF")) return true;
+                if(cur[1].Is("TRANSACTION")) return prev.Is("UNCOMMITTED") || prev.Is("COMMITTED") || prev.Is("SNAPSHOT") || prev.Is("SERIALIZABLE") || (prev.Is("READ") && cur[cur.Count - 2].Is("REPEATABLE"));
+                if(!cur[1].Is("IDENTITY_INSERT") && cur.Count >= 3 && !prev.Is(",") && !k.Is(",")) return true;
+                return false;
+            }
+            if(k.Is("SET")) return j + 1 < t.Count && setOptions.Contains(t[j + 1].T) && !cur[0].Is("ALTER") && !cur[0].Is("UPDATE");
+            if(k.K != TK.Word || !starters.Contains(k.T) || prev.Is("WITH")) return false;
+            if(k.Is("BEGIN")) return j + 1 < t.Count && (t[j + 1].Is("TRAN") || t[j + 1].Is("TRANSACTION"));
+            if(k.Is("IF")) return !prev.Is("ELSE") && !prev.Is("TABLE") && !prev.Is("VIEW") && !prev.Is("INDEX") && !prev.Is("PROCEDURE");
+            if(cur[0].Is("ALTER") && (k.Is("DROP") || k.Is("ALTER"))) return false;
+            return true;
         }
 
         // "IF [NOT] EXISTS (...)" or "IF cond IS [NOT] NULL" not yet followed by its statement
@@ -421,7 +427,7 @@ CREATE DROP ALTER TRUNCATE USE EXEC EXECUTE BACKUP RESTORE DBCC DECLARE PRINT BE
                     if(t[j + 1].Is("(")) { e = Close(t, j + 1); limit = Render(t, j + 2, e); }
                     else { e = j + 1; limit = t[e].T; }
                     e++;
-                    if(e < t.Count && t[e].Is("PERCENT")) { if(limit.Trim() == "100") limit = null; else limit = null; e++; }
+                    if(e < t.Count && t[e].Is("PERCENT")) { limit = null; e++; }  // TOP n PERCENT: views' "TOP 100 PERCENT"
                     if(e + 1 < t.Count && t[e].Is("WITH") && t[e + 1].Is("TIES")) e += 2;
                     t.RemoveRange(j, e - j);
                 }
@@ -454,7 +460,7 @@ CREATE DROP ALTER TRUNCATE USE EXEC EXECUTE BACKUP RESTORE DBCC DECLARE PRINT BE
                         itemStart = q + 1;
                     }
                 }
-                if(limit != null) { t.Insert(end, new Tok(TK.Word, "LIMIT")); t.Insert(end + 1, Tok.Raw(limit)); }
+                if(limit != null) t.Insert(end, Tok.Raw("LIMIT " + limit));
             }
 
             // pass 3: '+' between strings is concatenation

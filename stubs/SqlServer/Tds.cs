@@ -45,8 +45,11 @@ namespace SqlServerStandIn
             return m.ToArray();
         }
 
+        static readonly bool trace = Environment.GetEnvironmentVariable("STANDIN_TRACE") == "1";
+
         public void Send(byte type, byte[] data)
         {
+            if(trace) Console.Error.WriteLine("out: " + BitConverter.ToString(data));
             int max = PacketSize - 8, o = 0;
             do
             {
