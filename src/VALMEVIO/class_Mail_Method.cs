@@ -109,7 +109,7 @@ namespace VALMEVIO
             if (Cut_FullTextAndContent == false)
             {
                 r.full_text = full_text;
-                r.content = ((header_end != -1) ? full_text.Substring(full_text.IndexOf("\r\n\r\n") + 4).Right_Delete(5) : "");
+                r.content = ((header_end != -1) ? full_text.Substring(full_text.IndexOf("\r\n\r\n") + 4) : "");
             }
 
             string str_header = ((header_end != -1) ? full_text.Substring(0, header_end) : full_text);

@@ -193,6 +193,8 @@ namespace SqlServerStandIn
             {"syscolumns", "name nvarchar(128), id int, xtype tinyint, typestat tinyint, xusertype smallint, length smallint, xprec tinyint, xscale tinyint, colid smallint, colorder smallint, autoval varbinary(8000), cdefault int, domain int, number smallint, colstat smallint, status tinyint, type tinyint, usertype smallint, prec smallint, scale int, iscomputed int, isoutparam int, isnullable int, collation nvarchar(128)"},
             {"systypes", "name nvarchar(128), xtype tinyint, status tinyint, xusertype smallint, length smallint, xprec tinyint, xscale tinyint, tdefault int, domain int, uid smallint, reserved smallint, collationid int, usertype smallint, variable bit, allownulls bit, type tinyint, printfmt varchar(255), prec smallint, scale tinyint, collation nvarchar(128)"},
             {"sysindexes", "id int, status int, indid smallint, name nvarchar(128), keycnt smallint, rowcnt bigint"},
+            {"sys_dm_exec_requests", "session_id smallint, request_id int, start_time datetime, status nvarchar(30), command nvarchar(32), sql_handle int, database_id smallint, user_id int, blocking_session_id smallint, wait_type nvarchar(60), wait_time int, cpu_time int, total_elapsed_time int, reads bigint, writes bigint, logical_reads bigint"},
+            {"sys_dm_exec_sql_text", "sql_handle int, dbid smallint, objectid int, number smallint, encrypted bit, text nvarchar(max)"},
             {"information_schema_tables", "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), TABLE_TYPE varchar(10)"},
             {"information_schema_views", "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), VIEW_DEFINITION nvarchar(4000), CHECK_OPTION varchar(7), IS_UPDATABLE varchar(2)"},
             {"information_schema_columns", "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), COLUMN_NAME nvarchar(128), ORDINAL_POSITION int, COLUMN_DEFAULT nvarchar(4000), IS_NULLABLE varchar(3), DATA_TYPE nvarchar(128), CHARACTER_MAXIMUM_LENGTH int, CHARACTER_OCTET_LENGTH int, NUMERIC_PRECISION tinyint, NUMERIC_PRECISION_RADIX smallint, NUMERIC_SCALE int, DATETIME_PRECISION smallint, CHARACTER_SET_NAME nvarchar(128), COLLATION_NAME nvarchar(128)"},
@@ -207,7 +209,7 @@ namespace SqlServerStandIn
         };
 
         /// <summary>Creates the catalog views the statement reads as temp tables of this connection.</summary>
-        public void Materialize(SqliteDb db, IEnumerable<string> needs, string dbName, IEnumerable<string> databases)
+        public void Materialize(SqliteDb db, IEnumerable<string> needs, string dbName, Server server)
         {
             foreach(string need in needs.Distinct().ToList())
             {
@@ -221,10 +223,10 @@ namespace SqlServerStandIn
                 string cs = string.Join(", ", cols.Split(',').Select(x =>
                 {
                     string[] p = x.Trim().Split(' ');
-                    return TSql.Quote(p[0]) + " " + p[1] + (TSql.IsTextType(p[1]) ? " COLLATE JCI" : "");
+                    return TSql.Quote(p[0]) + " " + p[1].Replace("(max)", "(-1)") + (TSql.IsTextType(p[1]) ? " COLLATE JCI" : "");
                 }));
                 db.Exec("DROP TABLE IF EXISTS temp." + TSql.Quote(v) + "; CREATE TEMP TABLE " + TSql.Quote(v) + " (" + cs + ")");
-                foreach(object[] r in Rows(v, dbName, databases))
+                foreach(object[] r in Rows(v, dbName, server))
                 {
                     string sql = "INSERT INTO temp." + TSql.Quote(v) + " VALUES (" + string.Join(",", r.Select((x, i) => "@p" + i)) + ")";
                     Dictionary<string, object> p = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
@@ -234,7 +236,7 @@ namespace SqlServerStandIn
             }
         }
 
-        IEnumerable<object[]> Rows(string v, string dbName, IEnumerable<string> databases)
+        IEnumerable<object[]> Rows(string v, string dbName, Server server)
         {
             DateTime now = new DateTime(2000, 1, 1);
             IEnumerable<TableMeta> tables = Tables.Values.Where(t => !t.View), views_ = Tables.Values.Where(t => t.View);
@@ -314,11 +316,8 @@ namespace SqlServerStandIn
                 case "sysdatabases":
                     {
                         int id = 5;
-                        foreach(string d in databases)
-                        {
-                            int did = d.Equals("master", StringComparison.OrdinalIgnoreCase) ? 1 : id++;
-                            yield return new object[] { d, did, now, 110, "Japanese_CI_AS", 0, "ONLINE", 0, "MULTI_USER" };
-                        }
+                        foreach(string d in server.Databases())
+                            yield return new object[] { d, server.DatabaseId(d), now, 110, "Japanese_CI_AS", 0, "ONLINE", 0, "MULTI_USER" };
                     }
                     break;
                 case "sysobjects":
@@ -348,6 +347,14 @@ namespace SqlServerStandIn
                 case "sysindexes":
                     foreach(IndexMeta ix in Indexes)
                         yield return new object[] { Table(ix.Table).Id, 0, ix.Id, ix.Name, ix.Cols.Count, 0 };
+                    break;
+                case "sys_dm_exec_requests":
+                    foreach(Server.Request q in server.Requests())
+                        yield return new object[] { q.Spid, 0, q.Start, "running", q.Command, q.Spid, server.DatabaseId(q.Database), 1, 0, null, 0, 0, (int)(DateTime.Now - q.Start).TotalMilliseconds, 0, 0, 0 };
+                    break;
+                case "sys_dm_exec_sql_text":
+                    foreach(Server.Request q in server.Requests())
+                        yield return new object[] { q.Spid, server.DatabaseId(q.Database), null, 1, false, q.Text };
                     break;
                 case "information_schema_tables":
                     foreach(TableMeta t in Tables.Values) yield return new object[] { dbName, "dbo", t.Orig, t.View ? "VIEW" : "BASE TABLE" };

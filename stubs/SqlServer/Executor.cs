@@ -38,7 +38,9 @@ namespace SqlServerStandIn
         public bool FmtOnly, Browse;
         Catalog cat;
 
-        public Executor(Server s, string database) { server = s; Database = database; }
+        public readonly int Spid;
+
+        public Executor(Server s, string database) { server = s; Database = database; Spid = s.NextSpid(); }
 
         /// <summary>An executor on a database being created (its schema script runs through it).</summary>
         public Executor(Server s, string database, SqliteDb db) { server = s; Database = database; Db = db; Register(db); }
@@ -70,7 +72,6 @@ namespace SqlServerStandIn
 
         void Register(SqliteDb db)
         {
-            db.Collation("JCI", Values.CompareCI);
             db.Function("tsql_len", 1, a => a[0] == null ? null : (object)(long)Str(a[0]).TrimEnd(' ').Length);
             db.Function("tsql_datalength", 1, a => a[0] == null ? null : a[0] is byte[] ? (long)((byte[])a[0]).Length : a[0] is string ? (long)((string)a[0]).Length * 2 : (object)8L);
             db.Function("tsql_charindex", -1, a =>
@@ -96,7 +97,11 @@ namespace SqlServerStandIn
             db.Function("tsql_space", 1, a => a[0] == null ? null : new string(' ', (int)Convert.ToInt64(a[0])));
             db.Function("tsql_replicate", 2, a => a[0] == null || a[1] == null ? null : string.Concat(Enumerable.Repeat(Str(a[0]), (int)Convert.ToInt64(a[1]))));
             db.Function("tsql_str", -1, a => a[0] == null ? null : Convert.ToDouble(a[0] is string ? double.Parse((string)a[0], CultureInfo.InvariantCulture) : a[0]).ToString("F" + (a.Length > 2 ? Convert.ToInt64(a[2]) : 0), CultureInfo.InvariantCulture).PadLeft(a.Length > 1 ? (int)Convert.ToInt64(a[1]) : 10));
-            db.Function("tsql_db_name", -1, a => Database);
+            db.Function("tsql_db_name", -1, a => a.Length == 0 || a[0] == null ? Database : server.Databases().FirstOrDefault(n => server.DatabaseId(n) == Convert.ToInt64(a[0])));
+            db.Function("tsql_spid", 0, a => (long)Spid);
+            db.Function("tsql_version", 0, a => "Microsoft SQL Server 2012 - 11.0.0.0 (stand-in over SQLite " + Db.Scalar("SELECT sqlite_version()") + ")");
+            db.Function("tsql_servername", 0, a => server.Name);
+            db.Function("tsql_trancount", 0, a => Db != null && Db.InTransaction ? 1L : 0L);
             db.Function("tsql_user_name", -1, a => "dbo");
             db.Function("tsql_host_name", 0, a => Environment.MachineName);
             db.Function("tsql_object_id", -1, a =>
@@ -251,11 +256,17 @@ namespace SqlServerStandIn
         /// <summary>Runs a batch; stops at the first error, which is thrown as TSqlError.</summary>
         public void Batch(string sql, IDictionary<string, object> prm, ISink sink)
         {
-            foreach(List<Tok> st in TSql.Statements(TSql.Lex(sql)))
+            List<List<Tok>> all = TSql.Statements(TSql.Lex(sql));
+            server.Begin(Spid, Database, sql, all.Count > 0 ? all[0][0].U : "");
+            try
             {
-                try { Statement(st, prm, sink); }
-                catch(SqliteException e) { throw Map(e, st); }
+                foreach(List<Tok> st in all)
+                {
+                    try { Statement(st, prm, sink); }
+                    catch(SqliteException e) { throw Map(e, st); }
+                }
             }
+            finally { server.End(Spid); }
         }
 
         void Statement(List<Tok> t, IDictionary<string, object> prm, ISink sink)
@@ -339,7 +350,7 @@ namespace SqlServerStandIn
 
         void Prepare(HashSet<string> needs)
         {
-            if(needs.Count > 0) cat.Materialize(Db, needs, Database, server.Databases());
+            if(needs.Count > 0) cat.Materialize(Db, needs, Database, server);
         }
 
         class Rs
@@ -350,7 +361,7 @@ namespace SqlServerStandIn
             public bool Query;
         }
 
-        Rs Run(string sql, IDictionary<string, object> prm, bool rowsOnlyIfReadonly = false)
+        Rs Run(string sql, IDictionary<string, object> prm)
         {
             Rs r = new Rs();
             foreach(SqliteStmt s in Db.Prepare(sql))
@@ -379,7 +390,8 @@ namespace SqlServerStandIn
         void Generic(List<Tok> t, string w, IDictionary<string, object> prm, ISink sink)
         {
             HashSet<string> needs = new HashSet<string>();
-            string sql = TSql.Render(Tr(t, needs));
+            List<Tok> tr = Tr(t, needs);
+            string sql = TSql.Render(tr);
             Prepare(needs);
             Rs r;
             try { r = Run(sql, prm); }
@@ -387,14 +399,59 @@ namespace SqlServerStandIn
             int cmd = w == "INSERT" ? CmdInsert : w == "UPDATE" ? CmdUpdate : w == "DELETE" ? CmdDelete : w == "SELECT" || w == "WITH" ? CmdSelect : CmdNone;
             if(r.Query)
             {
-                Emit(r.Cols, r.Rows, sink);
+                Emit(r.Cols, r.Rows, sink, null, Hints(tr, r.Cols.Length));
                 sink.Done(CmdSelect, r.Rows.Count);
             }
             else sink.Done(cmd, cmd == CmdNone || cmd == CmdSelect || FmtOnly ? -1 : r.Changes);
         }
 
         /// <summary>Types, names and values of a result as SQL Server would send them.</summary>
-        void Emit(SqliteColumn[] cols, List<object[]> rows, ISink sink, int[] pick = null)
+        /// <summary>SQL Server's types of computed columns of the outermost select list (CONVERT/CAST, GETDATE, COUNT, MAX(col), ...).</summary>
+        SqlType[] Hints(List<Tok> t, int count)
+        {
+            int s = -1, d = 0;
+            for(int i = 0; i < t.Count; i++)
+            {
+                if(t[i].Is("(")) d++;
+                else if(t[i].Is(")")) d--;
+                else if(d == 0 && t[i].Is("SELECT")) s = i;
+            }
+            if(s < 0) return null;
+            int j = s + 1;
+            if(j < t.Count && (t[j].Is("DISTINCT") || t[j].Is("ALL"))) j++;
+            int end = TSql.Find(t, j, "FROM", "WHERE", "GROUP", "ORDER", "HAVING", "UNION", "EXCEPT", "INTERSECT");
+            if(end < 0) end = t.Count;
+            List<List<Tok>> items = TSql.SplitTop(t, j, end);
+            if(items.Count != count) return null;
+            SqlType[] h = new SqlType[count];
+            for(int i = 0; i < count; i++)
+            {
+                List<Tok> it = items[i];
+                if(it.Count == 0) continue;
+                Tok f = it[0];
+                if(f.K == TK.Raw && f.T == "tsql_convert" && it.Count > 2 && it[2].K == TK.Str) h[i] = SqlType.FromDecl(it[2].T);
+                else if(f.K == TK.Raw && (f.T == TSql.Now || f.T == TSql.UtcNow)) h[i] = SqlType.Of(Kind.DateTime, 0, "datetime");
+                else if(it.Count > 1 && it[1].Is("("))
+                {
+                    string fn = f.T.ToLowerInvariant();
+                    if(fn == "count") h[i] = SqlType.Of(Kind.Int, 4, "int");
+                    else if(TSql.IsTextFunction(fn)) h[i] = SqlType.Of(Kind.NVarChar, 4000, "nvarchar");
+                    else if(fn == "row_number" || fn == "rank" || fn == "dense_rank" || fn == "ntile") h[i] = SqlType.Of(Kind.Int, 8, "bigint");
+                    else if((fn == "max" || fn == "min") && it.Count >= 4)
+                    {
+                        int c = TSql.Close(it, 1);
+                        if(it[c - 1].IsName && (c == 3 || (c == 5 && it[3].Is("."))) && (c + 1 == it.Count || it[c + 1].Is("AS") || (c + 2 == it.Count && it[c + 1].IsName)))
+                        {
+                            ColMeta m = cat.Tables.Values.Select(x => x.Col(it[c - 1].T)).FirstOrDefault(x => x != null);
+                            if(m != null) h[i] = m.Type;
+                        }
+                    }
+                }
+            }
+            return h;
+        }
+
+        void Emit(SqliteColumn[] cols, List<object[]> rows, ISink sink, int[] pick = null, SqlType[] hints = null)
         {
             if(pick == null) pick = Enumerable.Range(0, cols.Length).ToArray();
             List<ResultColumn> rc = new List<ResultColumn>();
@@ -416,7 +473,7 @@ namespace SqlServerStandIn
                 }
                 else
                 {
-                    r.Type = SqlType.FromDecl(c.DeclType) ?? SqlType.FromValues(rows, i);
+                    r.Type = SqlType.FromDecl(c.DeclType) ?? (hints != null ? hints[i] : null) ?? SqlType.FromValues(rows, i);
                     if(c.Name == null || Regex.IsMatch(c.Name, @"^\d|[()'*+\-/|,<>=! ]") ) r.Name = "";
                 }
                 if((r.Type.Kind == Kind.NVarChar || r.Type.Kind == Kind.NChar) && r.Type.Size > 0)
@@ -435,6 +492,8 @@ namespace SqlServerStandIn
                 }
                 outRows.Add(o);
             }
+            for(int k = 0; k < rc.Count; k++)
+                if(!rc[k].Nullable && outRows.Any(x => x[k] == null)) rc[k].Nullable = true;
             sink.Result(rc, FmtOnly ? new List<object[]>() : outRows, Browse);
         }
 
@@ -596,7 +655,7 @@ namespace SqlServerStandIn
                 StringBuilder b = new StringBuilder(TSql.Quote(col));
                 int j = 1;
                 string type = "sql_variant";
-                if(j < d.Count && d[j].K == TK.Word && !d[j].Is("AS"))
+                if(j < d.Count && (d[j].K == TK.Word || d[j].K == TK.Ident) && !d[j].Is("AS"))
                 {
                     type = d[j].T.ToLowerInvariant(); j++;
                     if(j < d.Count && d[j].Is("("))

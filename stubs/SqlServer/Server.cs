@@ -28,6 +28,15 @@ namespace SqlServerStandIn
             }
         }
 
+        public class Request { public int Spid; public DateTime Start; public string Database, Text, Command; }
+        readonly Dictionary<int, Request> requests = new Dictionary<int, Request>();
+        int spid = 50;
+
+        public int NextSpid() { lock(lk) return ++spid; }
+        public void Begin(int id, string db, string text, string command) { lock(lk) requests[id] = new Request { Spid = id, Start = DateTime.Now, Database = db, Text = text, Command = command }; }
+        public void End(int id) { lock(lk) requests.Remove(id); }
+        public List<Request> Requests() { lock(lk) return requests.Values.ToList(); }
+
         public string FileOf(string db) { return Path.Combine(DataDir, Catalog.Key(db) + ".db"); }
 
         void Seen(string db)

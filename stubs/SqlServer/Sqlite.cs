@@ -95,6 +95,7 @@ namespace SqlServerStandIn
             if(Native.sqlite3_open_v2(Encoding.UTF8.GetBytes(path + "\0"), out Handle, 0x2 | 0x4 | 0x10000, IntPtr.Zero) != Native.OK)
                 throw new SqliteException("unable to open database file " + path);
             Native.sqlite3_busy_timeout(Handle, 20000);
+            Collation("JCI", Values.CompareCI);
         }
 
         public string Error { get { return Native.Str(Native.sqlite3_errmsg16(Handle)); } }

@@ -316,10 +316,16 @@ CREATE DROP ALTER TRUNCATE USE EXEC EXECUTE BACKUP RESTORE DBCC DECLARE PRINT BE
             {"str","tsql_str"}, {"user_name","tsql_user_name"}, {"suser_sname","tsql_user_name"}, {"host_name","tsql_host_name"},
         };
 
+        static readonly Dictionary<string, string> globals = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            {"@@SPID", "tsql_spid()"}, {"@@ROWCOUNT", "changes()"}, {"@@IDENTITY", "last_insert_rowid()"}, {"@@VERSION", "tsql_version()"},
+            {"@@SERVERNAME", "tsql_servername()"}, {"@@TRANCOUNT", "tsql_trancount()"}, {"@@ERROR", "0"},
+        };
+
         static readonly HashSet<string> hints = new HashSet<string>("NOLOCK READUNCOMMITTED ROWLOCK UPDLOCK HOLDLOCK TABLOCK TABLOCKX PAGLOCK READPAST XLOCK NOWAIT SERIALIZABLE READCOMMITTED REPEATABLEREAD INDEX".Split(' '), StringComparer.OrdinalIgnoreCase);
 
         static readonly HashSet<string> catalogs = new HashSet<string>(
-            "sys_objects sys_tables sys_views sys_columns sys_types sys_indexes sys_index_columns sys_key_constraints sys_schemas sys_extended_properties sys_triggers sys_sql_modules sys_procedures sys_all_objects sys_all_columns sys_databases sysobjects syscolumns systypes sysindexes sysdatabases information_schema_tables information_schema_columns information_schema_views information_schema_table_constraints information_schema_key_column_usage".Split(' '),
+            "sys_objects sys_tables sys_views sys_columns sys_types sys_indexes sys_index_columns sys_key_constraints sys_schemas sys_extended_properties sys_triggers sys_sql_modules sys_procedures sys_all_objects sys_all_columns sys_databases sysobjects syscolumns systypes sysindexes sysdatabases information_schema_tables information_schema_columns information_schema_views information_schema_table_constraints information_schema_key_column_usage sys_dm_exec_requests sys_dm_exec_sql_text".Split(' '),
             StringComparer.OrdinalIgnoreCase);
 
         /// <summary>Translates a T-SQL expression / query token list in place; adds the catalog views it reads to "needs".</summary>
@@ -352,6 +358,35 @@ CREATE DROP ALTER TRUNCATE USE EXEC EXECUTE BACKUP RESTORE DBCC DECLARE PRINT BE
                     }
                 }
                 if(k.IsName && catalogs.Contains(k.T)) needs.Add(k.T.ToLowerInvariant());
+                if(k.K == TK.Param && k.T.StartsWith("@@"))
+                {
+                    string g;
+                    if(!globals.TryGetValue(k.T, out g)) throw new TSqlError(137, "Must declare the scalar variable \"" + k.T + "\".", 2, 15);
+                    t.Add(Tok.Raw(g));
+                    continue;
+                }
+                if((k.Is("CROSS") || k.Is("OUTER")) && i + 1 < src.Count && src[i + 1].Is("APPLY"))
+                {
+                    // CROSS/OUTER APPLY sys.dm_exec_sql_text(handle) alias: a join on the handle
+                    int f = i + 2;
+                    string fn = TSql.ObjectName(src, ref f).ToLowerInvariant();
+                    if(fn != "dm_exec_sql_text" || !src[f].Is("(")) throw new TSqlError(50000, "APPLY is supported by the SQL Server stand-in only with sys.dm_exec_sql_text.");
+                    int c = Close(src, f);
+                    int al = c + 1;
+                    if(al < src.Count && src[al].Is("AS")) al++;
+                    string alias = src[al].T;
+                    needs.Add("sys_dm_exec_sql_text");
+                    t.Add(Tok.Raw(k.Is("CROSS") ? "JOIN" : "LEFT JOIN"));
+                    t.Add(new Tok(TK.Ident, "sys_dm_exec_sql_text"));
+                    t.Add(new Tok(TK.Ident, alias));
+                    t.Add(new Tok(TK.Word, "ON"));
+                    t.Add(new Tok(TK.Ident, alias)); t.Add(new Tok(TK.Op, ".")); t.Add(new Tok(TK.Ident, "sql_handle")); t.Add(new Tok(TK.Op, "="));
+                    t.Add(new Tok(TK.Op, "("));
+                    t.AddRange(Translate(src.GetRange(f + 1, c - f - 1), needs, isTextColumn));
+                    t.Add(new Tok(TK.Op, ")"));
+                    i = al;
+                    continue;
+                }
                 if(k.Is("WITH") && i + 2 < src.Count && src[i + 1].Is("(") && hints.Contains(src[i + 2].T))
                 {
                     i = Close(src, i + 1);
@@ -470,7 +505,9 @@ CREATE DROP ALTER TRUNCATE USE EXEC EXECUTE BACKUP RESTORE DBCC DECLARE PRINT BE
             return t;
         }
 
-        static readonly HashSet<string> textFunctions = new HashSet<string>("rtrim ltrim trim replace substr upper lower tsql_left tsql_right tsql_space tsql_replicate tsql_str tsql_newid tsql_db_name tsql_object_name tsql_user_name tsql_host_name tsql_datename".Split(' '), StringComparer.OrdinalIgnoreCase);
+        static readonly HashSet<string> textFunctions = new HashSet<string>("rtrim ltrim trim replace substr upper lower tsql_left tsql_right tsql_space tsql_replicate tsql_str tsql_newid tsql_db_name tsql_object_name tsql_user_name tsql_host_name tsql_datename tsql_servername tsql_version".Split(' '), StringComparer.OrdinalIgnoreCase);
+
+        public static bool IsTextFunction(string f) { return textFunctions.Contains(f); }
 
         // is the operand at i (looking forward from a '+' or backward) a string?
         static bool Texty(List<Tok> t, int i, bool forward, Func<string, bool> isTextColumn)

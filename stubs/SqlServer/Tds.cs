@@ -45,11 +45,8 @@ namespace SqlServerStandIn
             return m.ToArray();
         }
 
-        static readonly bool trace = Environment.GetEnvironmentVariable("STANDIN_TRACE") == "1";
-
         public void Send(byte type, byte[] data)
         {
-            if(trace) Console.Error.WriteLine("out: " + BitConverter.ToString(data));
             int max = PacketSize - 8, o = 0;
             do
             {
@@ -161,9 +158,10 @@ namespace SqlServerStandIn
             foreach(ResultColumn c in cols)
             {
                 Int(0);
-                UShort((c.Nullable ? 0x01 : 0) | 0x08 | (c.Identity ? 0x10 : 0));
+                UShort((c.Nullable ? 0x01 : 0) | (c.Identity ? 0x10 : 0x08));
                 SqlType t = c.Type;
-                switch(t.Kind)
+                if(!c.Nullable && Fixed(t) != 0) Byte(Fixed(t));   // NOT NULL columns come with fixed-length types, as from SQL Server
+                else switch(t.Kind)
                 {
                     case Kind.Int: Byte(0x26); Byte(t.Size); break;
                     case Kind.Bit: Byte(0x68); Byte(1); break;
@@ -205,10 +203,34 @@ namespace SqlServerStandIn
             });
         }
 
+        static int Fixed(SqlType t)
+        {
+            switch(t.Kind)
+            {
+                case Kind.Int: return t.Size == 1 ? 0x30 : t.Size == 2 ? 0x34 : t.Size == 4 ? 0x38 : 0x7F;
+                case Kind.Bit: return 0x32;
+                case Kind.Float: return 0x3E;
+                case Kind.DateTime: return 0x3D;
+                case Kind.Money: return 0x3C;
+                default: return 0;
+            }
+        }
+
         public void Row(IList<ResultColumn> cols, object[] values)
         {
             Byte(Token.Row);
-            for(int i = 0; i < cols.Count; i++) Value(cols[i].Type, values[i]);
+            for(int i = 0; i < cols.Count; i++)
+            {
+                if(!cols[i].Nullable && Fixed(cols[i].Type) != 0)
+                {
+                    // fixed-length: the value without its length byte
+                    TdsWriter t = new TdsWriter();
+                    t.Value(cols[i].Type, values[i]);
+                    byte[] b = t.ToArray();
+                    m.Write(b, 1, b.Length - 1);
+                }
+                else Value(cols[i].Type, values[i]);
+            }
         }
 
         void Plp(byte[] b)

@@ -12,7 +12,9 @@
 #   MAIL_SMTP_LOGIN_PORT=10026  SMTP offering AUTH PLAIN LOGIN only
 #   MAIL_SMTP_PLAIN_PORT=10027  SMTP offering AUTH PLAIN only
 #   MAIL_POP3_PORT=10110        POP3 (USER/PASS, no TLS)
-# Any recipient in any domain lands in RUNDIR/Maildir, which POP3 serves for every account in ./passwd.
+# Any recipient in any domain lands in RUNDIR/Maildir, which POP3 serves for every account in ./passwd
+# (user@vendor.example / password, company@litesnavi.example / company-pass, support@vendor.example / support-pass);
+# each account also logs in to SMTP with AUTH PLAIN, LOGIN or CRAM-MD5. Logs: RUNDIR/postfix.log, RUNDIR/dovecot.log.
 # Needs: postfix dovecot-core dovecot-pop3d openssl.
 set -e
 HERE=$(cd "$(dirname "$0")" && pwd)
@@ -29,11 +31,19 @@ MAILUID=$(id -u nobody); MAILGID=$(id -g nobody)
 answers() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 allup() { for p in $PORTS; do answers "$p" || return 1; done; }
 
+alive() { for p in "$@"; do kill -0 "$p" 2>/dev/null && return 0; done; return 1; }
+
 stop() {
-    [ -f "$RUNDIR/postfix/main.cf" ] && postfix -c "$RUNDIR/postfix" stop >/dev/null 2>&1 || true
+    if [ -f "$RUNDIR/queue/pid/master.pid" ] && alive $(cat "$RUNDIR/queue/pid/master.pid"); then
+        postfix -c "$RUNDIR/postfix" stop >/dev/null 2>&1 || true
+        i=0; while alive $(cat "$RUNDIR/queue/pid/master.pid") && [ $i -lt 50 ]; do sleep 0.1; i=$((i+1)); done
+    fi
     if [ -f "$RUNDIR/dovecot-run/master.pid" ]; then
-        pid=$(cat "$RUNDIR/dovecot-run/master.pid"); kill "$pid" 2>/dev/null || true
-        i=0; while kill -0 "$pid" 2>/dev/null && [ $i -lt 50 ]; do sleep 0.1; i=$((i+1)); done
+        master=$(cat "$RUNDIR/dovecot-run/master.pid")
+        pids="$master $(pgrep -P "$master" | tr '\n' ' ')"
+        kill $pids 2>/dev/null || true
+        i=0; while alive $pids && [ $i -lt 50 ]; do sleep 0.1; i=$((i+1)); done
+        kill -9 $pids 2>/dev/null || true
     fi
     rm -rf "$RUNDIR/dovecot-run"
 }
@@ -56,8 +66,8 @@ start() {
     subst master.cf "$RUNDIR/postfix/master.cf"
     subst dovecot.conf "$RUNDIR/dovecot.conf"
     cp "$HERE/passwd" "$RUNDIR/passwd"
-    postfix -c "$RUNDIR/postfix" start
-    dovecot -c "$RUNDIR/dovecot.conf"
+    postfix -c "$RUNDIR/postfix" start </dev/null >/dev/null 2>&1 || { echo "postfix did not start: run  script -qc 'postfix -c $RUNDIR/postfix check' /dev/null" >&2; exit 1; }
+    dovecot -c "$RUNDIR/dovecot.conf" </dev/null >/dev/null 2>&1
     i=0; until allup; do
         i=$((i+1)); [ $i -lt 100 ] || { echo "mail servers did not answer; see $RUNDIR/*.log" >&2; exit 1; }
         sleep 0.1

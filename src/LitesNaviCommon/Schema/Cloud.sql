@@ -79,3 +79,8 @@ CREATE TABLE [t_db_ntext_log] (
     CONSTRAINT [PK_t_db_ntext_log] PRIMARY KEY ([db_log_id], [column_name])
 )
 GO
+CREATE TABLE [t_notification_log] (
+    [notification_code] int,
+    [detail] nvarchar(256)
+)
+GO

@@ -185,6 +185,13 @@ CREATE TABLE [送受信インデックス履歴] (
     CONSTRAINT [PK_送受信インデックス履歴] PRIMARY KEY ([送受信インデックス履歴ＩＤ])
 )
 GO
+CREATE TABLE [送受信インデックス履歴Ｂ] (
+    [取引コード] nvarchar(14),
+    [送受信区分] nvarchar(1),
+    [情報区分コード] nvarchar(4),
+    [帳票No] nvarchar(14)
+)
+GO
 CREATE TABLE [技術資料インデックス履歴] (
     [技術資料コード] nvarchar(14),
     CONSTRAINT [PK_技術資料インデックス履歴] PRIMARY KEY ([技術資料コード])

@@ -1,0 +1,272 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Microsoft.CSharp;
+using VALMEVIO;
+using Xunit;
+using CI = VALMEVIO.class_InformationGet;
+using G = VALMEVIO.class_GalveVia_Aggregate;
+
+namespace Tests
+{
+    /// <summary>V25 processes and commands, V27 environment variables, V28 timing / background / events / text log, V30 network on loopback.</summary>
+    public class LibrarySystemTests
+    {
+        static string TempDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "sec_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        static string Out(Action a)
+        {
+            var old = Console.Out;
+            var sw = new StringWriter();
+            Console.SetOut(sw);
+            try { a(); } finally { Console.SetOut(old); }
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void Processes_StartAndFail()
+        {
+            Assert.True(G.int_ProcessStart("/bin/true") > 0);
+            Assert.Equal(-1, G.int_ProcessStart(""));
+            Assert.Equal(-1, G.int_ProcessStart("/nonexistent/x"));
+            Assert.True(G.ProcessStart_Hidden1("/bin/true") > 0);
+            Assert.Equal(-1, G.ProcessStart_Hidden1("/nonexistent/x"));
+            Assert.True(G.ProcessStart_Hidden2("/bin/true", "a") > 0);
+            Assert.Equal(-1, G.ProcessStart_Hidden2("/nonexistent/x"));
+            Assert.True(G.bol_Program_AdminStart("/bin/true"));
+            Assert.False(G.bol_Program_AdminStart("/nonexistent/x"));
+        }
+
+        [Fact]
+        public void Command_ThroughComSpec()
+        {
+            var old = Environment.GetEnvironmentVariable("ComSpec");
+            try
+            {
+                Environment.SetEnvironmentVariable("ComSpec", null);   // no shell: empty output
+                Assert.Equal("", G.str_CommandExecute("echo hi"));
+                var bin = Path.GetDirectoryName(new Uri(typeof(LibrarySystemTests).Assembly.CodeBase).LocalPath);
+                Environment.SetEnvironmentVariable("ComSpec", Path.Combine(bin, "..", "stubs", "cmd", "cmd"));
+                Assert.Equal("hi\n", G.str_CommandExecute("echo hi"));
+            }
+            finally { Environment.SetEnvironmentVariable("ComSpec", old); }
+        }
+
+        [Fact]
+        public void InProcessExeRun_AndDllLoad()
+        {
+            var dir = TempDir();
+            var exe = Path.Combine(dir, "run.exe");
+            var built = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = exe },
+                "namespace N { public class M { public int X = 7; static void Main(string[] a) { System.AppDomain.CurrentDomain.SetData(\"sec_ran\", a == null); } } }");
+            Assert.Empty(built.Errors);
+            Assert.True(G.bol_ConsoleExe_Run(exe));
+            Assert.Equal(true, AppDomain.CurrentDomain.GetData("sec_ran"));   // Main got one null argument
+            var m = G.CS_DLL_Load(exe, "N", "M");
+            Assert.Equal(7, m.GetType().GetField("X").GetValue(m));
+            Assert.False(G.bol_ConsoleExe_Run(new byte[] { 1, 2, 3 }));
+            Assert.False(G.bol_ConsoleExe_Run(Path.Combine(dir, "none.exe")));
+        }
+
+        [Fact]
+        public void EnvironmentVariables_SetDeleteAndBadNames()
+        {
+            string err = null;
+            Assert.True(G.bol_SetUserEnvironmentVariable("SEC_V27", "1"));
+            Assert.True(G.bol_SetSystemEnvironmentVariable("SEC_V27", "1", ref err));
+            Assert.True(G.bol_DeleteUserEnvironmentVariable("SEC_V27"));
+            Assert.True(G.bol_DeleteSystemEnvironmentVariable("SEC_V27", ref err));
+            Assert.Null(err);
+            Assert.Null(G.bol_GetUserEnvironmentVariable("SEC_V27_NONE"));
+            Assert.Null(G.bol_GetSystemEnvironmentVariable("SEC_V27_NONE"));
+            Assert.False(G.bol_SetSystemEnvironmentVariable("A=B", "x", ref err));
+            Assert.NotNull(err);
+            err = null;
+            Assert.False(G.bol_DeleteSystemEnvironmentVariable("", ref err));
+            Assert.NotNull(err);
+            Assert.False(G.bol_SetUserEnvironmentVariable(null, "x"));
+            Assert.Null(G.bol_GetUserEnvironmentVariable(null));
+        }
+
+        [Fact]
+        public void Timing_FunctionWatchAndResponseCheck()
+        {
+            int n = 0, v = 0;
+            var o = Out(() =>
+            {
+                G.FunctionWatch(() => n++, "off", 5);   // watch off: once, silent
+                class_Developer_LorviDor.bol_FunctionWatch = true;
+                try
+                {
+                    G.FunctionWatch(() => n++, "w3", 3);
+                    G.FunctionWatch(() => n++, "w1");
+                    G.FunctionWatch(() => n++, "w0", 0);
+                    G.FunctionWatch(() => { }, "many", 101);
+                    v = G.T_FunctionWatch(() => 5, "tw");
+                }
+                finally { class_Developer_LorviDor.bol_FunctionWatch = false; }
+                new G.class_ResponseCheck().fn_Console("m");
+            });
+            Assert.Equal(5, n);
+            Assert.Equal(5, v);
+            Assert.DoesNotContain("off", o);
+            Assert.Contains("●1,2,3\n", o);
+            Assert.Contains("●●w3\t平均\t", o);
+            Assert.Contains("●w1\t1/1\t", o);
+            Assert.Contains("●25%..50%..75%..", o);
+            Assert.Contains("●tw\t", o);
+            Assert.Contains("Message   : m\r\nCount     : 0\r\n", o);
+        }
+
+        class Widget : Component
+        {
+            static readonly object EventPing = new object();
+            public event EventHandler Ping { add { Events.AddHandler(EventPing, value); } remove { Events.RemoveHandler(EventPing, value); } }
+        }
+
+        [Fact]
+        public void BackgroundWork_EventLookup_AndTextLog()
+        {
+            var ctx = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);   // completion on the pool, not a form loop
+            try
+            {
+                var done = new ManualResetEvent(false);
+                object result = null;
+                G.bgw_Run((s, e) => e.Result = 42, (s, e) => { result = e.Result ?? e.Error; done.Set(); });
+                Assert.True(done.WaitOne(5000));
+                Assert.Equal(42, result);
+                done.Reset();
+                G.bgw_Run((s, e) => { throw new InvalidOperationException("w"); }, (s, e) => { result = e.Error; done.Set(); });
+                Assert.True(done.WaitOne(5000));
+                Assert.IsType<InvalidOperationException>(result);
+                done.Reset();
+                Assert.Contains("late", Out(() =>
+                {
+                    G.bgw_Run((s, e) => { }, (s, e) => { done.Set(); throw new Exception("late"); });
+                    Assert.True(done.WaitOne(5000));
+                    Thread.Sleep(300);
+                }));
+            }
+            finally { SynchronizationContext.SetSynchronizationContext(ctx); }
+
+            var w = new Widget();
+            w.Ping += (s, e) => { };
+            w.Ping += (s, e) => { };
+            Assert.Equal(2, G.GetEventHandler(w, "Ping").GetInvocationList().Length);
+            Assert.NotNull(G.GetEventHandler(w, "ping"));
+            Assert.Null(G.GetEventHandler(w, "Pong"));
+            Assert.Throws<NullReferenceException>(() => G.GetEventHandler("text", "Ping"));
+
+            var dir = TempDir();
+            var log = Path.Combine(dir, "a.log");
+            G.LogTextOutput("一行目", log);
+            G.LogTextOutput("二行目", log);
+            var lines = File.ReadAllLines(log, Encoding.GetEncoding(932));
+            Assert.Equal(4, lines.Length);
+            Assert.StartsWith("/////// " + DateTime.Now.ToString("yyyy.MM.dd"), lines[2]);
+            Assert.Equal("二行目", lines[3]);
+            Assert.Contains("LogTextOutput", Out(() => G.LogTextOutput("x", Path.Combine(dir, "none", "a.log"))));
+        }
+
+        /// <summary>A one-answer-per-connection HTTP server on 127.0.0.1; reply gets the request line.</summary>
+        static TcpListener Serve(Func<string, string> reply)
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                        using (var c = l.AcceptTcpClient())
+                        {
+                            var s = c.GetStream();
+                            var r = new StreamReader(s, Encoding.ASCII);
+                            var line = r.ReadLine();
+                            while (!string.IsNullOrEmpty(r.ReadLine())) { }
+                            var b = Encoding.ASCII.GetBytes(reply(line));
+                            s.Write(b, 0, b.Length);
+                        }
+                }
+                catch (Exception) { }   // stopped
+            }) { IsBackground = true }.Start();
+            return l;
+        }
+
+        static string Http(string status, string body, string head = "")
+        {
+            return "HTTP/1.1 " + status + "\r\n" + head + "Content-Length: " + body.Length + "\r\nConnection: close\r\n\r\n" + body;
+        }
+
+        static int ClosedPort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ShortUrl_AndWanIp_OnLoopback()
+        {
+            string page = "Current IP Address: 127.0.0.1";
+            var srv = Serve(line => line.Contains(" /s ") ? Http("301 Moved", "", "Location: http://127.0.0.1/long\r\n")
+                                  : line.StartsWith("GET http://checkip.dyndns.org/ ") ? Http("200 OK", page) : Http("200 OK", "hello"));
+            var proxy = WebRequest.DefaultWebProxy;
+            try
+            {
+                WebRequest.DefaultWebProxy = null;
+                string at = "http://127.0.0.1:" + ((IPEndPoint)srv.LocalEndpoint).Port;
+                string u = at + "/s";
+                Assert.True(G.bol_GetToURL_FromShortUrl(ref u));
+                Assert.Equal("http://127.0.0.1/long", u);
+                u = at + "/page";
+                Assert.False(G.bol_GetToURL_FromShortUrl(ref u));
+                Assert.Equal("ShortURLではありません。", u);
+                u = "not a url";
+                Assert.False(G.bol_GetToURL_FromShortUrl(ref u));
+                Assert.NotEqual("not a url", u);
+                u = "http://127.0.0.1:" + ClosedPort() + "/s";
+                Assert.False(G.bol_GetToURL_FromShortUrl(ref u));
+                u = "http://a..b/s";
+                Assert.False(G.bol_GetToURL_FromShortUrl(ref u));
+
+                // the WAN page is asked of a proxy on loopback, so no outside address is contacted
+                WebRequest.DefaultWebProxy = new WebProxy(at);
+                Assert.Equal("127.0.0.1", CI.p_str_Get_WAN_IP);
+                Assert.Equal("localhost", CI.str_Get_WAN_IP_HostName);
+                page = "no address";
+                Assert.Null(CI.p_str_Get_WAN_IP);
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ClosedPort());
+                Assert.Null(CI.p_str_Get_WAN_IP);
+                Assert.Null(CI.str_Get_WAN_IP_HostName);
+            }
+            finally { WebRequest.DefaultWebProxy = proxy; srv.Stop(); }
+        }
+
+        [Fact]
+        public void Dns_LoopbackNames_AndUnresolvable()
+        {
+            Assert.Contains("127.0.0.1", CI.strA_Get_Local_IP_ALL);
+            Assert.Contains("127.0.0.1", CI.strA_Get_Local_IPv4());
+            Assert.All(CI.strA_Get_Local_IPv6(), s => Assert.Contains(":", s));
+            Assert.Equal("localhost", CI.str_nslookup_IP_HostName("127.0.0.1"));
+            // "a..b" is refused by the resolver itself, before any query leaves the machine
+            Assert.Null(CI.str_nslookup_IP_HostName("a..b"));
+            Assert.ThrowsAny<SocketException>(() => CI.strA_Get_HostName_IP_ALL("a..b"));
+            Assert.ThrowsAny<SocketException>(() => CI.strA_Get_HostName_IPv6("a..b"));
+        }
+    }
+}
