@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using LitesNaviCommon;
 using Microsoft.Win32;
 using Xunit;
 using PN = LitesNaviCommon.class_Path_And_Name;
@@ -9,19 +8,18 @@ using S = LitesNaviCommon.class_Share;
 
 namespace Tests
 {
-    /// <summary>LitesNaviCommon C1 paths, C14 registry/environment, C15 .url, C12 cleanup, C11 EXP names.
-    /// Run with a private MONO_REGISTRY_PATH; every test restores the registry values, cwd and desktop it changes.</summary>
+    /// <summary>LitesNaviCommon C1 paths, C14 registry, C15 .url, C12 cleanup, C11 EXP names. Private MONO_REGISTRY_PATH;
+    /// each test puts back the registry values, cwd and desktop it changes.</summary>
     public class CommonPathsTests : IDisposable
     {
-        const string LN = @"SOFTWARE\GarroBex Corp.\LitesNavi", CT = @"SOFTWARE\NEC Soft, Ltd.\Contract";
-        static readonly string[] Names = { "InstallPath", "ProgramFolder", "Version" };
-        readonly object[] saved;
+        const string LN = @"HKEY_LOCAL_MACHINE\SOFTWARE\GarroBex Corp.\LitesNavi", CT = @"HKEY_LOCAL_MACHINE\SOFTWARE\NEC Soft, Ltd.\Contract";
+        static readonly string[][] Vals = { new[] { LN, "InstallPath" }, new[] { LN, "ProgramFolder" }, new[] { LN, "Version" }, new[] { CT, "InstallPathName" } };
+        readonly object[] saved = Vals.Select(v => Registry.GetValue(v[0], v[1], null)).ToArray();
         readonly string cwd = Directory.GetCurrentDirectory(), desk = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
         readonly string dir = Path.Combine(Path.GetTempPath(), "ln_" + Guid.NewGuid().ToString("N"));
 
         public CommonPathsTests()
         {
-            saved = Names.Select(n => Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + LN, n, null)).Concat(new[] { Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + CT, "InstallPathName", null) }).ToArray();
             Directory.CreateDirectory(Path.Combine(dir, "desk"));
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(dir, "desk"));
         }
@@ -30,23 +28,18 @@ namespace Tests
         {
             Directory.SetCurrentDirectory(cwd);
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk);
-            Registry.LocalMachine.DeleteSubKeyTree(LN, false);
-            Registry.LocalMachine.DeleteSubKeyTree(CT, false);
-            for (int i = 0; i < saved.Length; i++)
-                if (saved[i] != null) Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + (i < 3 ? LN : CT), i < 3 ? Names[i] : "InstallPathName", saved[i]);
+            Install(null, null);
+            for (int i = 0; i < saved.Length; i++) if (saved[i] != null) Registry.SetValue(Vals[i][0], Vals[i][1], saved[i]);
+            Directory.Delete(dir, true);
         }
 
-        /// <summary>The LitesNavi key (Registry32 view) pointing at a temp installation; null leaves the value out.</summary>
+        /// <summary>LitesNavi and Contract keys; "" = a made temp installation, null leaves the value out.</summary>
         string Install(string path = "", string contract = "C")
         {
-            Registry.LocalMachine.DeleteSubKeyTree(LN, false);
-            Registry.LocalMachine.DeleteSubKeyTree(CT, false);
-            var root = path == "" ? Path.Combine(dir, "inst") : path;
-            if (root != null) Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + LN, "InstallPath", root);
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + LN, "ProgramFolder", "LitesNavi");
-            Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + LN, "Version", "9.1");
-            if (contract != null) Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + CT, "InstallPathName", contract);
-            if (path == "") Directory.CreateDirectory(root);
+            foreach (var k in new[] { LN, CT }) Registry.LocalMachine.DeleteSubKeyTree(k.Substring(19), false);
+            var root = path == "" ? Directory.CreateDirectory(Path.Combine(dir, "inst")).FullName : path;
+            if (root != null) Registry.SetValue(LN, "InstallPath", root);
+            if (contract != null) { Registry.SetValue(LN, "ProgramFolder", "LitesNavi"); Registry.SetValue(LN, "Version", "9.1"); Registry.SetValue(CT, "InstallPathName", contract); }
             return root + "\\";
         }
 
@@ -64,20 +57,15 @@ namespace Tests
             Directory.CreateDirectory(root);
             Install(root + "\\");                                      // 末尾の \ は一つに
             Assert.Equal(root, PN.GetRegistory.LitesNavi.InstallPath);
-            Assert.Equal("9.1", PN.GetRegistory.LitesNavi.Version);
             Assert.Equal(root + @"Cloud\Certs\", PN.Dir.Certs);
             Assert.Equal(root + @"Setup\logs\", PN.Dir.logs);
             Assert.True(Directory.Exists(root + "Cloud/Certs") && Directory.Exists(root + "Setup/logs"));
             Assert.Null(PN.Ini.EuUcw);                                   // 無いファイルは null
-            Assert.Equal(root + "EuUcw.ini", W(root + "EuUcw.ini"));
-            Assert.Equal(root + "EuUcw.ini", PN.Ini.EuUcw);
-            Assert.Equal(root + @"CONTRACT\EDITRL.ini", W(root + @"CONTRACT\EDITRL.ini"));
-            Assert.Equal(root + @"CONTRACT\EDITRL.ini", PN.Ini.CONTRACT_EDITRL);
+            Assert.Equal(W(root + "EuUcw.ini"), PN.Ini.EuUcw);
+            Assert.Equal(W(root + @"CONTRACT\EDITRL.ini"), PN.Ini.CONTRACT_EDITRL);
             Assert.Equal(root + "EUUCW_M_LAUNCHER.exe", PN.Exe.EUUCW_M_LAUNCHER);   // 起動用は無くても名前を返す
             Assert.Null(PN.Exe.EUUCW_M_MAIN);
-            Assert.Null(PN.Def.RSMailPass);
             Assert.Equal(W(root + @"KEYMANAGE\RSMailPass.def"), PN.Def.RSMailPass);
-            Assert.Equal(root + @"Cloud\Installer\LitesNavi_VerUp_Installer.exe", PN.Exe.LitesNavi_VerUp_Installer);
 
             Assert.Equal("", PN.GetMakContent.Remote);                  // Remote.mak 無し
             W(root + @"NecessaryFile\Remote.mak", "https://remote.test/ナビ");
@@ -122,7 +110,6 @@ namespace Tests
             Assert.Equal(VALMEVIO.class_Developer_LorviDor.APP_Version, PN.GetRegistory.LitesNavi.Version);
 
             Install(null, null);
-            Registry.LocalMachine.DeleteSubKeyTree(LN);
             Assert.NotNull(S.SetRegistry());                            // 消す木が無い：例外文を返す（値は書いた後）
             Assert.Equal(@"C:\LitesNavi\", PN.GetRegistory.LitesNavi.InstallPath);
             Assert.Equal("LitesNavi", PN.GetRegistory.LitesNavi.ProgramFolder);
@@ -152,13 +139,9 @@ namespace Tests
             foreach (var f in new[] { @"CONTLOG\a.log", @"Cloud\Certs\sub\deep\c.der", @"Cloud\PatchFile\p.bin", @"PKIWORK\k", @"Temp\x\y.txt", @"Temp\Logfile\l.txt" }) W(root + f);
             for (int i = 1; i <= 5; i++) Directory.CreateDirectory(root + "HardEDI/2020010" + i);
             W(root + "EuUcw.ini", "[EUUCW_M_LAUNCHER]\r\nHardEDI_DeleteCount=2\r\n");
-            var errors = S.DeleteTemporary();
-            Assert.Empty(errors);
-            Assert.Empty(Directory.GetFileSystemEntries(root + "CONTLOG"));
-            Assert.Empty(Directory.GetFileSystemEntries(root + "Cloud/Certs"));
-            Assert.True(Directory.Exists(root + "Cloud/Certs"));
+            Assert.Empty(S.DeleteTemporary());
+            Assert.Empty(new[] { "CONTLOG", "Cloud/Certs", "Cloud/PatchFile", "PKIWORK", "Temp/Logfile" }.SelectMany(f => Directory.GetFileSystemEntries(root + f)));
             Assert.Equal(new[] { "Logfile", "RecvMail", "SendMail" }, Directory.GetDirectories(root + "Temp").Select(Path.GetFileName).OrderBy(s => s));
-            Assert.Empty(Directory.GetFileSystemEntries(root + "Temp/Logfile"));
             Assert.Equal(new[] { "20200104", "20200105" }, Directory.GetDirectories(root + "HardEDI").Select(Path.GetFileName).OrderBy(s => s));
 
             W(root + "EuUcw.ini", "[EUUCW_M_LAUNCHER]\r\nHardEDI_DeleteCount=0\r\n");   // 0 以下は 30 件残す

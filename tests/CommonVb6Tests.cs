@@ -1,5 +1,4 @@
 using System;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -32,18 +31,50 @@ namespace Tests
             File.WriteAllText(Path.Combine(Src, "note.txt"), "' 関数名 は対象外", Sjis);
         }
 
-        public void Dispose() { Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk0); }
+        public void Dispose() { Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk0); Directory.Delete(dir, true); }
 
-        string[] Report(string prefix) { return File.ReadAllLines(Directory.GetFiles(Desk, prefix + "*").Single(), Sjis); }
+        string[] Report(string prefix) { return File.ReadAllLines(Directory.GetFiles(Desk, prefix + "*.txt").Single(), Sjis); }
 
         [Fact]
-        public void Dump()
+        public void Survey2_RowsAfterFormHeader_KeywordsAndReferenceCounts()
+        {
+            var ex = Record.Exception(() => V.影響範囲調査2(Src));
+            Assert.True(ex == null || ex is InvalidOperationException);   // Mono: CopyToDataTable drops the table name, WriteXml then throws
+            var rows = Report("影響範囲調査ver2_").Skip(1).Select(l => l.Split('\t')).ToList();
+            Assert.Equal(15, rows.Count);                                     // .frm: header and Attribute lines skipped; .txt ignored
+            Func<string, string> row = src => string.Join("|", rows.Single(r => r[2] == src).Skip(1));
+            Assert.Equal("1|Option Explicit|||0|Statement", row("Option Explicit"));
+            Assert.Equal("2|' 関数名：Form_Load|||0|Comment", row("' 関数名：Form_Load"));
+            Assert.Equal("4|    Dim cnt  As Integer ' 件数|Dim|cnt|2|Statement", row("    Dim cnt  As Integer ' 件数"));
+            Assert.Equal("7||||0|Blank", string.Join("|", rows[6].Skip(1)));
+            Assert.Equal("2|Public Const MAX_N = 10|Public Const|MAX_N|2|Statement", row("Public Const MAX_N = 10"));
+            Assert.Equal("3|Dim arr(5) As String|Dim|arr|1|Statement", row("Dim arr(5) As String"));
+            Assert.Equal("5|Public Function Calc(ByVal n As Integer) As Integer|Public Function|Calc|3|Statement", row("Public Function Calc(ByVal n As Integer) As Integer"));
+        }
+
+        [Fact]
+        public void Survey1_CodeLinesAndDeclarationsWithCounts()
         {
             V.影響範囲調査(Src);
-            Console.WriteLine(Record.Exception(() => V.影響範囲調査2(Src))?.Message);
+            var code = Report("影響範囲調査1_");
+            Assert.Equal(17, code.Length);                                    // コメント・空行以外、前後空白と連続空白を詰める
+            Assert.Contains("Dim cnt As Integer ' 件数", code);
+            Assert.DoesNotContain(code, l => l.Contains("関数名"));
+            Assert.Equal(new[] { "Form_Load()|Private Sub |Form_Load|1", "cnt As Integer ' 件数|Dim |cnt|2", "MAX_N = 10|Public Const |MAX_N|2",
+                                 "arr(5) As String|Dim |arr|1", "Calc(ByVal n As Integer) As Integer|Public Function |Calc|3" },
+                         Report("影響範囲調査2_").Select(l => string.Join("|", l.Split('\t').Skip(1))));
+        }
+
+        [Fact]
+        public void FunctionNameComments_MovedOutOfSourcesIntoReport()
+        {
             V.関数名削除(Src);
-            foreach (var f in Directory.GetFiles(Desk)) { Console.WriteLine("== " + f); Console.WriteLine(File.ReadAllText(f, Sjis)); }
-            foreach (var f in Directory.GetFiles(Src, "*", SearchOption.AllDirectories)) { Console.WriteLine("== " + f); Console.WriteLine(File.ReadAllText(f, Sjis)); }
+            Assert.Equal(new[] { Path.Combine(Src, "Form1.frm") + "\t'関数名：Form_Load", Path.Combine(Src, "sub", "Mod1.bas") + "\t'関数名Calc" },
+                         Report("関数名削除").Where(l => l != ""));
+            var frm = File.ReadAllLines(Path.Combine(Src, "Form1.frm"), Sjis);
+            Assert.DoesNotContain(frm, l => l.Contains("関数名"));
+            Assert.Contains("    Dim cnt  As Integer ' 件数", frm);                 // 他の行はそのまま
+            Assert.Equal("' 関数名 は対象外", File.ReadAllText(Path.Combine(Src, "note.txt"), Sjis));
         }
     }
 }

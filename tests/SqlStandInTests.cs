@@ -28,7 +28,9 @@ namespace Tests
             process = Process.Start(new ProcessStartInfo("mono", string.Format("\"{0}\" --port {1} --data \"{2}\" --schema LitesNavi=\"{3}\" --schema LitesNaviCloud=\"{4}\"",
                 Path.Combine(bin, "SqlServerStandIn.exe"), port, data, Path.Combine(bin, "Schema", "Local.sql"), Path.Combine(bin, "Schema", "Cloud.sql")))
             { UseShellExecute = false, RedirectStandardOutput = true });
-            if (process.StandardOutput.ReadLine() != "ready") throw new InvalidOperationException("SQL Server stand-in did not start");
+            string line;
+            while ((line = process.StandardOutput.ReadLine()) != "ready")
+                if (line == null) throw new InvalidOperationException("SQL Server stand-in did not start");
             Server = "127.0.0.1," + port;
         }
 
