@@ -38,8 +38,8 @@ namespace Tests
         [Fact]
         public void Survey2_RowsAfterFormHeader_KeywordsAndReferenceCounts()
         {
-            var ex = Record.Exception(() => V.影響範囲調査2(Src));
-            Assert.True(ex == null || ex is InvalidOperationException);   // Mono: CopyToDataTable drops the table name, WriteXml then throws
+            V.影響範囲調査2(Src);
+            Assert.Single(Directory.GetFiles(Desk, "影響範囲調査ver2_*.xml"));
             var rows = Report("影響範囲調査ver2_").Skip(1).Select(l => l.Split('\t')).ToList();
             Assert.Equal(15, rows.Count);                                     // .frm: header and Attribute lines skipped; .txt ignored
             Func<string, string> row = src => string.Join("|", rows.Single(r => r[2] == src).Skip(1));

@@ -2586,6 +2586,7 @@ order by
                     stopWatch.Restart();
                     return r;
                 }).CopyToDataTable();
+                dt.TableName = db_one.TableName;
                 class_GalveVia_Aggregate.WriteTsv(dt, class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "影響範囲調査ver2_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt");
                 dt.WriteXml(class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "影響範囲調査ver2_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".xml");
             }
