@@ -379,6 +379,8 @@ where
         private void fn_CriticalError(String str_Message, String Error = "")
         {
             class_GalveVia_Aggregate.MsgBox_E(str_Message + "\r\n致命的なエラーです。\r\nサンプル社までお問い合わせ下さい。");
+            // Written first so that the failure report attaches this run's own log.
+            log.Write(str_Message);
             _ma.Title = @"【LitesNavi_CertUpdate_201801/WEBCON証明書更新】×失敗報告";
             _ma.Message = String.Concat(str_Message, "\r\n", Error);
             fn_SendMail_And_End(false);

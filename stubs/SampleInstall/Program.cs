@@ -47,7 +47,13 @@ namespace SampleInstall
             class_Developer_LorviDor.bol_Debug = true;   // message boxes only print
             try
             {
-                if (args.Length >= 2 && args[0] == "install") { Install(args[1], args.Length > 2 ? int.Parse(args[2]) : 0); return 0; }
+                if (args.Length >= 2 && args[0] == "install")
+                {
+                    string now = class_Path_And_Name.GetRegistory.LitesNavi.InstallPath;
+                    if (now != "" && File.Exists(now + "EuUcw.ini")) Console.WriteLine("LitesNavi is installed in " + now);
+                    else Install(args[1], args.Length > 2 ? int.Parse(args[2]) : 0);
+                    return 0;
+                }
                 if (args.Length == 1 && args[0] == "start-db") { StartDb(); return 0; }
             }
             catch (Exception ex)
@@ -86,7 +92,7 @@ namespace SampleInstall
             Registry.SetValue(LitesNaviKey, "ProgramFolder", "LitesNavi");
             Registry.SetValue(LitesNaviKey, "Version", Version);
             StopDb();
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
+            string bin = Path.GetFullPath(AppDomain.CurrentDomain.BaseDirectory).TrimEnd('/') + "/";
             Registry.SetValue(ServiceKey, "DisplayName", "SQL Server (MSSQLSERVER)");
             Registry.SetValue(ServiceKey, "ImagePath", string.Format("env MONO_IOMAP=all mono '{0}SqlServerStandIn.exe' --port {1} --data '{2}' --schema {3}='{0}Schema/Local.sql' --schema {4}='{0}Schema/Cloud.sql'",
                 bin, port, Path.Combine(dir, "MSSQL"), DbName, CloudDbName));
@@ -128,7 +134,7 @@ namespace SampleInstall
             var subX = new X509Certificate2(Path.Combine(Certs, "sub.der"));
             sql.Insert_Update("cert_root_publickey_algorithm", subX.SignatureAlgorithm.FriendlyName);
             sql.Insert_Update("cert_root_issuer", "Sample Certification Authority");
-            sql.Insert_Update("cert_root_issuer_all", rootX.Issuer);
+            sql.Insert_Update("cert_root_issuer_all", subX.Subject);   // as class_CINET_Cert.int_Cert_root_Insert looks the group up
             Check(sql.Insert_Update_from("m_root_group"), "m_root_group: " + sql.p_str_Error);
             int group = (int)sql.cls_dttb_Result.Rows[0]["root_group_code"];
             X509Certificate2[] roots = { subX, rootX };

@@ -12,6 +12,8 @@
 #   MAIL_SMTP_LOGIN_PORT=10026  SMTP offering AUTH PLAIN LOGIN only
 #   MAIL_SMTP_PLAIN_PORT=10027  SMTP offering AUTH PLAIN only
 #   MAIL_POP3_PORT=10110        POP3 (USER/PASS, no TLS)
+#   MAIL_SUBMISSION_PORT=587    SMTP offering no AUTH: mail.vendor.example:587, where the tools send their reports
+#                               when the company's own mail settings fail
 # Any recipient in any domain lands in RUNDIR/Maildir, which POP3 serves for every account in ./passwd
 # (user@vendor.example / password, company@litesnavi.example / company-pass, support@vendor.example / support-pass);
 # each account also logs in to SMTP with AUTH PLAIN, LOGIN or CRAM-MD5. Logs: RUNDIR/postfix.log, RUNDIR/dovecot.log.
@@ -25,7 +27,8 @@ SMTPS_PORT=${MAIL_SMTPS_PORT:-10465}
 SMTP_LOGIN_PORT=${MAIL_SMTP_LOGIN_PORT:-10026}
 SMTP_PLAIN_PORT=${MAIL_SMTP_PLAIN_PORT:-10027}
 POP3_PORT=${MAIL_POP3_PORT:-10110}
-PORTS="$SMTP_PORT $SMTPS_PORT $SMTP_LOGIN_PORT $SMTP_PLAIN_PORT $POP3_PORT"
+SUBMISSION_PORT=${MAIL_SUBMISSION_PORT:-587}
+PORTS="$SMTP_PORT $SMTPS_PORT $SMTP_LOGIN_PORT $SMTP_PLAIN_PORT $POP3_PORT $SUBMISSION_PORT"
 MAILUID=$(id -u nobody); MAILGID=$(id -g nobody)
 
 answers() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
@@ -51,11 +54,14 @@ stop() {
 subst() {
     sed -e "s|@RUNDIR@|$RUNDIR|g" -e "s|@UID@|$MAILUID|g" -e "s|@GID@|$MAILGID|g" \
         -e "s|@SMTP_PORT@|$SMTP_PORT|g" -e "s|@SMTPS_PORT@|$SMTPS_PORT|g" -e "s|@POP3_PORT@|$POP3_PORT|g" \
-        -e "s|@SMTP_LOGIN_PORT@|$SMTP_LOGIN_PORT|g" -e "s|@SMTP_PLAIN_PORT@|$SMTP_PLAIN_PORT|g" "$HERE/$1" > "$2"
+        -e "s|@SMTP_LOGIN_PORT@|$SMTP_LOGIN_PORT|g" -e "s|@SMTP_PLAIN_PORT@|$SMTP_PLAIN_PORT|g" -e "s|@SUBMISSION_PORT@|$SUBMISSION_PORT|g" "$HERE/$1" > "$2"
 }
 
 start() {
     stop
+    # mail.vendor.example (the vendor's mail server in the tools' settings and the sample LitesNavi installation's
+    # POP3 server, stubs/sample) is this machine: one line in /etc/hosts, added once.
+    grep -q '[[:space:]]mail\.vendor\.example$' /etc/hosts || echo '127.0.0.1 mail.vendor.example' >> /etc/hosts
     mkdir -p "$RUNDIR/postfix" "$RUNDIR/queue" "$RUNDIR/data" "$RUNDIR/dovecot-state" "$RUNDIR/tls" "$RUNDIR/Maildir"
     chmod 755 "$RUNDIR"
     chown postfix "$RUNDIR/data"
@@ -72,7 +78,7 @@ start() {
         i=$((i+1)); [ $i -lt 100 ] || { echo "mail servers did not answer; see $RUNDIR/*.log" >&2; exit 1; }
         sleep 0.1
     done
-    echo "mail servers up in $RUNDIR (SMTP $SMTP_PORT, SMTPS $SMTPS_PORT, LOGIN/PLAIN $SMTP_LOGIN_PORT/$SMTP_PLAIN_PORT, POP3 $POP3_PORT)"
+    echo "mail servers up in $RUNDIR (SMTP $SMTP_PORT, SMTPS $SMTPS_PORT, LOGIN/PLAIN $SMTP_LOGIN_PORT/$SMTP_PLAIN_PORT, POP3 $POP3_PORT, submission $SUBMISSION_PORT)"
 }
 
 case "$CMD" in

@@ -13,7 +13,6 @@ cd "$(dirname "$0")"
 OUT=certs; RES=../../src/LitesNavi_CertUpdate_201801/Resources
 T=$(mktemp -d); trap 'rm -rf "$T"' EXIT
 ext() { printf '%s\n' "[v]" "subjectKeyIdentifier=hash" "authorityKeyIdentifier=keyid:always" "$@" > "$T/ext"; }
-ca="O=Sample Certification Authority/C=JP"
 openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 7300 -set_serial 0x01 -subj "/C=JP/O=Sample Certification Authority/CN=Sample Root CA" \
     -addext basicConstraints=critical,CA:true -keyout "$T/root.key" -out "$T/root.pem" 2>/dev/null
 ext "basicConstraints=critical,CA:true"
