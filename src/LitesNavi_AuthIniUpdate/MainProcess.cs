@@ -50,7 +50,7 @@ namespace LitesNavi_AuthIniUpdate
                 else if (!AppSettings.TargetRecvServers.Contains(jisha.RecvServer, StringComparer.OrdinalIgnoreCase))
                 {
                     log.Write("  受信サーバー {0} は対象外のため修正しません。", jisha.RecvServer);
-                    class_GalveVia_Aggregate.MsgBox_I("受信サーバー(" + jisha.RecvServer + ")は修正の対象外です。\r\niniファイルは変更しません。");
+                    class_GalveVia_Aggregate.MsgBox_I("受信サーバー({0})は修正の対象外です。\r\niniファイルは変更しません。", jisha.RecvServer);
                     return true;
                 }
 
