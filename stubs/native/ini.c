@@ -39,7 +39,7 @@ char *ns_path(const char *w)
         }
         strcat(r, "/");
     }
-    if (r[1] || r[0] != '/') r[strlen(r) - 1] = 0;
+    if (strlen(r) > 1) r[strlen(r) - 1] = 0;
     free(p);
     return r;
 }
