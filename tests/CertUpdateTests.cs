@@ -163,6 +163,7 @@ namespace Tests
             var rs = new class_ini(class_Path_And_Name.Ini.RSMail, "keymanage");
             rs.fn_setValue("KeyRoot", @"C:\Old\KEYMANAGE");
             rs.fn_Key_Delete("folder", "SendFolder");
+            new class_ini(class_Path_And_Name.Ini.RSMail, "network").fn_setValue("UseAPOP", "1");
             class_Share.fn_set_ini();
             Assert.Equal(f.InstallPath + "KEYMANAGE", f.Ini("RSMail.ini", "keymanage", "KeyRoot"));
             Assert.Equal(f.InstallPath + @"Temp\SendMail", f.Ini("RSMail.ini", "folder", "SendFolder"));

@@ -72,8 +72,12 @@ start() {
     subst master.cf "$RUNDIR/postfix/master.cf"
     subst dovecot.conf "$RUNDIR/dovecot.conf"
     cp "$HERE/passwd" "$RUNDIR/passwd"
-    postfix -c "$RUNDIR/postfix" start </dev/null >/dev/null 2>&1 || { echo "postfix did not start: run  script -qc 'postfix -c $RUNDIR/postfix check' /dev/null" >&2; exit 1; }
-    dovecot -c "$RUNDIR/dovecot.conf" </dev/null >/dev/null 2>&1
+    # The daemons must not keep descriptors the caller had open (a lock, a pipe): a subshell closes all but 0-2.
+    (
+        for fd in $(ls /proc/$BASHPID/fd); do [ "$fd" -gt 2 ] && eval "exec $fd>&-"; done 2>/dev/null
+        postfix -c "$RUNDIR/postfix" start </dev/null >/dev/null 2>&1 || { echo "postfix did not start: run  script -qc 'postfix -c $RUNDIR/postfix check' /dev/null" >&2; exit 1; }
+        dovecot -c "$RUNDIR/dovecot.conf" </dev/null >/dev/null 2>&1
+    ) || exit 1
     i=0; until allup; do
         i=$((i+1)); [ $i -lt 100 ] || { echo "mail servers did not answer; see $RUNDIR/*.log" >&2; exit 1; }
         sleep 0.1
