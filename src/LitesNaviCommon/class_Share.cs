@@ -306,10 +306,10 @@ namespace LitesNaviCommon
                     sql.Insert_Update("年度ID", int_NendoID, SqlDbType.Int);
                     sql.Insert_Update("年度名称", int_Year, SqlDbType.Char);
                     sql.Insert_Update("年度From", new DateTime(int_Year, int_StartMonth, 1), SqlDbType.DateTime);
-                    // 年度To is the end of the month before the start month, in the same calendar
-                    // year. Example: year 2017 with start month 4 gives 2017-04-01 to 2017-03-31.
-                    // Only a start month of 1 spans a whole year, 2017-01-01 to 2017-12-31.
-                    sql.Insert_Update("年度To", new DateTime(int_Year, (int_StartMonth == 1) ? 12 : int_StartMonth - 1, 1).dtt_End_Of_Month(), SqlDbType.DateTime);
+                    // 年度To is the end of the month before the start month, one year on. Example:
+                    // year 2017 with start month 4 gives 2017-04-01 to 2018-03-31; start month 1
+                    // gives 2017-01-01 to 2017-12-31.
+                    sql.Insert_Update("年度To", new DateTime(int_Year + ((int_StartMonth == 1) ? 0 : 1), (int_StartMonth == 1) ? 12 : int_StartMonth - 1, 1).dtt_End_Of_Month(), SqlDbType.DateTime);
                     sql.Insert_Update_from("年度M");
                     // The ID counter in ID管理 is written after every year row, so an exception
                     // partway through leaves it in step with the rows already inserted.
