@@ -111,6 +111,38 @@ namespace Tests
         }
 
         [Fact]
+        public void P1_DoubleClickShowsPassword5s_EscRefusedWhileBusy_ThenCloses()
+        {
+            var form = new frm_CertUpdate();
+            form.Show(); Application.DoEvents();                 // also takes a quit left by an earlier run's Application.Exit
+            var box = Control<TextBox>(form, "txt_Password");
+            MethodInfo dbl = typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance),
+                key = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<string> ask = () => (string)typeof(LibraryFormsTests).GetMethod("Answer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] {
+                (Action<Form>)(b => b.AcceptButton.PerformClick()),    // Yes
+                (Action)(() => dbl.Invoke(Control<Label>(form, "lbl_Main"), new object[] { new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0) })) });
+            Action esc = () => key.Invoke(form, new object[] { new KeyPressEventArgs((char)27) });
+            try
+            {
+                Assert.Equal("MessageBoxForm;", ask());
+                DateTime shown = DateTime.Now;
+                Assert.Equal('\0', box.PasswordChar);
+                Assert.Equal("", ask());                         // while shown: no question, nothing stacked
+                while (box.PasswordChar != '*' && (DateTime.Now - shown).TotalSeconds < 10) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+                Assert.Equal('*', box.PasswordChar);
+                Assert.InRange((DateTime.Now - shown).TotalSeconds, 4.5, 6);
+
+                box.Enabled = false;                             // busy: the refusal keeps the (still empty) log folder
+                Assert.Contains("処理中です。", SysIo.Out(esc));
+                Assert.False(form.IsDisposed);
+                box.Enabled = true;
+                esc();
+                Assert.True(form.IsDisposed);
+            }
+            finally { if (!form.IsDisposed) { box.Enabled = true; form.Close(); } }
+        }
+
+        [Fact]
         public void P1_CriticalError_FailureReportWithOwnLogThroughVendorServer()
         {
             // (no registry key: every path is relative and Mono maps relative paths with '\' inconsistently)

@@ -127,8 +127,8 @@ namespace LitesNavi_CertUpdate_201801
                 class_GalveVia_Aggregate.MsgBox_W("処理中です。\r\n今しばらくお待ちください。\r\n\r\n(処理が終わると自動で閉じます。)");
             }
 
-            // Removes the log folder only when nothing was written to it.
-            if (!Directory.EnumerateFiles(log.DirName, "*.*").Any()) { class_GalveVia_Aggregate.bol_File_And_Directory_Delete(log.DirName, false, true); }
+            // Removes the log folder only when the form really closes and nothing was written to it.
+            if (!e.Cancel && !Directory.EnumerateFiles(log.DirName, "*.*").Any()) { class_GalveVia_Aggregate.bol_File_And_Directory_Delete(log.DirName, false, true); }
         }
 
         private void lbl_Main_MouseDoubleClick(object sender, MouseEventArgs e)
