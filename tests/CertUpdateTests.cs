@@ -118,9 +118,8 @@ namespace Tests
             var box = Control<TextBox>(form, "txt_Password");
             MethodInfo dbl = typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance),
                 key = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
-            Func<string> ask = () => (string)typeof(LibraryFormsTests).GetMethod("Answer", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] {
-                (Action<Form>)(b => b.AcceptButton.PerformClick()),    // Yes
-                (Action)(() => dbl.Invoke(Control<Label>(form, "lbl_Main"), new object[] { new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0) })) });
+            Func<string> ask = () => LibraryFormsTests.Answer(b => b.AcceptButton.PerformClick(),    // Yes
+                () => dbl.Invoke(Control<Label>(form, "lbl_Main"), new object[] { new MouseEventArgs(MouseButtons.Left, 2, 1, 1, 0) }));
             Action esc = () => key.Invoke(form, new object[] { new KeyPressEventArgs((char)27) });
             try
             {

@@ -16,7 +16,7 @@ namespace Tests
     {
         /// <summary>Runs call; a timer answers each modal window it opens (on its third tick, once a file
         /// dialog's folder reader is done). Returns the windows seen.</summary>
-        static string Answer(Action<Form> act, Action call)
+        internal static string Answer(Action<Form> act, Action call)
         {
             string seen = "";
             Form last = null;
