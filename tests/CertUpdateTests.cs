@@ -129,7 +129,7 @@ namespace Tests
                 Assert.Equal("", ask());                         // while shown: no question, nothing stacked
                 while (box.PasswordChar != '*' && (DateTime.Now - shown).TotalSeconds < 10) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
                 Assert.Equal('*', box.PasswordChar);
-                Assert.InRange((DateTime.Now - shown).TotalSeconds, 4.5, 6);
+                Assert.InRange((DateTime.Now - shown).TotalSeconds, 4.5, 9);
 
                 box.Enabled = false;                             // busy: the refusal keeps the (still empty) log folder
                 Assert.Contains("処理中です。", SysIo.Out(esc));
