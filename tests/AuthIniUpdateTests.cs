@@ -28,22 +28,17 @@ namespace Tests
 
         public void Dispose() { Directory.SetCurrentDirectory(cwd); }
 
-        static T Control<T>(Form form, string name) { return (T)typeof(frm_IniUpdate).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
+        static T Control<T>(Form form, string name) { return SysIo.Control<T>(form, name); }
 
         /// <summary>Shows the form, types the password and clicks OK; returns what was printed.</summary>
         static string Ok(frm_IniUpdate form, string password)
         {
-            var output = new StringWriter();
-            TextWriter old = Console.Out;
-            Console.SetOut(output);
-            try
+            return SysIo.Out(() =>
             {
                 if (!form.Visible) { form.Show(); Application.DoEvents(); }
                 Control<TextBox>(form, "txt_Password").Text = password;
                 Control<Button>(form, "btn_OK").PerformClick();
-            }
-            finally { Console.SetOut(old); }
-            return output.ToString();
+            });
         }
 
         static string Log(MimeMessage m) { using (var s = new StreamReader(m.Attachments.OfType<MimePart>().Single().Content.Open())) return s.ReadToEnd(); }

@@ -30,24 +30,22 @@ namespace Tests
 
         public void Dispose() { Directory.SetCurrentDirectory(cwd); }
 
-        static T Control<T>(Form form, string name) { return (T)typeof(frm_CertUpdate).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
+        static T Control<T>(Form form, string name) { return SysIo.Control<T>(form, name); }
 
         /// <summary>Shows the form, types the password and presses Enter in the password box; returns what was printed.</summary>
         static string Enter(frm_CertUpdate form, string password)
         {
-            var output = new StringWriter();
-            TextWriter old = Console.Out;
-            Console.SetOut(output);
             try
             {
-                if (!form.Visible) { form.Show(); Application.DoEvents(); }
-                var box = Control<TextBox>(form, "txt_Password");
-                box.Text = password;
-                typeof(frm_CertUpdate).GetMethod("txt_Password_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { box, new KeyEventArgs(Keys.Return) });
+                return SysIo.Out(() =>
+                {
+                    if (!form.Visible) { form.Show(); Application.DoEvents(); }
+                    var box = Control<TextBox>(form, "txt_Password");
+                    box.Text = password;
+                    typeof(frm_CertUpdate).GetMethod("txt_Password_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { box, new KeyEventArgs(Keys.Return) });
+                });
             }
             catch { form.Dispose(); throw; }
-            finally { Console.SetOut(old); }
-            return output.ToString();
         }
 
         static string Text(MimePart part) { using (var s = new StreamReader(part.Content.Open())) return s.ReadToEnd(); }

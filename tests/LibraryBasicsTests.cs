@@ -17,17 +17,10 @@ namespace Tests
     /// <summary>V9 XML, V13 argument checks, V14 encryption, V16 strings, V17 numbers, V24 zip/gzip.</summary>
     public class LibraryBasicsTests
     {
-        static string TempDir()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "sec_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         [Fact]
         public void Xml_SaveLoad_Serialize_AndCorruptFileIsDropped()
         {
-            var path = Path.Combine(TempDir(), "setting.xml");
+            var path = Path.Combine(SysIo.TempDir(), "setting.xml");
             var xml = new class_XML(path, typeof(XmlSetting));
             xml.Save(new XmlSetting { Name = "自社", Count = 3 });
             var loaded = (XmlSetting)xml.Load();
@@ -51,8 +44,8 @@ namespace Tests
             Assert.False(check.bol_check("a", ""));
             Assert.False(check.bol_string_check(""));
             Assert.False(check.bol_stringA_check(new string[0]));
-            Assert.False(check.bol_File_check(Path.Combine(TempDir(), "none.txt")));
-            Assert.True(check.bol_Directory_check(TempDir()));
+            Assert.False(check.bol_File_check(Path.Combine(SysIo.TempDir(), "none.txt")));
+            Assert.True(check.bol_Directory_check(SysIo.TempDir()));
         }
 
         [Fact]
@@ -112,7 +105,7 @@ namespace Tests
         [Fact]
         public void ZipAndGzip_RoundTrip()
         {
-            var dir = TempDir();
+            var dir = SysIo.TempDir();
             var src = Path.Combine(dir, "src");
             Directory.CreateDirectory(src);
             File.WriteAllText(Path.Combine(src, "a.txt"), "zip body");

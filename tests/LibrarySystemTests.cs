@@ -27,6 +27,9 @@ namespace Tests
             try { a(); } finally { Console.SetOut(old); }
             return sw.ToString();
         }
+
+        /// <summary>A form's private control.</summary>
+        public static T Control<T>(System.Windows.Forms.Form form, string name) { return (T)form.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form); }
     }
 
     /// <summary>V25 processes and commands, V27 environment variables, V28 timing / background / events / text log, V30 network on loopback.</summary>
