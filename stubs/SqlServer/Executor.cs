@@ -641,15 +641,19 @@ namespace SqlServerStandIn
             List<string> defs = new List<string>();
             StringBuilder after = new StringBuilder(Names("T", name, name, orig));
             string identCol = null; long seed = 1, incr = 1;
+            // The columns of a PRIMARY KEY take no NULL (SQLite would let them).
+            Dictionary<string, int> colDef = new Dictionary<string, int>();
+            List<string> keyCols = new List<string>();
             foreach(List<Tok> d in TSql.SplitTop(t, i + 1, close))
             {
                 if(d.Count == 0) continue;
                 if(d[0].Is("CONSTRAINT") || d[0].Is("PRIMARY") || d[0].Is("UNIQUE") || d[0].Is("FOREIGN") || d[0].Is("CHECK") || d[0].Is("INDEX"))
                 {
-                    string c = Constraint(d);
+                    string c = Constraint(d, keyCols);
                     if(c != null) defs.Add(c);
                     continue;
                 }
+                colDef[Catalog.Key(d[0].T)] = defs.Count;
                 string col = d[0].T;
                 after.Append(Names("C", name, col, col));
                 StringBuilder b = new StringBuilder(TSql.Quote(col));
@@ -693,7 +697,7 @@ namespace SqlServerStandIn
                         b.Append(" DEFAULT (" + TSql.Render(Tr(d.GetRange(j + 1, e - j - 1), new HashSet<string>())) + ")");
                         j = e;
                     }
-                    else if(k.Is("PRIMARY")) { b.Append(" PRIMARY KEY"); j += 2; }
+                    else if(k.Is("PRIMARY")) { b.Append(ident ? " PRIMARY KEY" : " NOT NULL PRIMARY KEY"); j += 2; }
                     else if(k.Is("UNIQUE")) { b.Append(" UNIQUE"); j++; }
                     else if(k.Is("CHECK")) { int c = TSql.Close(d, j + 1); b.Append(" CHECK " + TSql.Render(Tr(d.GetRange(j + 1, c - j), new HashSet<string>()))); j = c + 1; }
                     else if(k.Is("REFERENCES") || k.Is("FOREIGN")) break;   // foreign keys are not enforced (SQLite's default)
@@ -707,6 +711,11 @@ namespace SqlServerStandIn
                 }
                 if(text && !collate) b.Append(" COLLATE JCI");
                 defs.Add(b.ToString());
+            }
+            foreach(string k in keyCols)
+            {
+                int n;
+                if(colDef.TryGetValue(Catalog.Key(k), out n) && k != identCol && !defs[n].Contains(" NOT NULL")) defs[n] += " NOT NULL";
             }
             string q = TSql.Quote(name);
             StringBuilder sql = new StringBuilder("CREATE TABLE " + q + " (" + string.Join(", ", defs) + ");");
@@ -724,7 +733,7 @@ namespace SqlServerStandIn
             Ddl(sql.ToString());
         }
 
-        string Constraint(List<Tok> d)
+        string Constraint(List<Tok> d, List<string> keyCols)
         {
             int j = 0;
             string name = null;
@@ -736,6 +745,7 @@ namespace SqlServerStandIn
             j += pk ? 2 : 1;
             while(!d[j].Is("(")) j++;
             int c = TSql.Close(d, j);
+            if(pk) keyCols.AddRange(TSql.SplitTop(d, j + 1, c).Select(x => x[0].T));
             return head + (pk ? "PRIMARY KEY " : "UNIQUE ") + "(" + string.Join(", ", TSql.SplitTop(d, j + 1, c).Select(x => TSql.Quote(x[0].T) + (x.Count > 1 && x[1].Is("DESC") ? " DESC" : ""))) + ")";
         }
 

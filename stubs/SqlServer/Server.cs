@@ -14,6 +14,8 @@ namespace SqlServerStandIn
         public readonly string Name = Environment.MachineName;
         readonly Dictionary<string, string> schemas = new Dictionary<string, string>();
         readonly Dictionary<string, int> open = new Dictionary<string, int>();
+        // Handles closed by a session stay open for the next one (SQLite parses the schema on every fresh handle).
+        readonly Dictionary<string, Stack<SqliteDb>> idle = new Dictionary<string, Stack<SqliteDb>>();
         readonly List<string> names = new List<string> { "master" };
         readonly object lk = new object();
 
@@ -66,12 +68,14 @@ namespace SqlServerStandIn
         {
             string path = FileOf(db);
             string key = Catalog.Key(db);
+            Stack<SqliteDb> st;
             lock(lk)
             {
-                if(!File.Exists(path)) Create(db, path);
+                if(!File.Exists(path)) { Drop(key); Create(db, path); }
                 int n;
                 open.TryGetValue(key, out n);
                 open[key] = n + 1;
+                if(idle.TryGetValue(key, out st) && st.Count > 0) return st.Pop();
             }
             Seen(db);
             try { return new SqliteDb(path); }
@@ -80,8 +84,21 @@ namespace SqlServerStandIn
 
         public void Close(string db, SqliteDb s)
         {
-            s.Dispose();
-            lock(lk) open[Catalog.Key(db)]--;
+            string key = Catalog.Key(db);
+            lock(lk)
+            {
+                open[key]--;
+                Stack<SqliteDb> st;
+                if(!idle.TryGetValue(key, out st)) idle[key] = st = new Stack<SqliteDb>();
+                st.Push(s);
+            }
+        }
+
+        /// <summary>Closes the idle handles of a database whose file is replaced.</summary>
+        void Drop(string key)
+        {
+            Stack<SqliteDb> st;
+            if(idle.TryGetValue(key, out st)) while(st.Count > 0) st.Pop().Dispose();
         }
 
         void Create(string db, string path)
@@ -144,6 +161,7 @@ namespace SqlServerStandIn
                 int n;
                 if(open.TryGetValue(key, out n) && n > 0)
                     throw new TSqlError(3101, "Exclusive access could not be obtained because the database is in use.");
+                Drop(key);
                 File.Copy(path, file, true);
                 if(File.Exists(file + "-journal")) File.Delete(file + "-journal");
                 Catalog.Forget(file);

@@ -87,6 +87,9 @@ namespace SqlServerStandIn
         public IntPtr Handle;
         public readonly string Path;
         static readonly List<Delegate> keep = new List<Delegate>();
+        // The functions in force; registering a name again replaces the managed body only, as each native
+        // callback costs Mono a freshly compiled wrapper.
+        readonly Dictionary<string, Func<object[], object>> functions = new Dictionary<string, Func<object[], object>>();
 
         public SqliteDb(string path)
         {
@@ -113,6 +116,13 @@ namespace SqlServerStandIn
         /// <summary>Registers a scalar function; the values come as null, long, double, string or byte[].</summary>
         public void Function(string name, int nArg, Func<object[], object> f)
         {
+            string key = name + "/" + nArg;
+            lock(functions)
+            {
+                bool known = functions.ContainsKey(key);
+                functions[key] = f;
+                if(known) return;
+            }
             Native.Func d = (ctx, argc, argv) =>
             {
                 try
@@ -120,7 +130,9 @@ namespace SqlServerStandIn
                     object[] a = new object[argc];
                     for(int i = 0; i < argc; i++)
                         a[i] = Value(Marshal.ReadIntPtr(argv, i * IntPtr.Size));
-                    Result(ctx, f(a));
+                    Func<object[], object> body;
+                    lock(functions) body = functions[key];
+                    Result(ctx, body(a));
                 }
                 catch(Exception e) { Native.sqlite3_result_error16(ctx, e.Message, -1); }
             };

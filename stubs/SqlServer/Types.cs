@@ -219,14 +219,27 @@ namespace SqlServerStandIn
             return string.CompareOrdinal(Fold(a.TrimEnd(' ')), Fold(b.TrimEnd(' ')));
         }
 
+        // Mono's Normalize is slow and the same names come again in every statement.
+        static readonly Dictionary<string, string> nfkc = new Dictionary<string, string>();
+
+        static string Nfkc(string s)
+        {
+            string f;
+            lock(nfkc)
+            {
+                if(nfkc.TryGetValue(s, out f)) return f;
+                if(nfkc.Count > 100000) nfkc.Clear();
+                return nfkc[s] = s.Normalize(NormalizationForm.FormKC);
+            }
+        }
+
         /// <summary>NFKC, lower case, katakana as hiragana.</summary>
         public static string Fold(string s)
         {
             bool plain = true;
             foreach(char c in s) if(c > 0x7e || (c >= 'A' && c <= 'Z')) { plain = false; break; }
             if(plain) return s;
-            s = s.Normalize(NormalizationForm.FormKC).ToLowerInvariant();
-            char[] ch = s.ToCharArray();
+            char[] ch = Nfkc(s).ToLowerInvariant().ToCharArray();
             for(int i = 0; i < ch.Length; i++)
                 if(ch[i] >= '\u30A1' && ch[i] <= '\u30F6') ch[i] = (char)(ch[i] - 0x60);
             return new string(ch);
@@ -235,7 +248,7 @@ namespace SqlServerStandIn
         /// <summary>Identifier as stored in SQLite (width-folded; SQLite itself ignores ASCII case).</summary>
         public static string Ident(string s)
         {
-            foreach(char c in s) if(c > 0x7e) return s.Normalize(NormalizationForm.FormKC);
+            foreach(char c in s) if(c > 0x7e) return Nfkc(s);
             return s;
         }
     }
