@@ -14,7 +14,8 @@ namespace SqlServerStandIn
         public readonly string Name = Environment.MachineName;
         readonly Dictionary<string, string> schemas = new Dictionary<string, string>();
         readonly Dictionary<string, int> open = new Dictionary<string, int>();
-        // Handles closed by a session stay open for the next one (SQLite parses the schema on every fresh handle).
+        // Handles closed by a session stay open for the next one: a fresh handle parses the schema again and has its
+        // functions compiled anew.
         readonly Dictionary<string, Stack<SqliteDb>> idle = new Dictionary<string, Stack<SqliteDb>>();
         readonly List<string> names = new List<string> { "master" };
         readonly object lk = new object();
@@ -88,6 +89,7 @@ namespace SqlServerStandIn
             lock(lk)
             {
                 open[key]--;
+                if(s.InTransaction) { s.Dispose(); return; }
                 Stack<SqliteDb> st;
                 if(!idle.TryGetValue(key, out st)) idle[key] = st = new Stack<SqliteDb>();
                 st.Push(s);
