@@ -48,6 +48,8 @@ namespace Tests
             string cpu = class_InformationGet.p_str_Get_CPU_Name;
             Assert.False(string.IsNullOrWhiteSpace(cpu));
             Assert.Contains(cpu, File.ReadAllText("/proc/cpuinfo") + Run("lscpu"));
+            string btime = Array.Find(File.ReadAllLines("/proc/stat"), l => l.StartsWith("btime ")).Substring(6);   // WMI の CIM_DATETIME 文字列から現地時刻
+            Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(long.Parse(btime)).LocalDateTime, class_InformationGet.p_dtt_Get_OS_LastBootUpTime);
 
             Assert.Equal("存在しないドライブ", class_InformationGet.str_Get_Drive_Type("Q"));
             Assert.NotEqual("存在しないドライブ", class_InformationGet.str_Get_Drive_Type("C"));

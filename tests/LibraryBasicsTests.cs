@@ -58,6 +58,8 @@ namespace Tests
             cipher = new class_Encrypt_FromPlainText_ToBase64("des text").DES(desKey);
             Assert.Equal("des text", new class_Decrypt_FromByteOrBase64String_ToPlainText(cipher).DES(desKey));
             Assert.Null(class_Crypt._DES(desKey, new byte[3], class_Crypt.e_ED_Type.Encrypt));
+            Assert.Null(new class_Decrypt_FromByteOrBase64String_ToPlainText(cipher).DES(new byte[3]));
+            Assert.Null(new class_Decrypt_FromByteOrBase64String_ToPlainText(new class_Encrypt_FromPlainText_ToBase64("パスワード").Rijndael("key")).Rijndael("wrong"));
 
             var aesKey = new byte[16];
             new Random(1).NextBytes(aesKey);
@@ -98,6 +100,7 @@ namespace Tests
             Assert.Equal(1000, class_GalveVia_Aggregate.lng_TaxOut(1100, 0.10m, 1));
             Assert.Equal(100, class_GalveVia_Aggregate.lng_ThisTax(1100, 0.10m, true));
             Assert.Equal(4000, class_GalveVia_Aggregate.lng_HeadNumberRound(4567));
+            Assert.Equal(-4000, (-4567).NumericHeadNumberRound());
             Assert.Equal(-1234, class_GalveVia_Aggregate.int_NumericGet("-1,234円"));
             Assert.Equal(@"\-1,234", class_GalveVia_Aggregate.str_YenMark_Comma_Add("-1234"));
         }

@@ -49,6 +49,8 @@ namespace Tests
             t.WriteXml(Path.Combine(dir, "x.xml"), XmlWriteMode.WriteSchema);
             Assert.True(G.bol_XML_To_CSV(Path.Combine(dir, "x.xml")));
             Assert.Equal(t.GetCsv(), File.ReadAllText(Path.Combine(dir, "x.csv")));
+            Assert.True(G.bol_XML_To_CSV(Path.Combine(dir, "x.xml"), null, false, false));
+            Assert.Equal("a\"b,5" + NL + "abc,123", File.ReadAllText(Path.Combine(dir, "x.csv")));
             Assert.False(G.bol_XML_To_CSV(Path.Combine(dir, "none.xml")));
             Assert.Equal(2, new DataTable().ReadXml_FromString(t.GetXml()).Rows.Count);
         }

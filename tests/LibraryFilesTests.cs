@@ -130,6 +130,7 @@ namespace Tests
             Assert.Equal(0, counts["sub" + Path.DirectorySeparatorChar + "b.log"]);
             var top = G.dttb_GetTopDirectoryList(src).Rows[0];
             Assert.Equal(new object[] { "sub", 1, 1, 3L }, top.ItemArray.Take(4));
+            Assert.Equal(new[] { "a.txt" }, G.dttb_GetFileList_Info(src, "*.txt").AsEnumerable().Select(r => r.Field<string>("Name")));
             var info = G.dttb_GetFileList_Info(src, "*.*").Select("Name='a.txt'")[0];
             Assert.Equal("a", info["WithoutExtension"]);
             Assert.Equal(2, info["CRLF"]);

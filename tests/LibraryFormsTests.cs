@@ -123,6 +123,9 @@ namespace Tests
             Cursor.Position = new Point(200, 300);
             F.SubForm_MouseRightUpper(sub);
             Assert.Equal(new Point(200, 200), sub.Location);
+            sub.Location = new Point(-500, 2000);
+            F.FormLocation__Determine_the_position_based_on_display(sub);
+            Assert.True(Screen.PrimaryScreen.WorkingArea.Contains(sub.Bounds));
 
             var host = new Panel { Left = 100, Top = 100 };
             var lbl = new Label { Left = 130, Top = 120 };

@@ -3,9 +3,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using VALMEVIO;
 using Xunit;
 
@@ -105,7 +107,7 @@ namespace Tests
             Assert.Equal("更新報告 " + mechanism, row.subject);
             Assert.Equal(From, row.from);
             Assert.Equal(To, row.to);
-            Assert.Equal("証明書を更新しました。\r\n2行目", row.content); // the body's last 5 characters are kept
+            Assert.Equal("証明書を更新しました。\r\n2行目\r\n", row.content);   // the sender ends the body with a blank line
             Assert.Equal(0, Stat());
         }
 
@@ -117,18 +119,22 @@ namespace Tests
             Assert.True(m.bol_Send_AddAttach("CertUpdate.log", "ログ 1行目"));
             Assert.True(m.bol_Send_SMTP("support@maker.example", "Completed", "done"));
             WaitStat(1);
+            Assert.True(m.bol_Send_SMTP("support@maker.example", "Second", "line A\r\nline B"));   // 添付は送信後に消える
+            WaitStat(2);
 
-            Assert.Equal(1, m.int_POP3(class_Mail.e_GetType.LIST));
+            Assert.Equal(2, m.int_POP3(class_Mail.e_GetType.LIST));
             Assert.Equal(Pop3Raw("LIST 1").Split(' ')[2], m.dttb_Mail[0].size.ToString());
 
-            Assert.Equal(1, m.int_POP3(class_Mail.e_GetType.HEADER));
+            Assert.Equal(2, m.int_POP3(class_Mail.e_GetType.HEADER));
             Assert.Equal("Completed", m.dttb_Mail[0].subject);
             Assert.Equal("support@maker.example", m.dttb_Mail[0].to);
             Assert.True(m.dttb_Mail[0].IsNull("full_text"));
-            Assert.Equal(1, Stat());
+            Assert.Equal(2, Stat());
 
             m.Recv.AfterDel = true;
-            Assert.Equal(1, m.int_POP3(class_Mail.e_GetType.RETR));
+            Assert.Equal(2, m.int_POP3(class_Mail.e_GetType.RETR));
+            Assert.DoesNotContain("CertUpdate.log", m.dttb_Mail[1].full_text);
+            Assert.EndsWith("line A\r\nline B", m.dttb_Mail[1].content);
             var text = m.dttb_Mail[0].full_text;
             Assert.Contains("CertUpdate.log", text);
             Assert.Contains(Convert.ToBase64String(Encoding.UTF8.GetBytes("ログ 1行目")), text);
@@ -146,6 +152,28 @@ namespace Tests
             m.Password = "wrong";
             Assert.Equal(-1, m.int_POP3(class_Mail.e_GetType.RETR));
             Assert.Equal(0, Stat());
+
+            // a server that closes the connection after refusing the password
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Task.Run(() =>
+            {
+                using (var c = l.AcceptTcpClient())
+                using (var r = new StreamReader(c.GetStream(), Encoding.ASCII))
+                {
+                    var w = new StreamWriter(c.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                    w.WriteLine("+OK ready");
+                    r.ReadLine();
+                    w.WriteLine("+OK");
+                    r.ReadLine();
+                    w.WriteLine("-ERR [AUTH] Authentication failed.");
+                }
+                l.Stop();
+            });
+            m.Recv.PORT = ((IPEndPoint)l.LocalEndpoint).Port;
+            var pop = Task.Run(() => m.int_POP3(class_Mail.e_GetType.RETR));
+            Assert.True(pop.Wait(5000));
+            Assert.Equal(-1, pop.Result);
         }
     }
 }

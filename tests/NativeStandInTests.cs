@@ -71,6 +71,9 @@ namespace Tests
             class_ini.str_Merge("[Main]\r\nCount=99\r\nAdded=1\r\n", class_ini.e_ArgsType.Content, f, class_ini.e_ArgsType.FilePath);
             Assert.Equal(12, ini.int_getValue("Main", "Count"));
             Assert.Equal("1", ini.str_getValue("Main", "Added"));
+
+            File.WriteAllText(f, "[B]\r\n;\r\ny=2\r\n[A]\r\nx=1\r\n");          // 1 文字の行
+            Assert.Equal(new[] { "[A]", "x=1", "[B]", "y=2" }, class_ini.str_Sort(f).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         [Fact]

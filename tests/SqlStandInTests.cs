@@ -98,6 +98,18 @@ namespace Tests
             Assert.StartsWith("Invalid object name '無いテーブル'.", sql.p_str_Error);
             Assert.False(sql.bol_SQL("exec SSP_AddUser 'LITESNAVI', 'LITESNAVI', 'LITESNAVI'"));
             Assert.StartsWith("Could not find stored procedure 'SSP_AddUser'.", sql.p_str_Error);
+
+            // backup with no path: <desktop>/LitesNavi.bak; a restore brings back the rows as they were
+            string desk0 = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR"), desk = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "desk_" + Guid.NewGuid().ToString("N"))).FullName;
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk);
+            try
+            {
+                Assert.True(sql.bol_BackUp());
+                Assert.True(sql.bol_SQL("delete from 年度M where 年度ID = 901"));
+                Assert.True(sql.bol_Restore(Path.Combine(desk, "LitesNavi.bak")));
+                Assert.Equal(1, sql.SQL_Result_OneCell<int>("select count(*) from 年度M where 年度ID = 901"));
+            }
+            finally { Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk0); Directory.Delete(desk, true); }
         }
 
         [Fact]

@@ -205,9 +205,16 @@ namespace VALMEVIO
             var Form_StartPoint = frm_this.Location;
             Point Form_LowerLEFT = new Point(frm_this.Location.X, frm_this.Location.Y + frm_this.Height);
             Point Form_TopRight = new Point(frm_this.Location.X + frm_this.Width, frm_this.Location.Y);
-            Point Form_lowerRight = new Point(frm_this.Location.X + frm_this.Width, frm_this.Location.Y + frm_this.Location.Y);
+            Point Form_lowerRight = new Point(frm_this.Location.X + frm_this.Width, frm_this.Location.Y + frm_this.Height);
 
             var m = new class_Monitor();
+            // 角がフォームを持つディスプレイの外にあれば、その作業領域の中へ移す
+            Rectangle area = Screen.FromRectangle(frm_this.Bounds).WorkingArea;
+            if (!area.Contains(Form_StartPoint) || !area.Contains(Form_LowerLEFT) || !area.Contains(Form_TopRight) || !area.Contains(Form_lowerRight))
+            {
+                frm_this.Left = Math.Max(area.Left, Math.Min(Form_StartPoint.X, area.Right - frm_this.Width));
+                frm_this.Top = Math.Max(area.Top, Math.Min(Form_StartPoint.Y, area.Bottom - frm_this.Height));
+            }
         }
 
         #endregion

@@ -405,7 +405,7 @@ namespace VALMEVIO
 
                 // The CSV is written in UTF-8 by WriteCsv, so int_EncodeNo has no effect on the
                 // output.
-                return dttb.WriteCsv(str_FullPath_CSV);
+                return dttb.WriteCsv(str_FullPath_CSV, bol_DoubleQuotation, bol_Header);
             });
         }
 
@@ -542,7 +542,7 @@ namespace VALMEVIO
             if (!Directory.Exists(path))
                 return null;
             var dttb_DirectoryList = new FileList_InfoDataTable();
-            foreach (var fullPath in Directory.EnumerateFiles(path, "*.*", searchOption))
+            foreach (var fullPath in Directory.EnumerateFiles(path, searchPattern, searchOption))
                 Set_FileList_Info(dttb_DirectoryList, fullPath, path);
             return dttb_DirectoryList;
         }

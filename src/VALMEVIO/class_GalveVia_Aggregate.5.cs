@@ -1031,17 +1031,17 @@ namespace VALMEVIO
             int _int = 0;
             var sb = new StringBuilder();
 
-            // The value is rewritten as text. Every character except '.' counts as a position, and
-            // positions after int_HeadNumber become 0. Example: 12345 with 2 gives 12000, and
+            // The value is rewritten as text. Every character except '.' and '-' counts as a position,
+            // and positions after int_HeadNumber become 0. Example: 12345 with 2 gives 12000, and
             // 3.14159 with 3 gives 3.14000.
             string _Num = x.ToString();
             for (int i = 0; i < _Num.Length; i++)
             {
                 char s = _Num[i];
 
-                if (s == '.')//小数点
+                if (s == '.' || s == '-')//小数点・符号
                 {
-                    sb.Append('.');
+                    sb.Append(s);
                 }
                 else
                 {

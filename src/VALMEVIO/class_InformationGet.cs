@@ -62,9 +62,9 @@ namespace VALMEVIO
         static uint uint_Win32_ManagementClass(string str_ManagementPath, string str_PropertyName) { return (uint)obj_Win32_ManagementClass(str_ManagementPath, str_PropertyName); }
         static ulong ulng_Win32_ManagementClass(string str_ManagementPath, string str_PropertyName) { return (ulong)obj_Win32_ManagementClass(str_ManagementPath, str_PropertyName); }
         /// <summary>
-        /// The cast requires the property value to already be a boxed DateTime.
+        /// WMI hands out a datetime as a CIM_DATETIME string, converted here to local time.
         /// </summary>
-        static DateTime dtt_Win32_ManagementClass(string str_ManagementPath, string str_PropertyName) { return (DateTime)obj_Win32_ManagementClass(str_ManagementPath, str_PropertyName); }
+        static DateTime dtt_Win32_ManagementClass(string str_ManagementPath, string str_PropertyName) { return ManagementDateTimeConverter.ToDateTime((string)obj_Win32_ManagementClass(str_ManagementPath, str_PropertyName)); }
 
         /// <summary>
         /// This binds one WMI object by its full key path, for example Win32_LogicalDisk="C:", and

@@ -70,6 +70,7 @@ namespace VALMEVIO
                 do
                 {
                     int bias = nws_Target.Read(data, 0, data.Length);
+                    if (bias == 0) break; // 切断された
                     ms.Write(data, 0, bias);
                     str_ReceiveData = p_enc.GetString(ms.ToArray());
                 } while

@@ -68,6 +68,10 @@ namespace VALMEVIO
                         smtp.Send(m);
                     }
                 }
+                if (this.p_bol_Attach_SendClear)
+                {
+                    this.dic_Attach = new Dictionary<string, Byte[]>();
+                }
                 return true;
             }
             catch (Exception ex)
@@ -97,7 +101,7 @@ namespace VALMEVIO
             }
             finally
             {
-                if (SendAttach && this.dic_Attach.Count > 0)
+                if (SendAttach && Directory.Exists(tempFolder))
                 {
                     tempFolder.bol_File_And_Directory_Delete(false);
                 }

@@ -55,10 +55,10 @@ namespace VALMEVIO
                 p_bol_Standby = !string.IsNullOrWhiteSpace(value);
                 if(p_bol_Standby)
                 {
-                    cls_s_DB.p_str_Server = class_GalveVia_Aggregate.str_Pinch(value, "Server=", ";Database=");
-                    cls_s_DB.p_str_DataBase = class_GalveVia_Aggregate.str_Pinch(value, ";Database=", ";User ID=");
-                    cls_s_DB.p_str_User = class_GalveVia_Aggregate.str_Pinch(value, ";User ID=", ";Password=");
-                    cls_s_DB.p_str_Password = class_GalveVia_Aggregate.str_Pinch(value, ";Password=", ";Connection");
+                    cls_s_DB.p_str_Server = scs_Connection.DataSource;
+                    cls_s_DB.p_str_DataBase = scs_Connection.InitialCatalog;
+                    cls_s_DB.p_str_User = scs_Connection.UserID;
+                    cls_s_DB.p_str_Password = scs_Connection.Password;
                 }else
                     cls_s_DB = new struct_DatabaseElement();
             }
@@ -853,7 +853,7 @@ namespace VALMEVIO
 
             class_SQL sql = new class_SQL(scsb.ConnectionString);
             if(string.IsNullOrEmpty(str_ToPath))
-                str_ToPath = class_GalveVia_Aggregate.p_str_GetPath_DeskTop + scsb.InitialCatalog + ".bak";
+                str_ToPath = class_GalveVia_Aggregate.p_str_GetPath_DeskTop + scs_Connection.InitialCatalog + ".bak";
 
             if(SINGLE_USER)
             {

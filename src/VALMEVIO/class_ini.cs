@@ -491,7 +491,7 @@ namespace VALMEVIO
                 foreach (var str_line in strA_Content)
                 {
                     // Blank lines and lines starting with "//" are skipped.
-                    if (!string.IsNullOrWhiteSpace(str_line) && str_line.Substring(0, 2) != "//")
+                    if (!string.IsNullOrWhiteSpace(str_line) && !str_line.StartsWith("//"))
                     {
                         //Section
                         if (str_line.Substring(0, 1) == "[")

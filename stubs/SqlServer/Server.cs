@@ -135,6 +135,7 @@ namespace SqlServerStandIn
         /// <summary>BACKUP DATABASE: a consistent copy of the database file.</summary>
         public long Backup(string db, string path)
         {
+            path = path.Replace('\\', '/');   // SQLite opens the file itself: a Windows path's separators become this host's
             SqliteDb s = Open(db);
             try
             {

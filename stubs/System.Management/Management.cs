@@ -28,6 +28,19 @@ namespace System.Management
         public ManagementException(string message, Exception innerException) : base(message, innerException) { }
     }
 
+    public static class ManagementDateTimeConverter
+    {
+        // CIM_DATETIME yyyymmddHHMMSS.mmmmmmsUUU (UUU = UTC からの分) をこのマシンの現地時刻に
+        public static DateTime ToDateTime(string dmtfDate)
+        {
+            Match m = Regex.Match(dmtfDate ?? "", @"^(\d{14})\.(\d{6})([+-])(\d{3})$");
+            if (!m.Success) throw new ArgumentOutOfRangeException("dmtfDate");
+            DateTime t = DateTime.ParseExact(m.Groups[1].Value, "yyyyMMddHHmmss", Globalization.CultureInfo.InvariantCulture).AddTicks(long.Parse(m.Groups[2].Value) * 10);
+            int min = int.Parse(m.Groups[4].Value) * (m.Groups[3].Value == "-" ? -1 : 1);
+            return DateTime.SpecifyKind(t.AddMinutes(-min), DateTimeKind.Utc).ToLocalTime();
+        }
+    }
+
     public class ManagementBaseObject : Component
     {
         internal string ClassName, Key; // 結び付いたインスタンス (Key はそのキー値、例 "C:")

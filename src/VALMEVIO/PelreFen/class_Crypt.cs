@@ -39,7 +39,7 @@ namespace VALMEVIO.PelreFen
             }
             set
             {
-                this.str_CryptTarget = this.p_Encoding.GetString(value);
+                this.str_CryptTarget = value == null ? null : this.p_Encoding.GetString(value);
                 this.byteA_CryptTarget = value;
             }
         }
