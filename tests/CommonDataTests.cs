@@ -6,6 +6,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Windows.Forms;
 using LitesNaviCommon;
@@ -84,6 +85,7 @@ namespace Tests
                 Assert.Equal(new[] { "1", SI.OwnName, "見本 太郎", SI.SmtpServer, SI.PopServer, SI.MailPassword, SI.MailPassword },
                     new[] { j.str_company_code, j.str_company_name, j.str_CEO, j.cls_Mail.Recv.Server, j.cls_Mail.Send.Server, j.cls_Mail.Password, j.cls_Mail.Send.SMTP.Password });
                 Assert.True(j.cls_Mail.p_bol_SMTP_Same && j.cls_cert.bol_Standby);
+                Assert.Contains(j.cls_cert.x509_cert.Cast<X509Certificate2>(), x => x.HasPrivateKey);   // 鍵ストアの .p12 (秘密鍵付き)
                 Assert.Equal("tanto-pw", j.list_jishaTantoshaM.Single().str_Password);      // 自社CD 9 の担当者は付かない
                 Assert.Equal(new[] { "0001", "0002" }, ln.cls_list_tashaM.Select(t => t.str_company_code));
                 Assert.All(ln.cls_list_tashaM, t => Assert.True(t.bol_List_Visible && t.cls_cert.bol_Standby && t.int_cert_MID > 0));
@@ -104,23 +106,21 @@ namespace Tests
         public void C8_CensNoReconciledWithTheCompanysCloudUsers()
         {
             var ln = new class_LitesNavi(new class_t_notification_log());
-            var cloud = new class_SQL(f.Cloud);
             class_ini agr = Ini("Agreement");
             Func<string, string> set = v => { agr.fn_setValue("CensNo", v); return ln.enum_SetCensNo() + " " + ln.p_CensNo; };
             try
             {
-                Assert.True(cloud.bol_SQL("insert into m_user values ('7000002', '{0}'), ('7000001', '{0}')", ln.cls_list_jishaM[0].str_company_code));
-                Assert.Equal("OK_FromTheBeginning 7000002", set("7000002"));         // どれでも可
-                Assert.Equal("OK_SettingAgain 7000001", set(SI.CensNo));             // この会社のものでない: 先頭に
-                Assert.Equal("7000001", agr.str_getValue("CensNo"));
-                Assert.Equal("OK_Setting 7000001", set("70000"));                    // 7桁でない
+                Assert.Equal("OK_FromTheBeginning " + SI.CensNo, set(SI.CensNo));    // サンプルの m_user (自社CD 1)
+                Assert.Equal("OK_SettingAgain " + SI.CensNo, set("7000001"));        // この会社のものでない: クラウドのものに
+                Assert.Equal(SI.CensNo, agr.str_getValue("CensNo"));
+                Assert.Equal("OK_Setting " + SI.CensNo, set(""));                    // 未設定
                 ln.cls_list_jishaM[0].str_company_code = "O'Neil";                    // クラウドに無い会社
                 Assert.Equal("Failure_Check -#2----", set("7000002"));
                 Assert.Equal("Failure_CloudConnect -#3----", set(""));
                 ln.cls_list_jishaM.Clear();
                 Assert.Equal("Failure_Check -#1----", set("7000002"));
             }
-            finally { cloud.bol_SQL("delete from m_user where censno like '70000%'"); agr.fn_setValue("CensNo", SI.CensNo); }
+            finally { agr.fn_setValue("CensNo", SI.CensNo); }
         }
 
         [Fact]

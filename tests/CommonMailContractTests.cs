@@ -56,11 +56,13 @@ namespace Tests
                 Sql("update 自社M set SMTP認証 = '0'");                                  // 認証無しの送信
                 Assert.Equal("", Send(false));
                 Assert.Single(Mails(1));
-                Sql("update 自社M set 送信ポート = 1");                                   // 自社の送信が失敗 → 固定の送信者(ここでは届かない)
-                Assert.Contains(Failed, Send());
-                Assert.Empty(Mails(1, 20));
+                Sql("update 自社M set 送信ポート = 1");                                   // 自社の送信が失敗 → 固定の送信者(mail.example:587)
+                string o = Send();
+                Assert.True(o.Contains(Sent) && !o.Contains(Failed), o);
+                Assert.Equal("sender@mail.example", Mails(1).Single().From.Mailboxes.Single().Address);
                 Sql("update 自社M set 自社CD = '0'");                                     // 自社M が無い → 固定の送信者
-                Assert.Contains(Failed, Send(false));
+                Assert.DoesNotContain(Failed, Send(false));
+                Assert.Equal("更新しました。", Mails(1).Single().TextBody.Trim());
             }
             finally { Sql("update 自社M set SMTP認証 = '1', 送信ポート = {0}, 自社CD = '1'", MailServerFixture.Smtp); }
         }

@@ -169,7 +169,7 @@ namespace LitesNaviCommon
 				if (str == null) { str = ""; }
 				// Own companies load the .p12 that sits beside the .der name, opened with the
 				// decrypted passphrase. Partners below load the .der with no passphrase.
-				cls.cls_cert = new class_CINET_Cert(class_Path_And_Name.Dir.KEYMANAGE + str.Replace(".der",".p12"), class_LitesNavi_DLL_Declare.str_Decryption_S(rw["パスフレーズ"].ToString()), true);
+				cls.cls_cert = new class_CINET_Cert(class_Path_And_Name.Dir.KEYMANAGE + System.IO.Path.ChangeExtension(str, ".p12"), class_LitesNavi_DLL_Declare.str_Decryption_S(rw["パスフレーズ"].ToString()), true);
 				cls_list_jishaM.Add(cls);
 			}
 			return true;

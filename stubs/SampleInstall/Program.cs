@@ -154,7 +154,7 @@ namespace SampleInstall
             sql.Insert_Update("cert_private_data", ownCert.p_byteA_cert_pkcs7, SqlDbType.Image);
             Check(sql.Insert_Update_from("m_cert_private"), "m_cert_private: " + sql.p_str_Error);
             sql.Insert_Update("censno", CensNo);
-            sql.Insert_Update("user_company_code", ownCert.str_company_code);
+            sql.Insert_Update("user_company_code", "1");   // 自社M.自社CD, as class_LitesNavi.enum_SetCensNo looks the user up
             Check(sql.Insert_Update_from("m_user"), "m_user: " + sql.p_str_Error);
 
             // local database: 自社M, 他社M, 証明書M (MID 0 = own, 1.. = partners), ID管理

@@ -12,8 +12,8 @@
 #   MAIL_SMTP_LOGIN_PORT=10026  SMTP offering AUTH PLAIN LOGIN only
 #   MAIL_SMTP_PLAIN_PORT=10027  SMTP offering AUTH PLAIN only
 #   MAIL_POP3_PORT=10110        POP3 (USER/PASS, no TLS)
-#   MAIL_SUBMISSION_PORT=587    SMTP offering no AUTH: mail.vendor.example:587, where the tools send their reports
-#                               when the company's own mail settings fail
+#   MAIL_SUBMISSION_PORT=587    SMTP offering no AUTH: mail.vendor.example:587 and mail.example:587, where the tools send
+#                               their reports when the company's own mail settings fail
 # Any recipient in any domain lands in RUNDIR/Maildir, which POP3 serves for every account in ./passwd
 # (user@vendor.example / password, company@litesnavi.example / company-pass, support@vendor.example / support-pass);
 # each account also logs in to SMTP with AUTH PLAIN, LOGIN or CRAM-MD5. Logs: RUNDIR/postfix.log, RUNDIR/dovecot.log.
@@ -60,8 +60,10 @@ subst() {
 start() {
     stop
     # mail.vendor.example (the vendor's mail server in the tools' settings and the sample LitesNavi installation's
-    # POP3 server, stubs/sample) is this machine: one line in /etc/hosts, added once.
+    # POP3 server, stubs/sample) and mail.example (class_Share.fn_SendCompleteMail's fixed sender) are this machine:
+    # one line each in /etc/hosts, added once.
     grep -q '[[:space:]]mail\.vendor\.example$' /etc/hosts || echo '127.0.0.1 mail.vendor.example' >> /etc/hosts
+    grep -q '[[:space:]]mail\.example$' /etc/hosts || echo '127.0.0.1 mail.example' >> /etc/hosts
     mkdir -p "$RUNDIR/postfix" "$RUNDIR/queue" "$RUNDIR/data" "$RUNDIR/dovecot-state" "$RUNDIR/tls" "$RUNDIR/Maildir"
     chmod 755 "$RUNDIR"
     chown postfix "$RUNDIR/data"
