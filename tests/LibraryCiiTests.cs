@@ -16,13 +16,6 @@ namespace Tests
     {
         static readonly Type CiiFormat = typeof(class_CINET).Assembly.GetType("VALMEVIO.class_CII_Format");
 
-        static string TempDir()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "cii_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         static byte[] A(string s) { return Encoding.ASCII.GetBytes(s); }
 
         static byte[] Item(int tag, byte[] v) { return new[] { (byte)tag, (byte)v.Length }.Concat(v).ToArray(); }
@@ -87,7 +80,7 @@ namespace Tests
             Assert.Null(class_CINET.str_x2_ToName("9999"));
             Assert.Equal("1", class_CINET.str_x2_ToSubSet("0201"));
 
-            var desk = TempDir();
+            var desk = SysIo.TempDir();
             var old = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk);
             try
@@ -123,7 +116,7 @@ namespace Tests
         [Fact]
         public void Cinet_EnvelopedMail_DecryptedWithP12NamedByPassword_GivesCiiAttachment()
         {
-            var root = TempDir();
+            var root = SysIo.TempDir();
             var dir = Path.Combine(root, "mail1");
             Directory.CreateDirectory(dir);
             Ssl(dir, "req -x509 -newkey rsa:2048 -nodes -keyout k.pem -out c.pem -subj /CN=cinet -days 2");

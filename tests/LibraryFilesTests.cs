@@ -12,19 +12,12 @@ namespace Tests
     /// <summary>V4 transactional files, V10 logging, V19 files and folders, V20 special folders, V22 shortcuts.</summary>
     public class LibraryFilesTests
     {
-        static string TempDir()
-        {
-            var dir = Path.Combine(Path.GetTempPath(), "files_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         static string P(params string[] parts) { return Path.Combine(parts); }
 
         [Fact]
         public void TransactionFile_RollsBackInReverseUnlessCompleted()
         {
-            var dir = TempDir();
+            var dir = SysIo.TempDir();
             string a = P(dir, "a.txt"), b = P(dir, "b.txt"), c = P(dir, "c.txt");
             File.WriteAllText(a, "old");
             File.WriteAllText(b, "keep");
@@ -55,7 +48,7 @@ namespace Tests
         [Fact]
         public void LogWrite_FormatsLines_AndCopiesMovesFiles()
         {
-            var dir = TempDir();
+            var dir = SysIo.TempDir();
             var lw = new class_LogWrite(P(dir, "logs"), "run.log") { CopyMoveTo_FolderName = "keep" };
             lw.Write("first");
             lw.Write("ab\r\ncd");
@@ -86,7 +79,7 @@ namespace Tests
         [Fact]
         public void Files_CreateCopyCompareSizeReadOnlyDeleteAndBinary()
         {
-            var dir = TempDir();
+            var dir = SysIo.TempDir();
             var src = P(dir, "src");
             Assert.True(P(src, "sub", "deep").bol_CreateDirectory());
             string a = P(src, "a.txt");
@@ -119,7 +112,7 @@ namespace Tests
         [Fact]
         public void Files_ListingsGrepLineCountsAndFreeNames()
         {
-            var src = TempDir();
+            var src = SysIo.TempDir();
             Directory.CreateDirectory(P(src, "sub", "deep"));
             string a = P(src, "a.txt");
             File.WriteAllText(a, "line1\r\nLine2\r\n");
@@ -149,7 +142,7 @@ namespace Tests
         [Fact]
         public void Files_SynchronizeKeepsNewerAndMovesOlderAside()
         {
-            string d1 = TempDir(), d2 = TempDir();
+            string d1 = SysIo.TempDir(), d2 = SysIo.TempDir();
             File.WriteAllText(P(d1, "x.txt"), "new");
             File.WriteAllText(P(d2, "x.txt"), "old");
             File.SetLastWriteTime(P(d2, "x.txt"), DateTime.Now.AddHours(-1));
@@ -168,7 +161,7 @@ namespace Tests
         [Fact]
         public void SpecialFolders_AndCurrentDirectory()
         {
-            var dir = TempDir();
+            var dir = SysIo.TempDir();
             var before = Directory.GetCurrentDirectory();
             try
             {
@@ -185,7 +178,7 @@ namespace Tests
         [Fact]
         public void UrlShortcut_CreateReplaceAndDeleteByWord()
         {
-            var dir = TempDir();
+            var dir = SysIo.TempDir();
             string u = P(dir, "site.url"), other = P(dir, "other.url");
             Assert.True(G.bol_CreateUrlShortCut(u, "http://old.test/"));
             Assert.True(G.bol_CreateUrlShortCut(u, "http://Example.test/a"));

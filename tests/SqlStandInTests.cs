@@ -100,7 +100,7 @@ namespace Tests
             Assert.StartsWith("Could not find stored procedure 'SSP_AddUser'.", sql.p_str_Error);
 
             // backup with no path: <desktop>/LitesNavi.bak; a restore brings back the rows as they were
-            string desk0 = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR"), desk = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "desk_" + Guid.NewGuid().ToString("N"))).FullName;
+            string desk0 = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR"), desk = SysIo.TempDir();
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desk);
             try
             {
