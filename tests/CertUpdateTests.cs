@@ -184,6 +184,9 @@ namespace Tests
             Assert.Equal(2, f.Select("select IDカウンタ from ID管理 where テーブル名称 = '証明書Ｍ'").Rows[0][0]);
             string log = Directory.GetFiles(Path.Combine(f.Dir, "HardEDI"), "CertMID_Refresh_*.log", SearchOption.AllDirectories).Max();
             Assert.Contains("OK MID=0", File.ReadAllText(log));
+
+            class_Share.CertMID_Refresh_BaseKEYMANAGE();                  // 他社の証明書MID まで ID管理 に
+            Assert.Equal(f.Select("select max(証明書MID) from 証明書M").Rows[0][0] + " 2", f.Select("select IDカウンタ from ID管理 where テーブル名称 = '証明書Ｍ'").Rows[0][0] + " " + f.Select("select count(*) from 証明書M where 証明書タイプ = 1").Rows[0][0]);
         }
 
         [Fact]
@@ -231,6 +234,19 @@ namespace Tests
             string file = Path.Combine(f.Dir, "Temp", "tozai");
             Assert.True(der.bol_cert_Multi_Export(file, class_CINET_Cert.enum_CertExtensionType.der));
             Assert.Equal(File.ReadAllBytes(Path.Combine(f.Certs, "3230303033303031.der")), File.ReadAllBytes(file + ".der"));
+
+            // ルート 2 枚付きで秘密鍵のある証明書: m_cert_private には秘密鍵ごと(PKCS#12)
+            cloud.bol_SQL("delete from m_cert_private where cert_code = {0}", own.int_cert_code);
+            var X = System.Security.Cryptography.X509Certificates.X509KeyStorageFlags.Exportable;
+            var chain = new class_CINET_Cert(new System.Security.Cryptography.X509Certificates.X509Certificate2Collection(new[] { new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(f.Certs, "root.der")),
+                new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(f.Certs, "sub.der")), new System.Security.Cryptography.X509Certificates.X509Certificate2(Path.Combine(f.Certs, "own.p12"), f.OwnP12Password, X) }), f.OwnP12Password);
+            try
+            {
+                Assert.Equal(own.int_cert_code, chain.int_Cert_Insert());
+                byte[] key = (byte[])cloud.SQL_Result_OneCell("select cert_private_data from m_cert_private where cert_code = {0}", own.int_cert_code);
+                Assert.True(new System.Security.Cryptography.X509Certificates.X509Certificate2(key, f.OwnP12Password).HasPrivateKey);
+            }
+            finally { cloud.bol_SQL("delete from m_cert_root where root_group_code <> {0}; delete from m_root_group where root_group_code <> {0}", der.int_root_group_code); }
         }
 
         [Fact]

@@ -94,12 +94,16 @@ namespace Tests
 
             var cloud = new class_SQL(f.Cloud);
             cloud.bol_SQL("delete from t_notification_log");
+            string create = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema", "Local.sql")).Split(new[] { "GO" }, StringSplitOptions.None).First(c => c.Contains("[自社担当者M]"));
+            Assert.True(Sql("drop table 自社担当者M"));                                 // 担当者の取得だけ失敗
+            try { Assert.False(new class_LitesNavi(new class_t_notification_log()).p_bol_Standby); }
+            finally { Assert.True(Sql(create)); }
             NoPassword(() => Assert.False(new class_LitesNavi(new class_t_notification_log()).p_bol_Standby));
             string ini = PN.Ini.EuUcw;
             File.Move(ini, ini + ".x");
             try { Assert.False(new class_LitesNavi(new class_t_notification_log()).p_bol_jishaM_Count); }
             finally { File.Move(ini + ".x", ini); }
-            Assert.Equal("26 Localデータベース設定値;1 EuUcw.ini", Rows(cloud.dttb_SQL_Select("select notification_code, detail from t_notification_log")));
+            Assert.Equal("2 ;26 Localデータベース設定値;1 EuUcw.ini", Rows(cloud.dttb_SQL_Select("select notification_code, detail from t_notification_log")));
         }
 
         [Fact]
@@ -139,6 +143,8 @@ namespace Tests
                 Assert.Equal(0, n.int_tashaM_Save());
                 Assert.Equal("0 0 新規 3 1 CINTLT20        ", row("O''Neil"));
                 Assert.Equal(3, One("select IDカウンタ from ID管理 where テーブル名称 = '証明書Ｍ'"));
+                var l = new class_tashaM(class_tashaM.e_WhereType.company_code, "O'Neil");   // 証明書M に行の無い証明書MID
+                Assert.True(l.str_company_name == "新規" && l.int_cert_MID == 3 && !l.cls_cert.bol_Standby);
                 n.str_company_name = "改名";
                 n.bol_List_Visible = false;
                 Assert.Equal(1, n.int_tashaM_Save());                                    // 他社CD で更新、証明書MID はまた新しく

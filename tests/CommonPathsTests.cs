@@ -149,6 +149,12 @@ namespace Tests
             S.DeleteHardEDI();
             Assert.Equal(30, Directory.GetDirectories(root + "HardEDI").Length);
             Assert.False(Directory.Exists(root + "HardEDI/20190001") || Directory.Exists(root + "HardEDI/20190002") || Directory.Exists(root + "HardEDI/20190003"));
+
+            string locked = W(root + @"CONTLOG\a.log").Replace('\\', '/') + " " + W(root + @"PKIWORK\sub\k").Replace('\\', '/');   // 消せないファイル 2 件
+            System.Diagnostics.Process.Start("chattr", "+i " + locked).WaitForExit();
+            try { Assert.Equal(new[] { 16, 35 }, S.DeleteTemporary().Keys.OrderBy(k => k)); }
+            finally { System.Diagnostics.Process.Start("chattr", "-i " + locked).WaitForExit(); }
+            Assert.True(Directory.Exists(root + "Temp/SendMail"));
         }
 
         [Fact]
@@ -160,8 +166,9 @@ namespace Tests
             S.fn_EXPfileNameConv();
             var sorted = Path.Combine(dir, "●CI-NET原本Sort.txt");
             Assert.Equal(new[] { "XYZ00001.EXP", "ABC00002.EXP", "ABC00003.EXP" }, File.ReadAllLines(sorted, System.Text.Encoding.GetEncoding(932)));
-            W(Path.Combine(dir, "ABC00009.EXP"));                         // 番号が件数を超えると落ちる
-            Assert.Throws<IndexOutOfRangeException>(() => S.fn_EXPfileNameConv());
+            W(Path.Combine(dir, "ABC00009.EXP"));                         // 番号の抜け(件数を超える番号)
+            S.fn_EXPfileNameConv();
+            Assert.Equal(new[] { "XYZ00001.EXP", "ABC00002.EXP", "ABC00003.EXP", "ABC00009.EXP" }, File.ReadAllLines(sorted, System.Text.Encoding.GetEncoding(932)));
         }
     }
 }

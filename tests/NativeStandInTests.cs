@@ -79,11 +79,12 @@ namespace Tests
         [Fact]
         public void CCCom_DecryptionGivesBackTheEncrypted_EmptyGivesNull()
         {
-            foreach (string pass in new[] { "Pass1234", "abcdefghijklmnop" })
+            foreach (string pass in new[] { "Pass1234", "abcdefghijklmnop", "a-longer-password-of-forty-characters-00" })
             {
                 string enc = N.str_Encryption_S(pass);
                 Assert.NotEqual(pass, enc);
                 Assert.Equal(pass, N.str_Decryption_S(" " + enc + " "));
+                Assert.Equal(pass, N.str_Decryption_C(N.str_Encryption_C(pass)));      // EnCnt
             }
             Assert.Null(N.str_Decryption_S(""));
         }

@@ -205,6 +205,11 @@ namespace LitesNaviCommon
         /// </summary>
         public bool cls_bol_p12_PW_RetryFromShow = true;
 
+        /// <summary>
+        /// The password the certificate was loaded with; the private key is stored under it.
+        /// </summary>
+        private string str_p12_PW;
+
 
         ///////////////////////////////////////////////////////////////////////////////////////////
         ///////////////////////////////////////////////////////////////////////////////////////////
@@ -363,6 +368,7 @@ namespace LitesNaviCommon
                     // The DER export is imported back into the same collection, so Count grows and
                     // the last element changes before fn_x509_Set runs.
                     x509_cert.Import(x509_cert.Export(X509ContentType.Cert, str_PW));
+                    str_p12_PW = str_PW;
                 }
 
                 fn_x509_Set();
@@ -412,6 +418,7 @@ namespace LitesNaviCommon
 
                                 x509_cert.Import(
                                         x509_cert.Export(X509ContentType.Cert, str_PW));
+                                str_p12_PW = str_PW;
 
                                 fn_x509_Set();
                             }
@@ -711,7 +718,7 @@ dr["root_group_code"]);
                 case enum_CertExtensionType.sst:
                     {
                         return Save_byteA_To_BinaryFile(
-                           x509_cert.Export(X509ContentType.SerializedCert),
+                           x509_cert.Export(X509ContentType.SerializedStore),
                                str_Save_Path + ".sst");
                     }
 
@@ -1034,9 +1041,10 @@ dr["root_group_code"]);
                 if (int_秘密ごっこ >= 0)
                 {
                     cls_SQL_Cloud.Insert_Update("cert_code", int_cert_code, SqlDbType.Int);
-                    // Exporting as Cert stores the public certificate bytes of that element.
+                    // Exported as PKCS#12 under the load password, so the private key is stored
+                    // with the certificate.
                     cls_SQL_Cloud.Insert_Update("cert_private_data",
-                        x509_cert[int_秘密ごっこ].Export(X509ContentType.Cert), SqlDbType.Image);
+                        x509_cert[int_秘密ごっこ].Export(X509ContentType.Pkcs12, str_p12_PW), SqlDbType.Image);
 
                     cls_SQL_Cloud.Insert_Update_from("m_cert_private");
                 }

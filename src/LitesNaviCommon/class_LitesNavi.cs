@@ -127,6 +127,11 @@ namespace LitesNaviCommon
 			cls_SQL_Local.p_str_SQL = "order by";
 			cls_SQL_Local.p_str_SQL = " 自社CD,自社担当者MID";
 			dttb_jishaTantoM = cls_SQL_Local.dttb_SQL_Select();
+			if (dttb_jishaTantoM == null)
+			{
+				cls_nlog.Add(2);
+				return false;
+			}
 			foreach (DataRow rw in dttb_jishaM.Rows)
 			{
 				class_jishaM cls = new class_jishaM();

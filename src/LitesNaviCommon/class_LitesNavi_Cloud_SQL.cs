@@ -114,7 +114,7 @@ namespace LitesNaviCommon {
                     }
                 }
                 p_str_SQL = "output";
-                p_str_SQL = " deleted.*, inserted.* ";
+                p_str_SQL = " inserted.*, deleted.* ";
                 p_str_SQL = "where";
                 p_str_SQL = " " + str_where;
             }
@@ -231,7 +231,7 @@ namespace LitesNaviCommon {
                             }
                             str_For_Console += str_Big_Space + " : " + str_isPK + (base.Insert_Update_from(str_TableName,null,false) ? "ok" : "NG!!") + "\r\n";
                         } else {
-                            if(str_After_ColumnName == str_Before_ColumnName) {
+                            if(System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(dttb.Rows[0][str_After_ColumnName],dttb.Rows[0][str_Before_ColumnName])) {
                                 cls_list_str_ColumnName.Clear();
                                 cls_aryl_Value.Clear();
                                 cls_list_SqlDbType.Clear();

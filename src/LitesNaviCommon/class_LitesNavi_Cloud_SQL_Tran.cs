@@ -127,6 +127,9 @@ namespace LitesNaviCommon
 
                     string str_Display = " " + cls_list_str_ColumnName[i] + " = ";
 
+                    //パラメータnullならタイプUdt
+                    if (cls_aryl_Value[i] == null) cls_list_SqlDbType[i] = SqlDbType.Udt;
+
                     if (cls_list_SqlDbType[i] != SqlDbType.Udt)
                     {
                         str_Display += "@" + i.ToString(strC_ParameterDigit);
@@ -153,9 +156,6 @@ namespace LitesNaviCommon
                     if (cls_list_SqlDbType[i] != SqlDbType.Udt)
                     {
                         p_str_SQL = str_Display + " --@" + i.ToString(strC_ParameterDigit) + " " + (cls_aryl_Value[i] == null ? "null" : cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
-
-                        //パラメータnullならタイプUdt
-                        if (cls_aryl_Value[i] == null) cls_list_SqlDbType[i] = SqlDbType.Udt;
                     }
                     else
                     {
@@ -362,7 +362,7 @@ namespace LitesNaviCommon
 
                         if (str_PK != null)
                         {
-                            Insert_Update("pk_value", dttb_temp.Rows[0][i], SqlDbType.NVarChar);
+                            Insert_Update("pk_value", dttb_temp.Rows[0][str_after], SqlDbType.NVarChar);
                             str_TableName = "t_db_pk_log";
 
                             //等幅化
@@ -376,17 +376,17 @@ namespace LitesNaviCommon
                             //コンソール用文字列
                             str_display += str_disp + " : " + str_PK + (base.Insert_Update_from(str_TableName, null, false) ? "ok" : "NG!!") + "\r\n";
                         }
-                        else if (str_before != str_after)
+                        else if (!System.Collections.StructuralComparisons.StructuralEqualityComparer.Equals(dttb_temp.Rows[0][str_before], dttb_temp.Rows[0][str_after]))
                         {
 
                             if (dttb_temp.Columns[i].DataType.Name == "Byte[]")
                             {
-                                Insert_Update("image_value", dttb_temp.Rows[0][i], SqlDbType.Image);
+                                Insert_Update("image_value", dttb_temp.Rows[0][str_after], SqlDbType.Image);
                                 str_TableName = "t_db_image_log";
                             }
                             else
                             {
-                                Insert_Update("ntext_value", dttb_temp.Rows[0][i], SqlDbType.NVarChar);
+                                Insert_Update("ntext_value", dttb_temp.Rows[0][str_after], SqlDbType.NVarChar);
                                 str_TableName = "t_db_ntext_log";
                             }
 

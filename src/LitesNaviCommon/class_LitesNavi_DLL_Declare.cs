@@ -111,10 +111,9 @@ namespace LitesNaviCommon
         {
             try
             {
-                // A StringBuilder made with the default constructor starts with a small capacity,
-                // and the native function writes the result into it. The output length therefore
-                // depends on what the marshaller provides, not on the plain text length.
-                StringBuilder ref_strb_Encryption = new StringBuilder();
+                // The native function writes the result into this builder, so it is given a
+                // capacity large enough for the result; the marshaller passes a buffer of that size.
+                StringBuilder ref_strb_Encryption = new StringBuilder(1024);
 
                 // On a native failure the result is "", the same as encrypting to an empty string.
                 // Callers cannot tell these two cases apart.
@@ -142,7 +141,7 @@ namespace LitesNaviCommon
 
             try
             {
-                StringBuilder ref_strb_PlainText = new StringBuilder();
+                StringBuilder ref_strb_PlainText = new StringBuilder(1024);
 
                 // A decryption failure also returns "", so a failed decryption looks the same as
                 // an empty password.
@@ -169,7 +168,7 @@ namespace LitesNaviCommon
         {
             try
             {
-                StringBuilder ref_strb_Encryption = new StringBuilder();
+                StringBuilder ref_strb_Encryption = new StringBuilder(1024);
 
                 // This uses a different library from the _C methods. Text encrypted by one scheme
                 // must be decrypted by the matching method of the same scheme.
@@ -203,7 +202,7 @@ namespace LitesNaviCommon
 
             try
             {
-                StringBuilder ref_strb_PlainText = new StringBuilder();
+                StringBuilder ref_strb_PlainText = new StringBuilder(1024);
 
                 // Only this decryptor trims its input. Surrounding whitespace from a config value
                 // would otherwise reach the native call as part of the ciphertext.

@@ -315,7 +315,7 @@ namespace LitesNaviCommon
             // The certificate file is found in the key folder by the serial number of its 証明書MID.
             cls_cert = new class_CINET_Cert(class_Path_And_Name.Dir.KEYMANAGE + 
                 class_CINET_Cert.str_der_FileName(
-                cls_SQL_Local.SQL_Result_OneCell("select シリアルナンバー from 証明書M where 証明書MID = {0}", int_cert_MID).ToString()));
+                cls_SQL_Local.SQL_Result_OneCell2<string>(null, "select シリアルナンバー from 証明書M where 証明書MID = {0}", int_cert_MID)));
         }
 
         /// <summary>

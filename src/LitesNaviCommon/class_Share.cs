@@ -496,18 +496,20 @@ namespace LitesNaviCommon
             int num = 0;
 
             string[] list = new string[a];
+            int[] nums = new int[a];
 
             for (int i = 0; i < a; i++)
             {
                 // File names are expected as three characters followed by a five-digit number from
-                // position 4. That number is used as a one-based slot in the list, so a number
-                // above the file count, or a zero, would fall outside the array. A missing number
-                // leaves a null line in the output.
+                // position 4. The list is sorted by that number after the loop, so gaps in the
+                // numbers or a first number above one leave no empty line.
                 num = int.Parse(class_GalveVia_Aggregate.Mid(Path.GetFileName(result[i]), 4, 5));
                 // The name is rebuilt with the number zero-padded to five digits. Example:
-                // "ABC00012.EXP" goes to slot 11 as "ABC00012.EXP".
-                list[num - 1] = class_GalveVia_Aggregate.Left(Path.GetFileName(result[i]), 3) + num.ToString("00000") + str_Ext1;//ファイル名
+                // "ABC00012.EXP" is listed by 12 as "ABC00012.EXP".
+                nums[i] = num;
+                list[i] = class_GalveVia_Aggregate.Left(Path.GetFileName(result[i]), 3) + num.ToString("00000") + str_Ext1;//ファイル名
             }
+            Array.Sort(nums, list);
 
             using (StreamWriter sw = new StreamWriter(currentDir, false, Encoding.GetEncoding("Shift_JIS")))
             {
@@ -803,13 +805,19 @@ namespace LitesNaviCommon
                 for (int itemCount = 0; itemCount < dt.Columns.Count; itemCount++)
                 {
                     // String columns get the N prefix so non-ASCII text survives in SQL Server.
-                    // Every value, including numbers, is written inside quotes.
-                    if (dt.Columns[itemCount].DataType == typeof(string))
-                        sb.Append("N");
+                    // Every value but null, including numbers, is written inside quotes, its own
+                    // quotes doubled.
+                    if (dt.Rows[recordCount][itemCount] is DBNull)
+                        sb.Append("null");
+                    else
+                    {
+                        if (dt.Columns[itemCount].DataType == typeof(string))
+                            sb.Append("N");
 
-                    sb.Append("'");
-                    sb.Append(dt.Rows[recordCount][itemCount]);
-                    sb.Append("'");
+                        sb.Append("'");
+                        sb.Append(dt.Rows[recordCount][itemCount].ToString().Replace("'", "''"));
+                        sb.Append("'");
+                    }
                     if (itemCount < dt.Columns.Count - 1)
                     {
                         sb.Append(", ");
@@ -872,13 +880,13 @@ namespace LitesNaviCommon
                 {
                     foreach (string file in Directory.EnumerateFiles(target, "*.*", SearchOption.AllDirectories))
                     {
-                        try { class_GalveVia_Aggregate.bol_File_And_Directory_Delete(file, false, true, false); }
+                        try { if (!class_GalveVia_Aggregate.bol_File_And_Directory_Delete(file, false, true, false)) dic_Error[35] = file; }
                         catch (Exception ex)
                         {
                             class_Developer_LorviDor.Console_Write("fn_MT_FolderSetUp", ex);
-                            // The dictionary key is the failure code, not a counter. A second
-                            // failure with the same code makes Add throw, which ends the method.
-                            dic_Error.Add(35, file);
+                            // The dictionary key is the failure code, not a counter, so it keeps
+                            // the last file that failed with that code.
+                            dic_Error[35] = file;
                         }//ファイルの使用中
                     }
                 }
@@ -887,11 +895,11 @@ namespace LitesNaviCommon
                 if (Directory.Exists(target))
                 foreach (string dir in Directory.EnumerateDirectories(target, "*.*", SearchOption.AllDirectories))
                 {
-                    try { class_GalveVia_Aggregate.bol_File_And_Directory_Delete(dir, false, true, false); }
+                    try { if (!class_GalveVia_Aggregate.bol_File_And_Directory_Delete(dir, false, true, false)) dic_Error[16] = dir; }
                     catch (Exception ex)
                     {
                         class_Developer_LorviDor.Console_Write("fn_MT_FolderSetUp", ex);
-                        dic_Error.Add(16, dir);
+                        dic_Error[16] = dir;
                     }//ファイルの使用中
                 }
             }
@@ -1953,7 +1961,8 @@ select 更新日,テーブル名称,ＩＤカウンタ from ID管理 where テ�
                 sql.Insert_Update("更新操作者", "CertMID_Refresh", SqlDbType.NVarChar);
                 sql.Insert_Update("更新画面ID", "EUUCW_M_WRAPPER", SqlDbType.NVarChar);
                 sql.Insert_Update("更新カウンタ", "更新カウンタ+1", SqlDbType.Udt);
-                sql.Insert_Update("IDカウンタ", n, SqlDbType.Int);
+                // The highest MID registered, own-company (n) and partner (int_MID) alike.
+                sql.Insert_Update("IDカウンタ", "isnull((select max(証明書MID) from 証明書M), -1)", SqlDbType.Udt);
                 sql.Insert_Update_from("ID管理", "テーブル名称 = '証明書Ｍ'");
             });
 

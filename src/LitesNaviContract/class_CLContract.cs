@@ -29,7 +29,7 @@ namespace LitesNaviContract
                 hardEDI.Write("get_data={0}", args: v.get_data());
                 hardEDI.Write("get_header={0}", args: v.get_header());
                 hardEDI.Write("get_recvdate={0}", args: v.get_recvdate());
-                hardEDI.Write("get_HardEDI.Writedate={0}", args: v.get_HardEDI.Writedate());
+                hardEDI.Write("get_writedate={0}", args: v.get_writedate());
                 hardEDI.Write("get_outputdate={0}", args: v.get_outputdate());
                 hardEDI.Write("get_fromaddress={0}", args: v.get_fromaddress());
                 hardEDI.Write("get_toaddress={0}", args: v.get_toaddress());
@@ -203,8 +203,8 @@ namespace LitesNaviContract
 
                 using (UseCryptCtrl _UseCryptCtrl = new UseCryptCtrl())
                 {
-                    // The text is sent as UTF-8 bytes, but the clear-signed result below is
-                    // encoded as ASCII.
+                    // The text is sent as UTF-8 bytes, and the clear-signed result below is
+                    // encoded as UTF-8 too.
                     byte[] TEXT = Encoding.UTF8.GetBytes(str_Text);
                     string str_ClearFile= _UseCryptCtrl.Execute<string>(() =>
                     {
@@ -212,7 +212,7 @@ namespace LitesNaviContract
                     },null);
                     // If the call failed, str_ClearFile is null and GetBytes throws. The outer
                     // catch then makes the method return null.
-                    return Encoding.ASCII.GetBytes(str_ClearFile);
+                    return Encoding.UTF8.GetBytes(str_ClearFile);
                 }
 
             }

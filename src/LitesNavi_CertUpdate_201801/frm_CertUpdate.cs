@@ -298,6 +298,7 @@ where
         private bool bol_CertUpdate()
         {
             VALMEVIO.class_Standard_Instance.StringBuilder_MR strb = new VALMEVIO.class_Standard_Instance.StringBuilder_MR();
+            bool bol_SaveFailed = false;
 
             foreach (DataRow row in tasha.Rows)
             {
@@ -339,6 +340,7 @@ where
                                 else
                                 {
                                     fn_CriticalError(String.Format("「{0}」の証明書保存に失敗しました。", f(@"他社名")));
+                                    bol_SaveFailed = true;
                                 }
 
                                 return;
@@ -346,6 +348,8 @@ where
                         };
 
                     a(@"asp@edi-partner.example", @"3230303032363833", Properties.Resources._117330000000_PELMERA);
+                    // The save failure has already been reported and the form closed.
+                    if (bol_SaveFailed) { return false; }
                 }
             }
 

@@ -1,7 +1,7 @@
 /* Stand-in for CCCom.DLL (LitesNavi_Service password cipher): fnCCCom_Password_Encrypt / _Decrypt, a reversible
  * cipher of this stand-in's own. Letters and digits are shifted within [0-9A-Za-z] by a key and their position,
  * anything else is kept, so the text stays printable and as long as the input. The caller's output buffer is a
- * `new StringBuilder()`: Mono gives it 16 bytes plus the terminator (measured), so output stops at 16 bytes. */
+ * `new StringBuilder(1024)`: Mono gives it 1024 bytes plus the terminator, so output stops at 1024 bytes. */
 #include <string.h>
 #include "native.h"
 

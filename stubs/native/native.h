@@ -15,7 +15,7 @@ int ns_write_file(const char *path, const char *data, size_t len);
 int ns_copy(char *out, int size, const char *s);
 
 /* Password cipher of cccom.c / encnt.c; the output never exceeds NS_OUT_MAX bytes plus the terminator. */
-#define NS_OUT_MAX 16
+#define NS_OUT_MAX 1024
 void ns_cipher(const char *in, char *out, const char *key, int decrypt);
 
 unsigned int GetPrivateProfileString(const char *app, const char *key, const char *def, char *out, unsigned int size, const char *file);
