@@ -26,6 +26,8 @@ namespace Tests
             var loaded = (XmlSetting)xml.Load();
             Assert.Equal("自社", loaded.Name);
             Assert.Equal(3, loaded.Count);
+            Assert.False(xml.Save("not a setting"));   // a failed save leaves the file as it was
+            Assert.Equal(3, ((XmlSetting)xml.Load()).Count);
 
             string text = new XmlSetting { Name = "a", Count = 7 }.str_Serialize();
             Assert.Equal(7, class_sXML.Deserialize<XmlSetting>(text).Count);
@@ -59,6 +61,7 @@ namespace Tests
             Assert.Equal("des text", new class_Decrypt_FromByteOrBase64String_ToPlainText(cipher).DES(desKey));
             Assert.Null(class_Crypt._DES(desKey, new byte[3], class_Crypt.e_ED_Type.Encrypt));
             Assert.Null(new class_Decrypt_FromByteOrBase64String_ToPlainText(cipher).DES(new byte[3]));
+            Assert.Null(new class_Encrypt_FromPlainText_ToBase64("des text").DES(new byte[3]));
             Assert.Null(new class_Decrypt_FromByteOrBase64String_ToPlainText(new class_Encrypt_FromPlainText_ToBase64("パスワード").Rijndael("key")).Rijndael("wrong"));
 
             var aesKey = new byte[16];
@@ -89,6 +92,7 @@ namespace Tests
             Assert.Equal(new byte[] { 10, 255 }, class_GalveVia_Aggregate.byteA_FromHexString("0AFF"));
             Assert.Equal("a,b,", "a,b,c".IndexLeft(",", 2));
             Assert.Equal("ab-cd-e", "abcde".SplitAtAdd(2, "-"));
+            Assert.Equal(new[] { "", "abc" }, new[] { "".SplitAtAdd(2, "-"), "abc".SplitAtAdd(0, "-") });
         }
 
         [Fact]
@@ -101,6 +105,10 @@ namespace Tests
             Assert.Equal(100, class_GalveVia_Aggregate.lng_ThisTax(1100, 0.10m, true));
             Assert.Equal(4000, class_GalveVia_Aggregate.lng_HeadNumberRound(4567));
             Assert.Equal(-4000, (-4567).NumericHeadNumberRound());
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");   // 小数点がカンマ
+            try { Assert.Equal(3.14, 3.14159.NumericHeadNumberRound(3)); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
             Assert.Equal(-1234, class_GalveVia_Aggregate.int_NumericGet("-1,234円"));
             Assert.Equal(@"\-1,234", class_GalveVia_Aggregate.str_YenMark_Comma_Add("-1234"));
         }

@@ -67,8 +67,8 @@ namespace Tests
             Assert.EndsWith("\t[300]不明=ab", class_GalveVia_Aggregate.GetTsv(cmn));
             Assert.Contains("| 取引先名称", class_GalveVia_Aggregate.GetMsv(cmn));
 
-            // 502 バイト未満は記録だけして表を作らない
-            Assert.Null(Field<DataTable>(Activator.CreateInstance(CiiFormat, new byte[300], null), "dttb_MGH"));
+            // 502 バイト未満は記録して例外を返す
+            Assert.IsType<ArgumentOutOfRangeException>(Assert.Throws<System.Reflection.TargetInvocationException>(() => Activator.CreateInstance(CiiFormat, new byte[300], null)).InnerException);
         }
 
         [Fact]

@@ -59,6 +59,12 @@ namespace Tests
             Assert.Contains("':\r\nab\r\ncd\n", text);   // 2 文字目より後に改行があれば次の行から
             Assert.Matches(@"\nf\.cs\[00007\][^\n]*'m':n=5\n", text);
             Assert.EndsWith("\nraw1\r\n", text);
+            lw.p_bol_ConsoleWrite = true;   // 書式無しのコンソール出力でも波括弧はそのまま
+            lw.p_bol_ConsoleFormat = false;
+            lw.Write("{a}");
+            lw.Write("b={0}", 1, "m", "f", "{c}");
+            lw.WriteLMO("{d}");
+            Assert.Matches(@"':\{a\}\n[^\n]*'m':b=\{c\}\n\{d\}\r\n$", File.ReadAllText(P(dir, "logs", "run.log")));
 
             var src = P(dir, "src.txt");
             File.WriteAllText(src, "s");
@@ -91,7 +97,9 @@ namespace Tests
             Assert.False(G.CopyDirectory(P(dir, "none"), P(dir, "x")));
             Assert.True(G.FileCompare(a, P(dir, "dst", "a.txt")));
             Assert.False(G.FileCompare(a, P(src, "sub", "b.log")));
-            Assert.True(G.FileCompare(a, P(src, "none")));   // 片方が無ければ比較しない
+            Assert.False(G.FileCompare(a, P(src, "none")));   // 片方が無ければ同じでない
+            using (File.Open(P(dir, "dst", "sub", "b.log"), FileMode.Open, FileAccess.Read, FileShare.None))   // サブフォルダのファイルが使用中
+                Assert.False(G.CopyDirectory(src, P(dir, "dst")));
 
             var copy = P(dir, "dst", "a.txt");
             G.Set_FileReadOnly(copy);
@@ -105,8 +113,12 @@ namespace Tests
             Assert.True(G.Save_byteA_To_BinaryFile(new byte[] { 1, 2, 3 }, bin));
             Assert.Equal(new byte[] { 1, 2, 3 }, G.byteA_Load_From_BinaryFile(bin));
             Assert.False(G.Save_byteA_To_BinaryFile(new byte[1], P(dir, "none", "x.bin")));
-            G.Save_Object_To_BinaryFile(new List<string> { "あ" }, bin);
+            Assert.True(G.Save_Object_To_BinaryFile(new List<string> { "あ" }, bin));
             Assert.Equal("あ", ((List<string>)G.obj_Load_From_BinaryFile(bin))[0]);
+            Assert.False(G.Save_Object_To_BinaryFile(new List<string>(), P(dir, "none", "y.bin")));
+            G.DirectorySynchronismAsync(src, P(dir, "sync")).Wait();
+            Assert.Equal("xyz", File.ReadAllText(P(dir, "sync", "sub", "b.log")));
+            Assert.ThrowsAny<IOException>(() => G.DirectorySynchronismAsync(src, a).GetAwaiter().GetResult());   // 同名のファイルがあればフォルダを作れない
         }
 
         [Fact]

@@ -37,6 +37,11 @@ namespace Tests
         {
             Assert.ThrowsAny<SocketException>(() => G.GetNTPserverTime("ntp.invalid"));
             Assert.ThrowsAny<SocketException>(() => G.GetNTPserverTime("127.0.0.1"));
+            using (var ntp = new UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Loopback, 123)))   // IPv6 で答える NTP サーバー
+            {
+                Task.Run(() => { var from = new System.Net.IPEndPoint(System.Net.IPAddress.IPv6Any, 0); ntp.Receive(ref from); var r = new byte[48]; r[40] = 0xE1; r[41] = 0xB7; r[42] = 0x08; r[43] = 0x40; ntp.Send(r, 48, from); });   // 2020-01-01 12:00 UTC
+                Assert.Equal(new DateTime(2020, 1, 1, 12, 0, 0, DateTimeKind.Utc), G.GetNTPserverTime("::1").ToUniversalTime());
+            }
             Assert.False(G.SetSystemTime(DateTime.Now));
         }
 
@@ -73,6 +78,7 @@ namespace Tests
             Assert.Equal("value;x", G.str_Pinch("key=value;x", "key="));
             Assert.Equal("value;x", G.str_Pinch("key=value;x", "key=", "#"));
             Assert.Equal("value", G.str_Pinch("key=value;x", "key=", ";"));
+            Assert.Null(G.str_Pinch("key=value;x", "id="));
             Assert.Equal("100000", "1E+5".str_E_plus__Adjustment());
             Assert.Equal("abc", "a.bc".str_E_plus__Adjustment());
         }

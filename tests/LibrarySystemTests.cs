@@ -64,10 +64,14 @@ namespace Tests
             var dir = SysIo.TempDir();
             var exe = Path.Combine(dir, "run.exe");
             var built = new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = exe },
-                "namespace N { public class M { public int X = 7; static void Main(string[] a) { System.AppDomain.CurrentDomain.SetData(\"sec_ran\", a == null); } } }");
+                "namespace N { public class M { public int X = 7; static void Main(string[] a) { System.AppDomain.CurrentDomain.SetData(\"sec_ran\", a.Length); } } }");
             Assert.Empty(built.Errors);
             Assert.True(G.bol_ConsoleExe_Run(exe));
-            Assert.Equal(true, AppDomain.CurrentDomain.GetData("sec_ran"));   // Main got one null argument
+            Assert.Equal(0, AppDomain.CurrentDomain.GetData("sec_ran"));   // Main got an empty argument list
+            var exe0 = Path.Combine(dir, "run0.exe");   // Main without parameters
+            Assert.Empty(new CSharpCodeProvider().CompileAssemblyFromSource(new CompilerParameters { GenerateExecutable = true, OutputAssembly = exe0 },
+                "class M0 { static void Main() { System.AppDomain.CurrentDomain.SetData(\"sec_ran0\", 1); } }").Errors);
+            Assert.True(G.bol_ConsoleExe_Run(exe0) && 1.Equals(AppDomain.CurrentDomain.GetData("sec_ran0")));
             var m = G.CS_DLL_Load(exe, "N", "M");
             Assert.Equal(7, m.GetType().GetField("X").GetValue(m));
             Assert.False(G.bol_ConsoleExe_Run(new byte[] { 1, 2, 3 }));

@@ -108,6 +108,8 @@ namespace Tests
             Assert.Equal(From, row.from);
             Assert.Equal(To, row.to);
             Assert.Equal("証明書を更新しました。\r\n2行目\r\n", row.content);   // the sender ends the body with a blank line
+            Assert.Equal(offer != "SMTP_PLAIN", m.dttb_Command.Any(r => r.Proc == "Send" && r.Command == "STARTTLS"));   // TLS before AUTH where offered
+            Assert.Contains(m.dttb_Command, r => r.Proc == "Send" && r.Command == "STLS");
             Assert.Equal(0, Stat());
         }
 
@@ -163,6 +165,8 @@ namespace Tests
                 {
                     var w = new StreamWriter(c.GetStream(), Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
                     w.WriteLine("+OK ready");
+                    r.ReadLine();
+                    w.WriteLine("-ERR");   // CAPA: none, so no STLS
                     r.ReadLine();
                     w.WriteLine("+OK");
                     r.ReadLine();

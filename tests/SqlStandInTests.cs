@@ -94,6 +94,15 @@ namespace Tests
             Assert.Equal(when, sql.dttb_SQL_Select("select * from 年度M where 年度ID = 901").Rows[0]["更新日"]);
             Assert.Null(sql.p_str_Error);
 
+            // the reset drops values and types with the columns; identity insert runs twice on one editor
+            sql.Insert_Update("年度ID", 903, SqlDbType.Int);
+            sql.Insert_Update_ReSet();
+            sql.Insert_Update("年度ID", 902, SqlDbType.Int);
+            Assert.True(sql.Insert_Update_from("年度M"));
+            Assert.Equal(902, sql.cls_dttb_Result.Rows[0]["年度ID"]);
+            using (var edit = new class_SQL.class_EditInterface(sql, "select * from 年度M where 年度ID = 0"))
+                Assert.Equal(0, edit.IDENTITY_INSERT("年度M") + edit.IDENTITY_INSERT("年度M"));
+
             Assert.Null(sql.dttb_SQL_Select("select * from 無いテーブル"));
             Assert.StartsWith("Invalid object name '無いテーブル'.", sql.p_str_Error);
             Assert.False(sql.bol_SQL("exec SSP_AddUser 'LITESNAVI', 'LITESNAVI', 'LITESNAVI'"));
@@ -134,11 +143,16 @@ namespace Tests
             var kept = new class_SQL_Tran(db.Local);
             kept.Insert_Update("年度ID", 913, SqlDbType.Int);
             Assert.True(kept.Insert_Update_from("年度M"));
-            // a failed statement marks the transaction; later statements are skipped
-            Assert.False(kept.bol_SQL("insert into 年度M (年度ID) values (913)"));
-            Assert.Contains("PRIMARY KEY", kept.p_str_Error);
-            Assert.False(kept.bol_SQL("insert into 年度M (年度ID) values (914)"));
             Assert.True(kept.Commit());
+            Assert.Equal(1, count());
+
+            // a failed statement marks the transaction; later statements are skipped and Commit keeps nothing
+            var failed = new class_SQL_Tran(db.Local);
+            Assert.True(failed.bol_SQL("insert into 年度M (年度ID) values (912)"));
+            Assert.False(failed.bol_SQL("insert into 年度M (年度ID) values (913)"));
+            Assert.Contains("PRIMARY KEY", failed.p_str_Error);
+            Assert.False(failed.bol_SQL("insert into 年度M (年度ID) values (914)"));
+            Assert.False(failed.Commit());
             Assert.Equal(1, count());
         }
 
@@ -161,8 +175,27 @@ namespace Tests
             DataTable pk = cloud.dttb_SQL_Select("select column_name, pk_value from t_db_pk_log where db_log_id = {0}", id);
             Assert.Equal("censno", pk.Rows[0]["column_name"]);
             Assert.Equal("T000001", pk.Rows[0]["pk_value"]);
-            DataTable cols = cloud.dttb_SQL_Select("select column_name from t_db_ntext_log where db_log_id = {0}", id);
-            Assert.Equal("user_company_code", cols.Rows[0]["column_name"]);
+            DataTable cols = cloud.dttb_SQL_Select("select column_name, ntext_value from t_db_ntext_log where db_log_id = {0}", id);
+            Assert.Equal("user_company_code CO2", cols.Rows[0]["column_name"] + " " + cols.Rows[0]["ntext_value"]);   // 新しい値
+            cloud.Insert_Update("user_company_code", "CO2", SqlDbType.NVarChar);      // 変わらない列は記録しない
+            Assert.True(cloud.Insert_Update_from("m_user", "censno = 'T000001'"));
+            using (var tr = new class_LitesNavi_Cloud_SQL_Tran(db.Cloud))
+            {
+                tr.Insert_Update("user_company_code", "CO3", SqlDbType.NVarChar);
+                Assert.True(tr.Insert_Update_from("m_user", "censno = 'T000001'"));
+                tr.Insert_Update("user_company_code", "CO3", SqlDbType.NVarChar);
+                Assert.True(tr.Insert_Update_from("m_user", "censno = 'T000001'"));
+                Assert.True(tr.Commit());
+            }
+            DataTable later = cloud.dttb_SQL_Select("select ntext_value from t_db_ntext_log where db_log_id > {0}", id);
+            Assert.Equal("1 CO3", later.Rows.Count + " " + later.Rows[0][0]);
+            using (var tr = new class_LitesNavi_Cloud_SQL_Tran(db.Cloud))
+            {
+                tr.Insert_Update("user_company_code", null, SqlDbType.NVarChar);       // null の列
+                Assert.True(tr.Insert_Update_from("m_user", "censno = 'T000001'"));
+                Assert.True(tr.Commit());
+            }
+            Assert.Equal(DBNull.Value, cloud.SQL_Result_OneCell("select user_company_code from m_user where censno = 'T000001'"));
         }
     }
 }

@@ -159,8 +159,8 @@ namespace VALMEVIO {
         /// </summary>
         /// <param name="_CII_FullData"></param>
         public class_CII_Format(byte[] _CII_FullData, string Subject = null) {
-            // Any failure, such as input shorter than 502 bytes, is only logged. The tables that
-            // had not yet been built stay null, and the Get…_Artifact methods then throw.
+            // Any failure, such as input shorter than 502 bytes, is logged and thrown again, so the
+            // caller gets no object with null or partial tables.
             try {
 
                 // 50222 and 50220 are ISO-2022-JP variants and 932 is Shift_JIS. They are created
@@ -192,6 +192,7 @@ namespace VALMEVIO {
             }
             catch (Exception ex) {
                 class_Developer_LorviDor.Console_Write(ex, @"C:\Users\dalritia-t\Documents\TFS\MR\VALMEVIO\CS\GalveVia_CII\class_CII.cs", 290, ".ctor");
+                throw;
             }
         }
 

@@ -185,6 +185,11 @@ namespace VALMEVIO
 
             decrypt = new VALMEVIO.class_Decrypt_FromByteOrBase64String_ToPlainText(Data_encrypt, null);
             var MultiPartText = decrypt.DES(RSA_DecryptByteAArray);
+            if (MultiPartText == null || MultiPartText.IndexOf("Type:") < 0)
+            {
+                lw.Write("DES復号化失敗");
+                return;
+            }
             string Text = MultiPartText.Remove(0, MultiPartText.IndexOf("Type:")).Insert(0, "Content-");
             lw.Write("(マルチパートデータ) T.Lengh=" + MultiPartText.Length);
             using (StringReader sr = new StringReader(MultiPartText))
@@ -264,7 +269,7 @@ namespace VALMEVIO
 
 
                 var cii_dat_FileName = Directory.EnumerateFiles(str_OutputPath, "*.*", SearchOption.TopDirectoryOnly).
-                      Where(w => class_GalveVia_Aggregate.bol_Including(w, time) && class_GalveVia_Aggregate.bol_Including(w, "1_Attached_.exe")).ToList()[0];
+                      Where(w => class_GalveVia_Aggregate.bol_Including(w, time) && class_GalveVia_Aggregate.bol_Including(w, "1_Attached_" + (Path.GetFileName(mail.AttachedFiles[0].FileName) ?? ".exe"))).ToList()[0];
 
 
 
@@ -324,6 +329,8 @@ namespace VALMEVIO
                 catch (Exception ex)
                 {
                     class_Developer_LorviDor.Console_Write(ex);
+                    lw.Write(ex.Message);
+                    return;
                 }
 
 

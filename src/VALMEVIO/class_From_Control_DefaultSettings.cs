@@ -289,6 +289,8 @@ namespace VALMEVIO
             N.Icon = f.Icon;
             // Minimizing hides the form from the taskbar and shows the tray icon instead.
             f.ClientSizeChanged += (s, e) => { if (f.WindowState == FormWindowState.Minimized) { f.Hide(); N.Visible = true; } };
+            // Closing the form removes the tray icon and releases it.
+            f.FormClosed += (s, e) => { N.Dispose(); };
             if (MouseDoubleClick == null)
             {
                 // The default restore makes the form visible, un-minimizes it, focuses it and

@@ -186,7 +186,7 @@ namespace VALMEVIO
 			ntpData[0] = 0x1B; //Version:3 Mode:3(クライアント) 
 			var address = Dns.GetHostEntry(ntpServer).AddressList[0];      //  国家的選択
 			var ipEndPoint = new IPEndPoint(address, int_PORT);             //  EndPoint生成、ポートを123で開く
-			using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+			using (Socket socket = new Socket(address.AddressFamily, SocketType.Dgram, ProtocolType.Udp))
 			{
 				socket.Connect(ipEndPoint);
 				//-- Receive Timeout 3sec -----------
@@ -424,6 +424,7 @@ namespace VALMEVIO
             {
                 if (!Directory.Exists(str_FullPath))
                 {
+                    if (!bol_CreateSubDirectory && !Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(str_FullPath)))) { return false; }   //  不足分のパスは生成しない
                     Directory.CreateDirectory(str_FullPath);
                     if (!bol_CreateSubDirectory) { return true; }      //  サブフォルダ作成はしない
 
@@ -619,8 +620,9 @@ namespace VALMEVIO
         {
             FileStream file = new FileStream(str_Path, FileMode.Open, FileAccess.Read);
             BinaryFormatter formatter = new BinaryFormatter();
-            object obj_Result = formatter.Deserialize(file);
-            file.Close();
+            object obj_Result;
+            try { obj_Result = formatter.Deserialize(file); }
+            finally { file.Close(); }
 
             return obj_Result;
         }
@@ -628,7 +630,7 @@ namespace VALMEVIO
         /// <summary>
         /// バイナリーファイルの保存
         /// </summary>
-        public static void Save_Object_To_BinaryFile(object obj_Target, string str_Path)
+        public static bool Save_Object_To_BinaryFile(object obj_Target, string str_Path)
         {
             try
             {
@@ -637,8 +639,9 @@ namespace VALMEVIO
                     var bin = new BinaryFormatter();
                     bin.Serialize(st, obj_Target);
                 }
+                return true;
             }
-            catch (Exception ex) { Console_Write("Save_Object_To_BinaryFile", ex); }
+            catch (Exception ex) { Console_Write("Save_Object_To_BinaryFile", ex); return false; }
         }
 
         /// <summary>
@@ -684,7 +687,7 @@ namespace VALMEVIO
 
         #region Synchronism
 
-        public static async void DirectorySynchronismAsync(string str_Dir_From, string str_Dir_To, bool bol_NewerOnly = false, bool bol_Sync = true)
+        public static async Task DirectorySynchronismAsync(string str_Dir_From, string str_Dir_To, bool bol_NewerOnly = false, bool bol_Sync = true)
         {
             await Task.Run(() =>
             {

@@ -113,6 +113,7 @@ namespace VALMEVIO {
 					// 出力用DataTableに行を追加
 					table.Rows.Add(row);
 				}
+				if (table.Rows.Count == 0) return table;
 				return table.AsEnumerable().Select((s) => s).OrderByDescending((o) => o.Field<string>("LastWriteTime1")).CopyToDataTable();
 			} catch (Exception ex) {
 				class_Developer_LorviDor.Console_Write(ex);
@@ -165,7 +166,8 @@ namespace VALMEVIO {
 				|| string.IsNullOrWhiteSpace(str_FilePath_2)
 				|| !File.Exists(str_FilePath_1) || !File.Exists(str_FilePath_2)
 				) {
-				return true;
+				//同じパスなら同じ、片方でも無ければ同じでない
+				return str_FilePath_1 == str_FilePath_2;
 			}
 			using (FileStream fs1 = new FileStream(str_FilePath_1, FileMode.Open, FileAccess.Read))
 			using (FileStream fs2 = new FileStream(str_FilePath_2, FileMode.Open, FileAccess.Read)) {
@@ -409,7 +411,7 @@ namespace VALMEVIO {
 				}
 			}
 			foreach (var subDir in Directory.GetDirectories(str_Path_From)) {
-				CopyDirectory(subDir, str_Path_To + Path.GetFileName(subDir));
+				if (!CopyDirectory(subDir, str_Path_To + Path.GetFileName(subDir))) return false;
 			}
 			return true;
 		}
@@ -499,8 +501,8 @@ namespace VALMEVIO {
 				dynamic shell = Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("13709620-C279-11CE-A49E-444553540000"))); //Shell 
 				Shell32.FolderItem folderitem = shell.NameSpace(pathOnly).ParseName(filenameOnly);
 				if (folderitem != null) {
-					dynamic link = (Shell32.ShellLinkObject)folderitem.GetFolder;
-					return link.Path;
+					dynamic link = (Shell32.ShellLinkObject)folderitem.GetLink;
+					return link.WorkingDirectory;
 				}
 				return "";
 			} catch {

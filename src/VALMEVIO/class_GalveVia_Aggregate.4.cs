@@ -103,8 +103,8 @@ namespace VALMEVIO
                 // Jet reads the CSV's folder as the data source; HDR decides whether the first
                 // line becomes column names.
                 using (var cn = new OleDbConnection("Provider=Microsoft.Jet.OleDb.4.0; Data Source = "
-                            + Path.GetDirectoryName(str_FullPath_CSV) + "; Extended Properties = \"Text;HDR=("
-                            + (bol_Header ? "YES" : "NO") + ");FMT=Delimited\""))
+                            + Path.GetDirectoryName(str_FullPath_CSV) + "; Extended Properties = \"Text;HDR="
+                            + (bol_Header ? "YES" : "NO") + ";FMT=Delimited\""))
                 {
                     cn.Open();
                     // Jet treats the file name as a table name in brackets, so a closing bracket
@@ -589,9 +589,8 @@ namespace VALMEVIO
                     dr.DirectoryName = tFileInfo.DirectoryName;
                     dr.FolderName = new DirectoryInfo(tFileInfo.DirectoryName).Name;
                     dr.Name = tFileInfo.Name;
-                    // Replace removes every occurrence of the extension text, so "x.txt.txt"
-                    // becomes "x" rather than "x.txt".
-                    dr.WithoutExtension = string.IsNullOrWhiteSpace(tFileInfo.Extension) ? tFileInfo.Name : tFileInfo.Name.Replace(tFileInfo.Extension, "");
+                    // Only the last extension is removed, so "x.txt.txt" becomes "x.txt".
+                    dr.WithoutExtension = string.IsNullOrWhiteSpace(tFileInfo.Extension) ? tFileInfo.Name : Path.GetFileNameWithoutExtension(tFileInfo.Name);
                     dr.Extension = tFileInfo.Extension;
                     dr.CreationTime = tFileInfo.CreationTime;
                     dr.LastWriteTime = tFileInfo.LastWriteTime;

@@ -41,12 +41,13 @@ namespace VALMEVIO
                 using (FileStream originalFileStream = fileinfo.OpenRead())
                 {
                     // The file is opened before this check, so hidden files and files that are
-                    // already .gz are opened but not compressed. Output goes beside the source as
-                    // name + ".gz", and File.Create overwrites an existing file.
+                    // already .gz are opened but not compressed. Output goes into
+                    // str_Output_gz_Path, or beside the source when none is given, as name + ".gz",
+                    // and File.Create overwrites an existing file.
                     if ((File.GetAttributes(fileinfo.FullName) & FileAttributes.Hidden) != FileAttributes.Hidden && fileinfo.Extension != ".gz")
                     {
 
-                        using (FileStream sourcesFileStream = File.Create(fileinfo.FullName + ".gz"))
+                        using (FileStream sourcesFileStream = File.Create(Path.Combine(str_Output_gz_Path ?? fileinfo.DirectoryName, fileinfo.Name + ".gz")))
                         {
                             using (GZipStream compressionstream = new GZipStream(sourcesFileStream, CompressionMode.Compress))
                             {
@@ -68,9 +69,10 @@ namespace VALMEVIO
                 using (FileStream originalFileStream = fileinfo.OpenRead())
                 {
                     string currentFileName = fileinfo.FullName;
-                    // Only the last extension is cut off, e.g. report.txt.gz becomes report.txt.
+                    // Only the last extension is cut off, e.g. report.txt.gz becomes report.txt, in
+                    // str_destinationDirectoryName or, when none is given, beside the archive.
                     // An existing file of that name is overwritten.
-                    using (FileStream decompression_sourceFileStream = File.Create(currentFileName.Remove(currentFileName.Length - fileinfo.Extension.Length)))
+                    using (FileStream decompression_sourceFileStream = File.Create(Path.Combine(str_destinationDirectoryName ?? fileinfo.DirectoryName, Path.GetFileNameWithoutExtension(currentFileName))))
                     {
                         using (GZipStream decompressionStream = new GZipStream(originalFileStream, CompressionMode.Decompress))
                         {
@@ -322,10 +324,11 @@ namespace VALMEVIO
         {
             try
             {
-                // The entry point is invoked with one null argument, which fits Main(string[]
-                // args). The assembly runs inside the current process. Any exception, including an
-                // argument mismatch, makes the method return false.
-                Assembly.Load(byteA_exe).EntryPoint.Invoke(null, new object[1] { null });
+                // Main(string[] args) is given an empty argument list and Main() no arguments.
+                // The assembly runs inside the current process. Any exception makes the method
+                // return false.
+                var _EntryPoint = Assembly.Load(byteA_exe).EntryPoint;
+                _EntryPoint.Invoke(null, _EntryPoint.GetParameters().Length == 0 ? null : new object[1] { new string[0] });
                 return true;
             }
             catch (Exception ex)
@@ -644,14 +647,20 @@ namespace VALMEVIO
         #region プレビュー機能系
         public static void PrintPreviewShow(Control _Control, bool bol_Landscape = true)
         {
-            PrintPreviewShow(CreateBitmapFromControl(_Control), bol_Landscape);
+            using (Bitmap _Bitmap = CreateBitmapFromControl(_Control))
+            {
+                PrintPreviewShow(_Bitmap, bol_Landscape);
+            }
         }
         public static void PrintPreviewShow(string str_PicturePath, bool bol_Landscape = true)
         {
             if (string.IsNullOrEmpty(str_PicturePath) || !File.Exists(str_PicturePath)) return;
             try
             {
-                PrintPreviewShow(Image.FromFile(str_PicturePath), bol_Landscape);
+                using (Image _Image = Image.FromFile(str_PicturePath))
+                {
+                    PrintPreviewShow(_Image, bol_Landscape);
+                }
             }
             catch (Exception ex)
             {
@@ -735,9 +744,11 @@ namespace VALMEVIO
                 // is used as the name, e.g. systeminfo.txt.
                 str_CommandExecute(str_FieldS[0] + @" >> """ + Path.Combine(str_DirectoryPath, bol_OneFile ? "SettingsFile" : str_FieldS[1]) + @".txt""");
             }
-            // dxdiag /t writes its text report itself. In one-file mode it targets the same
+            // dxdiag /t writes its text report itself and replaces the file. In one-file mode it
+            // writes into the temporary folder, and that report is then appended to
             // SettingsFile.txt.
-            str_CommandExecute(@"dxdiag /t """ + Path.Combine(str_DirectoryPath, bol_OneFile ? "SettingsFile" : "dxdiag") + @".txt""");
+            str_CommandExecute(@"dxdiag /t """ + Path.Combine(bol_OneFile ? Path.GetTempPath() : str_DirectoryPath, "dxdiag") + @".txt""");
+            if (bol_OneFile) str_CommandExecute(@"type """ + Path.Combine(Path.GetTempPath(), "dxdiag") + @".txt"" >> """ + Path.Combine(str_DirectoryPath, "SettingsFile") + @".txt""");
         }
         #region 環境変数
         /// <summary>
@@ -1034,7 +1045,7 @@ namespace VALMEVIO
             // The value is rewritten as text. Every character except '.' and '-' counts as a position,
             // and positions after int_HeadNumber become 0. Example: 12345 with 2 gives 12000, and
             // 3.14159 with 3 gives 3.14000.
-            string _Num = x.ToString();
+            string _Num = Convert.ToString(x, System.Globalization.CultureInfo.InvariantCulture);
             for (int i = 0; i < _Num.Length; i++)
             {
                 char s = _Num[i];
@@ -1056,8 +1067,9 @@ namespace VALMEVIO
                     }
                 }
             }
-            // The text is converted back to T with the current culture.
-            return (T)(Convert.ChangeType(sb.ToString(), typeof(T)));
+            // The text is written and converted back to T in the invariant culture, so the
+            // decimal point is always '.'.
+            return (T)(Convert.ChangeType(sb.ToString(), typeof(T), System.Globalization.CultureInfo.InvariantCulture));
         }
         #endregion
 

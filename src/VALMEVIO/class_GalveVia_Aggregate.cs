@@ -672,7 +672,7 @@ namespace VALMEVIO
 
             // int_Right is the 0-based index just past str_Left.
             int int_Right = str_Target.IndexOf(str_Left) + str_Left.Length;
-            if (!ArgsCheck.bol_int_minus_check(int_Right)) return null;
+            if (!ArgsCheck.bol_int_minus_check(int_Right - str_Left.Length)) return null;
             // 指定した文字よりも後の文字をすべて取り出したい
             if (str_Right == null) return str_Target.Mid(int_Right + 1);
 
@@ -707,8 +707,9 @@ namespace VALMEVIO
         // (int)separator で分割した文字列を str_AddString で連結する
         public static string SplitAtAdd(this string str_Target, int separator, string str_AddString)
         {
-            // Example: ("abcdef", 2, "-") gives "ab-cd-ef".
-            return string.Join(str_AddString, str_Target.SplitAt(separator));
+            // Example: ("abcdef", 2, "-") gives "ab-cd-ef". Input that SplitAt cannot split
+            // (empty, or a non-positive size) comes back as it is.
+            return string.Join(str_AddString, str_Target.SplitAt(separator) ?? new[] { str_Target });
         }
         #endregion
 

@@ -49,10 +49,10 @@ namespace VALMEVIO
             return null;
         }
         /// <summary>
-        /// This applies ToString directly to the shared lookup result, so a null result surfaces
-        /// here rather than inside the lookup.
+        /// This applies ToString to the shared lookup result; a null result, after a failed query or
+        /// for an unset property, is returned as null.
         /// </summary>
-        static string str_Win32_ManagementClass(string str_ManagementPath, string str_PropertyName) { return obj_Win32_ManagementClass(str_ManagementPath, str_PropertyName).ToString(); }
+        static string str_Win32_ManagementClass(string str_ManagementPath, string str_PropertyName) { return obj_Win32_ManagementClass(str_ManagementPath, str_PropertyName)?.ToString(); }
         /// <summary>
         /// These are unboxing casts, so the boxed WMI value must be exactly this type. For example,
         /// a uint32 property read through the ushort helper throws InvalidCastException instead of
@@ -434,10 +434,12 @@ namespace VALMEVIO
         {
             get
             {
-                DirectoryEntry directoryEntry = new DirectoryEntry("WinNT://" + p_str_Get_UserDomainName + "/" + p_str_Get_UserName);
-                // Value is null when FullName is unset, which makes ToString throw. The exception
-                // is not caught here.
-                return directoryEntry.Properties["FullName"].Value.ToString();
+                using (DirectoryEntry directoryEntry = new DirectoryEntry("WinNT://" + p_str_Get_UserDomainName + "/" + p_str_Get_UserName))
+                {
+                    // Value is null when FullName is unset, which makes ToString throw. The exception
+                    // is not caught here.
+                    return directoryEntry.Properties["FullName"].Value.ToString();
+                }
             }
         }
 

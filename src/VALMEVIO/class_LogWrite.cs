@@ -144,7 +144,7 @@ namespace VALMEVIO
                 else
                 {
                     // Unformatted mode prints the message without the file, line and time prefix.
-                    Console.WriteLine(message, args);
+                    Console.WriteLine(message);
                 }
             }
 
@@ -191,7 +191,7 @@ namespace VALMEVIO
             {
                 // Console output comes before the path check, so it appears even when no log file
                 // can be written.
-                Console.Write(message, args);
+                Console.Write(args.Length != 0 ? string.Format(message, args) : message);
             }
 
             if (!this.bol_ExecuteOK)

@@ -15,7 +15,7 @@ namespace VALMEVIO
         /// <param name="nws_Target">送信するストリーム</param>
         /// <param name="str_Command">送信した内容</param>
         /// <param name="bol_Secret">ログに送信内容を残さない</param>
-        private string fn_nws_Send_And_Recv(NetworkStream nws_Target, string str_Command, bool bol_Secret = false)
+        private string fn_nws_Send_And_Recv(Stream nws_Target, string str_Command, bool bol_Secret = false)
         {
             this.fn_nws_Send(nws_Target, str_Command, bol_Secret);
 
@@ -30,7 +30,7 @@ namespace VALMEVIO
         /// <param name="nws_Target">送信するストリーム</param>
         /// <param name="str_Command">送信した内容</param>
         /// <param name="bol_Secret">ログに送信内容を残さない</param>
-        private void fn_nws_Send(NetworkStream nws_Target, string str_Command, bool bol_Secret = false)
+        private void fn_nws_Send(Stream nws_Target, string str_Command, bool bol_Secret = false)
         {
             p_str_LastSendCommand = str_Command;
 
@@ -46,7 +46,7 @@ namespace VALMEVIO
         /// <summary>
         /// UTF8でデータを受け取る場合はここを修目する・コマンドは100%メールアドレスに使えないと思って設計してる
         /// </summary>
-        private string str_nws_Recv(NetworkStream nws_Target)
+        private string str_nws_Recv(Stream nws_Target)
         {
             string str_ReceiveData = "";
             byte[] data = new byte[Buffer];
@@ -54,7 +54,7 @@ namespace VALMEVIO
             bool Multiline = false;
             if (!string.IsNullOrEmpty(this.p_str_LastSendCommand))
             {
-                foreach(var arg in new string[] { "LIST", "RETR" })
+                foreach(var arg in new string[] { "LIST", "RETR", "CAPA" })
                 {
                     if (this.p_str_LastSendCommand.Substring(0, arg.Length) == arg)
                     {
@@ -76,7 +76,7 @@ namespace VALMEVIO
                 } while
                 (
                     //sampleが\r\nを含む場合もあるので別パターンを用意しpop3とsmtp
-                    (nws_Target.DataAvailable) ||
+                    (nws_Target is NetworkStream nws && nws.DataAvailable) ||
                     // POP3にてエラーの場合はこの下を通さない
                     ((Multiline == false || str_ReceiveData.StartsWith("-ERR")) ? !(str_ReceiveData.EndsWith("\r\n")) : false) ||
                     ((Multiline && !str_ReceiveData.StartsWith("-ERR")) ? !(str_ReceiveData.EndsWith("\r\n.\r\n")) : false) ||

@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
 
 namespace VALMEVIO
@@ -40,24 +42,33 @@ namespace VALMEVIO
                     tcpClient.Connect(Recv.Server, Recv.PORT);
 
                     using (var nws = tcpClient.GetStream())
+                    using (var ssl = new SslStream(nws))
                     {
+                        Stream stream = nws;
                         this.p_str_CommandLog = this.str_nws_Recv(nws);
 
-                        this.fn_nws_Send_And_Recv(nws, "USER " + Account);
-                        this.fn_nws_Send_And_Recv(nws, "PASS " + Password, true);
+                        // サーバーがSTLSに対応していれば、パスワードを送る前にTLSに切り替える
+                        if (this.fn_nws_Send_And_Recv(nws, "CAPA").IndexOf("\r\nSTLS") != -1 && this.fn_nws_Send_And_Recv(nws, "STLS").StartsWith("+OK"))
+                        {
+                            ssl.AuthenticateAsClient(Recv.Server);
+                            stream = ssl;
+                        }
+
+                        this.fn_nws_Send_And_Recv(stream, "USER " + Account);
+                        this.fn_nws_Send_And_Recv(stream, "PASS " + Password, true);
 
                         this.fn_Command(e_log_proc.Program, e.ToString());
 
                         switch (e)
                         {
                             case e_GetType.RETR:
-                                this.POP3_RETR(nws);
+                                this.POP3_RETR(stream);
                                 break;
                             case e_GetType.LIST:
-                                this.POP3_LIST(nws);
+                                this.POP3_LIST(stream);
                                 break;
                             case e_GetType.HEADER:
-                                this.POP3_HEADER(nws);
+                                this.POP3_HEADER(stream);
                                 break;
                         }
                     }
@@ -87,7 +98,7 @@ namespace VALMEVIO
         /// <summary>
         /// ネットワークストリームを作成済のPOP3
         /// </summary>
-        private void POP3_RETR(NetworkStream nws_Temp)
+        private void POP3_RETR(Stream nws_Temp)
         {
             int Max = int.Parse(fn_nws_Send_And_Recv(nws_Temp, "STAT").Split(' ')[1]);
 
@@ -123,7 +134,7 @@ namespace VALMEVIO
 
         }
 
-        private void POP3_LIST(NetworkStream nws_Temp)
+        private void POP3_LIST(Stream nws_Temp)
         {
             this.fn_nws_Send_And_Recv(nws_Temp, "NOOP");
             this.fn_nws_Send_And_Recv(nws_Temp, "STAT");
@@ -145,7 +156,7 @@ namespace VALMEVIO
             }
         }
 
-        private void POP3_HEADER(NetworkStream nws_Temp)
+        private void POP3_HEADER(Stream nws_Temp)
         {
             this.fn_nws_Send_And_Recv(nws_Temp, "LIST");
             this.fn_nws_Send_And_Recv(nws_Temp, "NOOP");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Net.Mail;
 using System.Text;
@@ -89,9 +90,8 @@ namespace VALMEVIO
                     this.p_str_CommandLog = "添付有りと判断したので再起します。".GetFLDM();
                     result = bol_Send_SMTP(str_To, str_Subject, str_Body, false);
                 }
-
-                // つまり:SmtpClient以外で送信するか
-                if (!result)
+                // つまり:SmtpClient以外で送信するか(再起した場合は再起先で試行済み)
+                else
                 {
                     this.p_str_CommandLog = "NetworkStreamでの送信を試行します。".GetFLDM();
                     result = bol_Send_SMTP_AUTH(str_To, str_Subject, str_Body);
@@ -155,11 +155,13 @@ namespace VALMEVIO
                     tcpClient.Connect(Send.Server, Send.PORT);
 
                     using (var nws = tcpClient.GetStream())
+                    using (var ssl = new SslStream(nws))
                     {
+                        Stream stream = nws;
                         Func<string, string> fn_nws_Send_And_Recv = (command) =>
                         {
                             // 応答
-                            return this.fn_nws_Send_And_Recv(nws, command);
+                            return this.fn_nws_Send_And_Recv(stream, command);
                         };
 
                         // サーバー接続確認
@@ -172,6 +174,17 @@ namespace VALMEVIO
                         {
                             // サーバがESMTP未対応
                             str_EHLO_HELO = fn_nws_Send_And_Recv("HELO " + class_InformationGet.p_str_Get_LocalHostName_DNSName);
+                            this.PermissionCode(Code: new int[] { 250 });
+                        }
+
+                        // サーバーがSTARTTLSに対応していれば、認証の前にTLSに切り替える
+                        if (str_EHLO_HELO.IndexOf("STARTTLS") != -1)
+                        {
+                            fn_nws_Send_And_Recv("STARTTLS");
+                            this.PermissionCode(Code: new int[] { 220 });
+                            ssl.AuthenticateAsClient(Send.Server);
+                            stream = ssl;
+                            str_EHLO_HELO = fn_nws_Send_And_Recv("EHLO " + class_InformationGet.p_str_Get_LocalHostName_DNSName);
                             this.PermissionCode(Code: new int[] { 250 });
                         }
 
@@ -231,7 +244,7 @@ namespace VALMEVIO
 
                                         this.PermissionCode(Code: new int[] { 334 });
                                         // パスワードをベース64でエンコード  
-                                        this.fn_nws_Send_And_Recv(nws, fn_ToBase64(Send.SMTP.Password), true);
+                                        this.fn_nws_Send_And_Recv(stream, fn_ToBase64(Send.SMTP.Password), true);
 
                                         this.PermissionCode(Code: new int[] { 235 });
                                     }
@@ -246,7 +259,7 @@ namespace VALMEVIO
 
                                         // userIdString, authId, password を NULL文字でつないだ文字列を Base64 エンコードして送ります。
                                         var b = Send.SMTP.Account + '\x0000' + Send.SMTP.Account + '\x0000' + Send.SMTP.Password;
-                                        this.fn_nws_Send_And_Recv(nws, fn_ToBase64(b), true);
+                                        this.fn_nws_Send_And_Recv(stream, fn_ToBase64(b), true);
                                         this.PermissionCode(Code: new int[] { 235 });
                                     }
                                     break;

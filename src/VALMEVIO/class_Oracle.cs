@@ -27,7 +27,7 @@ namespace VALMEVIO
         /// </summary>
         /// <param name="strL_query"></param>
         /// <param name="bol_SelectQuery"></param>
-        /// <returns></returns>
+        /// <returns>失敗時は null</returns>
         public DataTable dttb_Get(List<string> strL_query, bool bol_SelectQuery)
         {
             DataTable dttb_Return = new DataTable();
@@ -103,6 +103,7 @@ namespace VALMEVIO
 #if DEBUG
                 System.Diagnostics.Debug.Write(e.Message + "\n");
 #endif
+                return null;
             }
 
             return dttb_Return;

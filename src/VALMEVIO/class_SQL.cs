@@ -256,7 +256,7 @@ namespace VALMEVIO
                         class_Developer_LorviDor.Console_Write(o.column_name + " / " + o.info, ex);
                     }
 
-                ipm2 = int_LengthB.Max() + 1;
+                ipm2 = int_LengthB.DefaultIfEmpty().Max() + 1;
             }
 
             if(str_where == null)
@@ -268,7 +268,7 @@ namespace VALMEVIO
                 {
                     string fmp = " " + cls_list_str_ColumnName[i];
                     string strAdd = "--";
-                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_S != null ? dic_ColumnInfo[class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]")].PadRight(ipm2) : "";
+                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_S != null ? (dic_ColumnInfo.TryGetValue(class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]"), out string info) ? info : "").PadRight(ipm2) : "";
 
                     if(i + 1 < cls_list_str_ColumnName.Count)
                         fmp += ", ";
@@ -311,7 +311,7 @@ namespace VALMEVIO
                 {
                     string strMain = " " + cls_list_str_ColumnName[i] + " = ";
                     string strAdd = "--";
-                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_S != null ? dic_ColumnInfo[class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]")].PadRight(ipm2) : "";
+                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_S != null ? (dic_ColumnInfo.TryGetValue(class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]"), out string info) ? info : "").PadRight(ipm2) : "";
 
                     if(cls_list_SqlDbType[i] != SqlDbType.Udt)
                         strMain += "@" + i.ToString(strC_ParameterDigit);
@@ -394,11 +394,13 @@ namespace VALMEVIO
         }
 
         /// <summary>
-        /// カラム名とクエリの初期化
+        /// カラム名・値・型とクエリの初期化
         /// </summary>
         public void Insert_Update_ReSet()
         {
             cls_list_str_ColumnName = new List<string>();
+            cls_aryl_Value = new ArrayList();
+            cls_list_SqlDbType = new List<SqlDbType>();
             cls_strb_Query = new StringBuilder();
         }
 
@@ -717,16 +719,22 @@ namespace VALMEVIO
                 str = class_GalveVia_Aggregate.Right_Delete(str, 1) + ");";
 
                 sqlCon.Open();
-
-                foreach(DataRow dr in cls_dttb_Edit.Rows)
+                try
                 {
-                    using(SqlCommand cmd = new SqlCommand("SET IDENTITY_INSERT " + TableName + " ON; " + str + " SET IDENTITY_INSERT " + TableName + " OFF;", sqlCon))
+                    foreach(DataRow dr in cls_dttb_Edit.Rows)
                     {
-                        foreach(DataColumn dc in d)
-                            cmd.Parameters.AddWithValue("@" + dc.ColumnName, dr[dc.ColumnName]);
+                        using(SqlCommand cmd = new SqlCommand("SET IDENTITY_INSERT " + TableName + " ON; " + str + " SET IDENTITY_INSERT " + TableName + " OFF;", sqlCon))
+                        {
+                            foreach(DataColumn dc in d)
+                                cmd.Parameters.AddWithValue("@" + dc.ColumnName, dr[dc.ColumnName]);
 
-                        cmd.ExecuteNonQuery();
+                            cmd.ExecuteNonQuery();
+                        }
                     }
+                }
+                finally
+                {
+                    sqlCon.Close();
                 }
                 return 0;
             }

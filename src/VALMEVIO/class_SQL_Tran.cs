@@ -38,7 +38,13 @@ namespace VALMEVIO
             }
         }
 
-        public IsolationLevel IsolationLevel { get; set; }
+        public IsolationLevel IsolationLevel
+        {
+            get
+            {
+                return _TRAN.IsolationLevel;
+            }
+        }
 
         public int CommandTimeout
         {
@@ -464,6 +470,12 @@ namespace VALMEVIO
         private SqlTransaction _TRAN;
         void IDbTransaction.Commit()
         {
+            //失敗した処理があればコミットしない
+            if (this.p_bol_ExecuteFailure)
+            {
+                throw new InvalidOperationException("p_bol_ExecuteFailure=true / Commit skipped.");
+            }
+
             _TRAN.Commit();
         }
 
@@ -474,11 +486,17 @@ namespace VALMEVIO
         /// <summary>
         /// トランザクションをコミットし、トランザクション処理終了と同時に
         /// 接続情報をリリースする。
+        /// 失敗した処理がある場合はコミットせずにロールバックし、false を返す。
         /// </summary>
         public bool Commit()
         {
             try
             {
+                if (this.p_bol_ExecuteFailure)
+                {
+                    return false;
+                }
+
                 this._TRAN.Commit();
                 rollbackedValue = true;
                 return true;

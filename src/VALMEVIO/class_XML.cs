@@ -48,7 +48,20 @@ namespace VALMEVIO
 
         }
 
-        public void Save(object obj_Target)
+        /// <summary>
+        /// A serializer built with extra types generates a new assembly each time and is never
+        /// unloaded, so one is kept for each set of types.
+        /// </summary>
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, XmlSerializer> dic_Serializer = new System.Collections.Concurrent.ConcurrentDictionary<string, XmlSerializer>();
+        internal static XmlSerializer xs_Serializer(Type type_Main, Type[] typeA_Sub)
+        {
+            return dic_Serializer.GetOrAdd(type_Main.AssemblyQualifiedName + "|" + string.Join("|", typeA_Sub.Select(t => t.AssemblyQualifiedName)), k => new XmlSerializer(type_Main, typeA_Sub));
+        }
+
+        /// <summary>
+        /// Returns false when serialization fails; the file is then left as it was.
+        /// </summary>
+        public bool Save(object obj_Target)
         {
             System.Xml.Serialization.XmlSerializer Serializer;
             if (p_typeA_Sub_Type == null)
@@ -57,23 +70,24 @@ namespace VALMEVIO
             }
             else
             {
-                Serializer = new System.Xml.Serialization.XmlSerializer(p_type_Main_Type, p_typeA_Sub_Type);
+                Serializer = xs_Serializer(p_type_Main_Type, p_typeA_Sub_Type);
             }
 
-            // FileMode.Create truncates the file before serializing, so a serialization failure
-            // leaves an empty or partial file behind, and the caught error is only logged.
-            using (System.IO.FileStream fs =
-                new System.IO.FileStream(p_str_XML_Path, System.IO.FileMode.Create))
+            // The object is serialized into memory first, so a serialization failure does not
+            // truncate the file.
+            using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
             {
                 try
                 {
-                    Serializer.Serialize(fs, obj_Target);
+                    Serializer.Serialize(ms, obj_Target);
                 }
                 catch (Exception ex)
                 {
                     class_Developer_LorviDor.Console_Write("class_XML_IO : Save \r\n str_Path : " + p_str_XML_Path, ex);
-                    return;
+                    return false;
                 }
+                System.IO.File.WriteAllBytes(p_str_XML_Path, ms.ToArray());
+                return true;
             }
         }
 
@@ -95,13 +109,13 @@ namespace VALMEVIO
             }
             else
             {
-                Serializer = new System.Xml.Serialization.XmlSerializer(p_type_Main_Type, p_typeA_Sub_Type);
+                Serializer = xs_Serializer(p_type_Main_Type, p_typeA_Sub_Type);
             }
 
             try
             {
                 using (System.IO.FileStream fs =
-                        new System.IO.FileStream(p_str_XML_Path, System.IO.FileMode.Open))
+                        new System.IO.FileStream(p_str_XML_Path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     return Serializer.Deserialize(fs);
                 }
@@ -254,23 +268,25 @@ namespace VALMEVIO
         }
 
         /// <summary>
-        /// XMLファイルへの保存
+        /// XMLファイルへの保存（失敗時は false）
         /// </summary>
-        public void Save()
+        public bool Save()
         {
             class_ArgsCheck cls_c = new class_ArgsCheck(System.Reflection.MethodInfo.GetCurrentMethod());
-            if (!cls_c.bol_string_check(p_str_XML_Path)) return;
+            if (!cls_c.bol_string_check(p_str_XML_Path)) return false;
 
             System.Xml.Serialization.XmlSerializer Serializer;
             if (p_typeA_Sub_Type == null) Serializer = new System.Xml.Serialization.XmlSerializer(p_type_Main_Type);
-            else Serializer = new System.Xml.Serialization.XmlSerializer(p_type_Main_Type, p_typeA_Sub_Type);
+            else Serializer = class_XML.xs_Serializer(p_type_Main_Type, p_typeA_Sub_Type);
 
-            // The file is truncated before serializing; on failure the error is logged and the
-            // partial file is left.
-            using (var fs = new System.IO.FileStream(p_str_XML_Path, System.IO.FileMode.Create))
+            // The object is serialized into memory first; on failure the error is logged and the
+            // file is left as it was.
+            using (var ms = new System.IO.MemoryStream())
             {
-                try { Serializer.Serialize(fs, this); }
-                catch (Exception ex) { class_Developer_LorviDor.Console_Write("class_XML_IO : Save \r\n str_Path : " + p_str_XML_Path, ex); return; }
+                try { Serializer.Serialize(ms, this); }
+                catch (Exception ex) { class_Developer_LorviDor.Console_Write("class_XML_IO : Save \r\n str_Path : " + p_str_XML_Path, ex); return false; }
+                System.IO.File.WriteAllBytes(p_str_XML_Path, ms.ToArray());
+                return true;
             }
         }
 
@@ -285,11 +301,11 @@ namespace VALMEVIO
 
             System.Xml.Serialization.XmlSerializer Serializer;
             if (p_typeA_Sub_Type == null) Serializer = new System.Xml.Serialization.XmlSerializer(p_type_Main_Type);
-            else Serializer = new System.Xml.Serialization.XmlSerializer(p_type_Main_Type, p_typeA_Sub_Type);
+            else Serializer = class_XML.xs_Serializer(p_type_Main_Type, p_typeA_Sub_Type);
 
             try
             {
-                using (var fs = new System.IO.FileStream(p_str_XML_Path, System.IO.FileMode.Open))
+                using (var fs = new System.IO.FileStream(p_str_XML_Path, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     object objXML = Serializer.Deserialize(fs);
                     // The fresh object is not assigned to this; values are copied property by

@@ -10,13 +10,15 @@
 #   MAIL_SMTP_PORT=10025        SMTP, AUTH PLAIN LOGIN CRAM-MD5, STARTTLS offered
 #   MAIL_SMTPS_PORT=10465       SMTP with TLS on connect (self-signed certificate)
 #   MAIL_SMTP_LOGIN_PORT=10026  SMTP offering AUTH PLAIN LOGIN only
-#   MAIL_SMTP_PLAIN_PORT=10027  SMTP offering AUTH PLAIN only
-#   MAIL_POP3_PORT=10110        POP3 (USER/PASS, no TLS)
+#   MAIL_SMTP_PLAIN_PORT=10027  SMTP offering AUTH PLAIN only, no STARTTLS
+#   MAIL_POP3_PORT=10110        POP3 (USER/PASS, STLS offered)
 #   MAIL_SUBMISSION_PORT=587    SMTP offering no AUTH: mail.vendor.example:587 and mail.example:587, where the tools send
 #                               their reports when the company's own mail settings fail
 # Any recipient in any domain lands in RUNDIR/Maildir, which POP3 serves for every account in ./passwd
 # (user@vendor.example / password, company@litesnavi.example / company-pass, support@vendor.example / support-pass);
 # each account also logs in to SMTP with AUTH PLAIN, LOGIN or CRAM-MD5. Logs: RUNDIR/postfix.log, RUNDIR/dovecot.log.
+# The self-signed TLS certificate (RUNDIR/tls, for localhost, 127.0.0.1, mail.vendor.example, mail.example; not a CA)
+# is put in this user's Mono trust store (~/.config/.mono/new-certs/Trust), so that Mono's default validation accepts it.
 # Needs: postfix dovecot-core dovecot-pop3d openssl.
 set -e
 HERE=$(cd "$(dirname "$0")" && pwd)
@@ -68,8 +70,12 @@ start() {
     chmod 755 "$RUNDIR"
     chown postfix "$RUNDIR/data"
     chown "$MAILUID:$MAILGID" "$RUNDIR/Maildir"
-    [ -f "$RUNDIR/tls/key.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost \
+    openssl x509 -in "$RUNDIR/tls/cert.pem" -noout -ext subjectAltName 2>/dev/null | grep -q mail.example || openssl req -x509 \
+        -newkey rsa:2048 -nodes -days 3650 -subj /CN=localhost -addext basicConstraints=critical,CA:FALSE \
+        -addext subjectAltName=DNS:localhost,DNS:127.0.0.1,IP:127.0.0.1,DNS:mail.vendor.example,DNS:mail.example \
         -keyout "$RUNDIR/tls/key.pem" -out "$RUNDIR/tls/cert.pem" >/dev/null 2>&1
+    trust="${XDG_CONFIG_HOME:-$HOME/.config}/.mono/new-certs/Trust"
+    mkdir -p "$trust" && cp "$RUNDIR/tls/cert.pem" "$trust/$(openssl x509 -in "$RUNDIR/tls/cert.pem" -noout -hash).0"
     subst main.cf "$RUNDIR/postfix/main.cf"
     subst master.cf "$RUNDIR/postfix/master.cf"
     subst dovecot.conf "$RUNDIR/dovecot.conf"

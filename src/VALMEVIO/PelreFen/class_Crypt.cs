@@ -232,7 +232,7 @@ namespace VALMEVIO.PelreFen
             if (this.e == e_ED_Type.Encrypt)
             {
                 this.p_byteA_CryptTarget = _DES(this.p_byteA_CryptTarget, Key, e);
-                return Convert.ToBase64String(this.p_byteA_CryptTarget);
+                return this.p_byteA_CryptTarget == null ? null : Convert.ToBase64String(this.p_byteA_CryptTarget);
             }
             else if (this.e == e_ED_Type.Decrypt)
             {
