@@ -156,7 +156,9 @@ namespace LitesNaviCommon {
             p_str_SQL = " inserted.*";
             p_str_SQL = "values";
             p_str_SQL = " ( N'" + str_Escape(class_InformationGet.p_str_Get_UserName) + "', N'" + (str_where == null ? "insert" : "update") + "', N'" + str_Escape(str_TableName) + "' )";
-            long lint_db_log_id_For_PK_Log = (long)dttb_SQL_Select().Rows[0]["db_log_id"];
+            DataTable dttb_db_log = dttb_SQL_Select();
+            if(dttb_db_log == null) return false;
+            long lint_db_log_id_For_PK_Log = (long)dttb_db_log.Rows[0]["db_log_id"];
 
 
             cls_list_str_ColumnName.Clear();
@@ -298,7 +300,9 @@ namespace LitesNaviCommon {
                 p_str_SQL = " inserted.*";
                 p_str_SQL = "values";
                 p_str_SQL = " ( N'" + str_Escape(class_InformationGet.p_str_Get_UserName) + "', N'delete', N'" + str_Escape(str_TableName) + "' )";
-                long lint_db_log_id_For_PK_Log = (long)dttb_SQL_Select().Rows[0]["db_log_id"];
+                DataTable dttb_db_log = dttb_SQL_Select();
+                if(dttb_db_log == null) return false;
+                long lint_db_log_id_For_PK_Log = (long)dttb_db_log.Rows[0]["db_log_id"];
                 for(int j = 0;j < dttb_Deleted.Columns.Count;j++) {
                     for(int k = 0;k < dttb_PK.Rows.Count;k++) {
                         string str_ColumnName = dttb_Deleted.Columns[j].ToString();

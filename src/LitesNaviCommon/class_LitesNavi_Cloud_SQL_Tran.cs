@@ -249,7 +249,9 @@ namespace LitesNaviCommon
             p_str_SQL = "values";
             p_str_SQL = " ( N'" + Escape_Literal(class_InformationGet.p_str_Get_UserName) + "', N'" + (str_where == null ? "insert" : "update") + "', N'" + Escape_Literal(str_TableName) + "' )";
 
-            long longInstruction = (long)dttb_SQL_Select().Rows[0]["db_log_id"];
+            DataTable dttb_db_log = dttb_SQL_Select();
+            if (dttb_db_log == null) return false;
+            long longInstruction = (long)dttb_db_log.Rows[0]["db_log_id"];
 
             //---履歴値insert---------------------------------------------------------------------
             cls_list_str_ColumnName.Clear();
@@ -480,7 +482,9 @@ namespace LitesNaviCommon
                 p_str_SQL = "values";
                 p_str_SQL = " ( N'" + Escape_Literal(class_InformationGet.p_str_Get_UserName) + "', N'delete', N'" + Escape_Literal(str_TableName) + "' )";
 
-                long longInstruction = (long)dttb_SQL_Select().Rows[0]["db_log_id"];
+                DataTable dttb_db_log = dttb_SQL_Select();
+                if (dttb_db_log == null) return false;
+                long longInstruction = (long)dttb_db_log.Rows[0]["db_log_id"];
 
                 for (int i = 0; i < dttb_del_temp.Columns.Count; i++)
                 {
