@@ -97,7 +97,7 @@ namespace Tests
         public void SmtpAuth_UsesOfferedMechanism_Pop3RetrReadsBackAndDeletes(string offer, string mechanism)
         {
             var m = NewMail(offer == "SMTP" ? MailServerFixture.Smtp : offer == "SMTP_LOGIN" ? MailServerFixture.SmtpLogin : MailServerFixture.SmtpPlain);
-            Assert.True(m.bol_Send_SMTP_AUTH(To, "更新報告 " + mechanism, "証明書を更新しました。\r\n2行目"));
+            Assert.True(m.bol_Send_SMTP_AUTH(To, "更新報告 " + mechanism, "証明書を更新しました。\r\n.NET 4.8\r\n2行目"));
             Assert.Contains(m.dttb_Command, r => r.Proc == "Program" && r.Command == mechanism);
             WaitStat(1);
 
@@ -107,7 +107,7 @@ namespace Tests
             Assert.Equal("更新報告 " + mechanism, row.subject);
             Assert.Equal(From, row.from);
             Assert.Equal(To, row.to);
-            Assert.Equal("証明書を更新しました。\r\n2行目\r\n", row.content);   // the sender ends the body with a blank line
+            Assert.Equal("証明書を更新しました。\r\n.NET 4.8\r\n2行目\r\n", row.content);   // the sender ends the body with a blank line; a leading dot survives
             Assert.Equal(offer != "SMTP_PLAIN", m.dttb_Command.Any(r => r.Proc == "Send" && r.Command == "STARTTLS"));   // TLS before AUTH where offered
             Assert.Contains(m.dttb_Command, r => r.Proc == "Send" && r.Command == "STLS");
             Assert.Equal(0, Stat());

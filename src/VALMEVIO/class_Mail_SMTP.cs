@@ -300,11 +300,11 @@ namespace VALMEVIO
 
                         if (SendAttach && this.dic_Attach.Count > 0)
                         {
-                            sb.AppendLine(class_MIME.str_GetContent(Body,this.dic_Attach).Replace("\r\n.\r\n", "\r\n..\r\n"));
+                            sb.AppendLine(class_MIME.str_GetContent(Body,this.dic_Attach).Replace("\r\n.", "\r\n.."));
                         }
                         else
                         {
-                            sb.AppendLine(class_MIME.str_GetContent(Body).Replace("\r\n.\r\n", "\r\n..\r\n"));
+                            sb.AppendLine(class_MIME.str_GetContent(Body).Replace("\r\n.", "\r\n.."));
                         }
 
                         //---------------------
