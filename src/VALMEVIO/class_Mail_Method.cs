@@ -84,6 +84,12 @@ namespace VALMEVIO
                 );
             }
 
+            // 複数行の応答では、サーバーが行頭に重ねた「.」を戻す
+            if (Multiline)
+            {
+                str_ReceiveData = str_ReceiveData.Replace("\r\n..", "\r\n.");
+            }
+
             if (!string.IsNullOrEmpty(str_ReceiveData))
             {
                 this.p_int_ReceivedCode = str_ReceiveData.Substring(0, 3).int_Parse();

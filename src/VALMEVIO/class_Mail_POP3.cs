@@ -106,7 +106,7 @@ namespace VALMEVIO
             {
                 this.fn_nws_Send(nws_Temp, "RETR " + i.ToString());
 
-                string full_text = this.str_nws_Recv(nws_Temp).Replace("\r\n..", "\r\n.");
+                string full_text = this.str_nws_Recv(nws_Temp);
                 string str_ModifiedContent = full_text.Substring(full_text.IndexOf("\r\n") + 2).Right_Delete(3);
 
                 //===============================================================================
@@ -166,7 +166,7 @@ namespace VALMEVIO
             {
                 this.fn_nws_Send(nws_Temp, "RETR " + i.ToString());
 
-                string full_text = this.str_nws_Recv(nws_Temp).Replace("\r\n..", "\r\n.");
+                string full_text = this.str_nws_Recv(nws_Temp);
                 string str_ModifiedContent = full_text.Substring(full_text.IndexOf("\r\n") + 2).Right_Delete(3);
 
                 this.SetMailRow(i, str_ModifiedContent, true);
