@@ -627,15 +627,15 @@ dr["root_group_code"]);
             ////////////////////////////////////////////////////////////////////////
             ////////////////////////////////////////////////////////////////////////
 
-            DataTable dttb_个数秘密键有 = cls_SQL_Cloud.dttb_SQL_Select(
+            DataTable dttb_個数秘密鍵有 = cls_SQL_Cloud.dttb_SQL_Select(
                     "select * from m_cert_private where cert_code = {0}",
                     int_cert_code);
 
             // The private key code is read only when a row exists for this cert_code. A cert_code
             // of -1 finds no row.
-            if (class_GalveVia_Aggregate.IsReady(dttb_个数秘密键有))
+            if (class_GalveVia_Aggregate.IsReady(dttb_個数秘密鍵有))
             {
-                int_cert_private_code = (int)dttb_个数秘密键有.Rows[0]["cert_private_code"];
+                int_cert_private_code = (int)dttb_個数秘密鍵有.Rows[0]["cert_private_code"];
             }
 
             // bol_Standby becomes true only after every field is set. Until then all LocalDB
@@ -1190,16 +1190,16 @@ dr["root_group_code"]);
             {
                 // The definition file is expected to put the serial line directly followed by a
                 // line starting with "File=".
-                string TaeSert =
+                string str_SearchKey =
                        str_serial_number + "\r\nFile=";
 
-                int num = All.IndexOf(TaeSert.ToUpper());
+                int num = All.IndexOf(str_SearchKey.ToUpper());
 
                 if (num >= 0)
                 {
                     // Text after "File=" is kept, and then everything from the next CRLF is cut.
                     // The file name must therefore be followed by a line break.
-                    All = class_GalveVia_Aggregate.Mid(All, num + TaeSert.Length + 1);
+                    All = class_GalveVia_Aggregate.Mid(All, num + str_SearchKey.Length + 1);
 
                     All = class_GalveVia_Aggregate.Right_Delete(All, (All.Length - All.IndexOf("\r\n")));
 
@@ -1252,7 +1252,7 @@ dr["root_group_code"]);
             /// </summary>
             public class_cert_tag_get(string str_Target)
             {
-                string str_Fugui = "";
+                string str_Fragment = "";
 
                 this.p_strL_Target = new List<string>();
 
@@ -1266,9 +1266,9 @@ dr["root_group_code"]);
 
                     if (strWk.IndexOf("=") >= 0)
                     {
-                        if (str_Fugui != "")
+                        if (str_Fragment != "")
                         {
-                            strWk += str_Fugui; str_Fugui = "";
+                            strWk += str_Fragment; str_Fragment = "";
                         }
 
                         // Insert(0) during the reverse walk puts the tags back in their original
@@ -1277,7 +1277,7 @@ dr["root_group_code"]);
                     }
                     else
                     {
-                        str_Fugui = str;
+                        str_Fragment = str;
                     }
                 }
             }
