@@ -34,15 +34,15 @@ namespace LitesNaviCommon
 
             p_str_Error = null;
 
-            List<int> intl_S = new List<int>();
+            List<int> list_int_Length = new List<int>();
 
             foreach (string str in cls_list_str_ColumnName)
             {
 
-                intl_S.Add(class_GalveVia_Aggregate.LengthB(str));
+                list_int_Length.Add(class_GalveVia_Aggregate.LengthB(str));
             }
 
-            int intnumCol = intl_S.Max();
+            int int_Max_Length = list_int_Length.Max();
 
             //----更新時に参照するPKの列名を取得
             p_str_SQL = "select";
@@ -75,7 +75,7 @@ namespace LitesNaviCommon
                         str_Display += "  ";
                     }
 
-                    for (int j = 0; j < intnumCol - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
+                    for (int j = 0; j < int_Max_Length - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
                     {
                         str_Display += " ";
                     }
@@ -148,7 +148,7 @@ namespace LitesNaviCommon
                         str_Display += "  ";
                     }
 
-                    for (int j = 0; j < intnumCol - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
+                    for (int j = 0; j < int_Max_Length - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
                     {
                         str_Display += " ";
                     }
@@ -251,20 +251,20 @@ namespace LitesNaviCommon
 
             DataTable dttb_db_log = dttb_SQL_Select();
             if (dttb_db_log == null) return false;
-            long longInstruction = (long)dttb_db_log.Rows[0]["db_log_id"];
+            long lint_db_log_id_For_PK_Log = (long)dttb_db_log.Rows[0]["db_log_id"];
 
             //---履歴値insert---------------------------------------------------------------------
             cls_list_str_ColumnName.Clear();
             cls_aryl_Value.Clear();
             cls_list_SqlDbType.Clear();
 
-            intnumCol = 0;
+            int_Max_Length = 0;
 
             foreach (DataColumn d in dttb_temp.Columns)
             {
-                if (intnumCol < d.ColumnName.Length)
+                if (int_Max_Length < d.ColumnName.Length)
                 {
-                    intnumCol = d.ColumnName.Length;
+                    int_Max_Length = d.ColumnName.Length;
                 }
             }
 
@@ -295,7 +295,7 @@ namespace LitesNaviCommon
                             }
                         }
 
-                        Insert_Update("db_log_id", longInstruction, SqlDbType.NVarChar);
+                        Insert_Update("db_log_id", lint_db_log_id_For_PK_Log, SqlDbType.NVarChar);
                         Insert_Update("column_name", str_Column, SqlDbType.NVarChar);
 
                         if (str_PK != null)
@@ -317,7 +317,7 @@ namespace LitesNaviCommon
                         //等幅化
                         str_disp = str_Column;
 
-                        for (int j = 0; j < intnumCol - str_Column.Length; j++)
+                        for (int j = 0; j < int_Max_Length - str_Column.Length; j++)
                         {
                             str_disp += " ";
                         }
@@ -359,7 +359,7 @@ namespace LitesNaviCommon
                             }
                         }
 
-                        Insert_Update("db_log_id", longInstruction, SqlDbType.NVarChar);
+                        Insert_Update("db_log_id", lint_db_log_id_For_PK_Log, SqlDbType.NVarChar);
                         Insert_Update("column_name", str_before, SqlDbType.NVarChar);
 
                         if (str_PK != null)
@@ -370,7 +370,7 @@ namespace LitesNaviCommon
                             //等幅化
                             str_disp = str_before;
 
-                            for (int j = 0; j < intnumCol - str_before.Length; j++)
+                            for (int j = 0; j < int_Max_Length - str_before.Length; j++)
                             {
                                 str_disp += " ";
                             }
@@ -395,7 +395,7 @@ namespace LitesNaviCommon
                             //等幅化
                             str_disp = str_before;
 
-                            for (int j = 0; j < intnumCol - str_before.Length; j++)
+                            for (int j = 0; j < int_Max_Length - str_before.Length; j++)
                             {
                                 str_disp += " ";
                             }
@@ -484,7 +484,7 @@ namespace LitesNaviCommon
 
                 DataTable dttb_db_log = dttb_SQL_Select();
                 if (dttb_db_log == null) return false;
-                long longInstruction = (long)dttb_db_log.Rows[0]["db_log_id"];
+                long lint_db_log_id_For_PK_Log = (long)dttb_db_log.Rows[0]["db_log_id"];
 
                 for (int i = 0; i < dttb_del_temp.Columns.Count; i++)
                 {
@@ -500,7 +500,7 @@ namespace LitesNaviCommon
                             p_str_SQL = "insert into t_db_pk_log";
                             p_str_SQL = " ( db_log_id, column_name, pk_value )";
                             p_str_SQL = "values";
-                            p_str_SQL = " ( " + longInstruction.ToString() + ",'" + Escape_Literal(str_pk) + "' ,'" + Escape_Literal(dttb_del_temp.Rows[j][i].ToString()) + "' )";
+                            p_str_SQL = " ( " + lint_db_log_id_For_PK_Log.ToString() + ",'" + Escape_Literal(str_pk) + "' ,'" + Escape_Literal(dttb_del_temp.Rows[j][i].ToString()) + "' )";
 
                             if (bol_SQL()) break;
 
