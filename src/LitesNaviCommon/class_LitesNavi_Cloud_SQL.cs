@@ -373,13 +373,13 @@ namespace LitesNaviCommon {
                 struct_date_log_result.str_Last_created = "(登録無し)";
                 struct_date_log_result.str_Last_updated_by = "";
             } else {
-                int tmp_int = dttb.Rows.Count == 1 ? 0 : 1;
+                int int_Last = dttb.Rows.Count == 1 ? 0 : 1;
                 struct_date_log_result.dtt_First_created = class_GalveVia_Aggregate.dtt_Parse(dttb.Rows[0]["created"]);
                 struct_date_log_result.str_First_created = struct_date_log_result.dtt_First_created.ToString("yyyy/M/d (ddd) H:mm");
                 struct_date_log_result.str_First_updated_by = dttb.Rows[0]["updated_by"].ToString();
-                struct_date_log_result.dtt_Last_created = class_GalveVia_Aggregate.dtt_Parse(dttb.Rows[tmp_int]["created"]);
+                struct_date_log_result.dtt_Last_created = class_GalveVia_Aggregate.dtt_Parse(dttb.Rows[int_Last]["created"]);
                 struct_date_log_result.str_Last_created = struct_date_log_result.dtt_Last_created.ToString("yyyy/M/d (ddd) H:mm");
-                struct_date_log_result.str_Last_updated_by = dttb.Rows[tmp_int]["updated_by"].ToString();
+                struct_date_log_result.str_Last_updated_by = dttb.Rows[int_Last]["updated_by"].ToString();
             }
             return struct_date_log_result;
         }
