@@ -1978,8 +1978,8 @@ select 更新日,テーブル名称,ＩＤカウンタ from ID管理 where テ�
             int? int_MID = sql.SQL_Result_OneCell<int>("select count(*) from 証明書M") + 1;
             foreach (string der_file in Directory.EnumerateFiles(log.DirName, "*.der", SearchOption.TopDirectoryOnly))
             {
-                var xx = new System.Security.Cryptography.X509Certificates.X509Certificate2(der_file);
-                var SerialNo = xx.GetSerialNumberString();
+                var x509 = new System.Security.Cryptography.X509Certificates.X509Certificate2(der_file);
+                var SerialNo = x509.GetSerialNumberString();
 
                 // The serial is put straight into the DataTable.Select filter. It comes from
                 // GetSerialNumberString, which returns hexadecimal digits only.
@@ -1989,7 +1989,7 @@ select 更新日,テーブル名称,ＩＤカウンタ from ID管理 where テ�
                     int_MID++;
                     // The log shows n, the last own-company MID, not int_MID.
                     log.WriteLMO("OK " + "MID=" + n);
-                    class_CINET_Cert cer = new class_CINET_Cert(new System.Security.Cryptography.X509Certificates.X509Certificate2Collection(xx), null);
+                    class_CINET_Cert cer = new class_CINET_Cert(new System.Security.Cryptography.X509Certificates.X509Certificate2Collection(x509), null);
                     sql.Insert_Update_ReSet();
                     sql.Insert_Update("更新日", DateTime.Now, SqlDbType.DateTime);
                     sql.Insert_Update("更新操作者", "CertMID_Refresh", SqlDbType.NVarChar);
@@ -2128,7 +2128,7 @@ v_send_recv_x
 
             // Lists the columns of a named non-primary-key index in key order, used to record the
             // definition before and after the rebuild.
-            Func<string, string> dcps = s => string.Format(@"
+            Func<string, string> str_IndexColumnsQuery = s => string.Format(@"
 select
     No = row_number() over (partition by 1 order by t.name, ind.name, ind.index_id, ic.index_column_id),
     IndexId = ic.index_column_id,
@@ -2184,8 +2184,8 @@ order by
                 }
 
                 //事前提示
-                DataTable dtt_IXS = sql.dttb_SQL_Select(dcps("IX_送受信インデックス履歴"));
-                DataTable dtt_IXSB = sql.dttb_SQL_Select(dcps("IX_送受信インデックス履歴Ｂ"));
+                DataTable dtt_IXS = sql.dttb_SQL_Select(str_IndexColumnsQuery("IX_送受信インデックス履歴"));
+                DataTable dtt_IXSB = sql.dttb_SQL_Select(str_IndexColumnsQuery("IX_送受信インデックス履歴Ｂ"));
                 log.Write("IX_送受信インデックス履歴   確認結果:\r\n" + dtt_IXS.GetTsv(false, true));
                 log.Write("IX_送受信インデックス履歴Ｂ 確認結果:\r\n" + dtt_IXSB.GetTsv(false, true));
 
@@ -2202,8 +2202,8 @@ order by
                 log.Write("IX_送受信インデックス履歴Ｂ 作成結果:" + blb_IXSB);
 
                 //事後確認
-                dtt_IXS = sql.dttb_SQL_Select(dcps("IX_送受信インデックス履歴"));
-                dtt_IXSB = sql.dttb_SQL_Select(dcps("IX_送受信インデックス履歴Ｂ"));
+                dtt_IXS = sql.dttb_SQL_Select(str_IndexColumnsQuery("IX_送受信インデックス履歴"));
+                dtt_IXSB = sql.dttb_SQL_Select(str_IndexColumnsQuery("IX_送受信インデックス履歴Ｂ"));
                 log.Write("IX_送受信インデックス履歴   確認結果:\r\n" + dtt_IXS.GetTsv(false, true));
                 log.Write("IX_送受信インデックス履歴Ｂ 確認結果:\r\n" + dtt_IXSB.GetTsv(false, true));
 
