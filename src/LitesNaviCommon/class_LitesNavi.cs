@@ -220,7 +220,7 @@ namespace LitesNaviCommon
 				cls.bol_List_Visible		= class_GalveVia_Aggregate.ToStr(rw["会社一覧表示フラグ"]) == "1";
 				cls.int_cert_MID			= class_GalveVia_Aggregate.int_Parse(class_GalveVia_Aggregate.ToStr(rw["証明書MID"]));
 				//↓ver7.0とは実装方法が異なる
-				cls.cls_cert = new class_CINET_Cert(class_Path_And_Name.Dir.KEYMANAGE + class_CINET_Cert.str_der_FileName(class_GalveVia_Aggregate.ToStr(rw["シリアルナンバー"])), (string)null, true);
+				cls.cls_cert = new class_CINET_Cert(class_Path_And_Name.Dir.KEYMANAGE + class_CINET_Cert.str_der_FileName(class_GalveVia_Aggregate.ToStr(rw["シリアルナンバー"])), null, true);
 				cls_list_tashaM.Add(cls);
 			}
 			return true;
