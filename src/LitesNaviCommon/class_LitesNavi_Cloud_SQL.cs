@@ -35,7 +35,7 @@ namespace LitesNaviCommon {
             }
         }
         /// <summary>
-        /// AryxList → SQL文 → 該当テーブルへ Insert or Update
+        /// ArrayList → SQL文 → 該当テーブルへ Insert or Update
         /// </summary>
         public override bool Insert_Update_from(string str_TableName,string str_where = null,bool bol_Console = true) {
             DataSet dts = new DataSet();
