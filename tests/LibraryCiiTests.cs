@@ -91,11 +91,11 @@ namespace Tests
                 var basic = CiiFormat.Assembly.GetType("VALMEVIO.class_CII_Basic");
                 basic.GetMethod("Local_fn_Create_TagList").Invoke(null, null);
                 basic.GetMethod("Local_fn_Create_x2_InfoDivision").Invoke(null, null);
-                var tags = new VALMEVIO.DB.CII.CINET_TagListDataTable();
+                var tags = new VALMEVIO.db.CII.CINET_TagListDataTable();
                 tags.ReadXml(Path.Combine(desk, "CINET_TagList.xml"));
                 Assert.Equal("発注者名", tags[0].Name);
                 Assert.Equal(99, tags[1].MultiMax);
-                var x2 = new VALMEVIO.DB.CII.x2_InfoDivisionDataTable();
+                var x2 = new VALMEVIO.db.CII.x2_InfoDivisionDataTable();
                 x2.ReadXml(Path.Combine(desk, "x2_InfoDivision.xml"));
                 Assert.Equal(10, x2[0].Tag);
             }

@@ -14,15 +14,15 @@ namespace VALMEVIO {
         /// <summary>
         /// CINET_TagListテーブル
         /// </summary>
-        public static DB.CII.CINET_TagListDataTable dttb_Get_CINET_TagList() { return dttb_Get<DB.CII.CINET_TagListDataTable>(Properties.Resources.CINET_TagList); }
+        public static db.CII.CINET_TagListDataTable dttb_Get_CINET_TagList() { return dttb_Get<db.CII.CINET_TagListDataTable>(Properties.Resources.CINET_TagList); }
         /// <summary>
         /// x2テーブル
         /// </summary>
-        public static DB.CII.x2DataTable dttb_Get_x2() { return dttb_Get<DB.CII.x2DataTable>(Properties.Resources.x2); }
+        public static db.CII.x2DataTable dttb_Get_x2() { return dttb_Get<db.CII.x2DataTable>(Properties.Resources.x2); }
         /// <summary>
         /// x2_InfoDivisionテーブル
         /// </summary>
-        public static DB.CII.x2_InfoDivisionDataTable dttb_Get_x2_InfoDivision() { return dttb_Get<DB.CII.x2_InfoDivisionDataTable>(Properties.Resources.x2_InfoDivision); }
+        public static db.CII.x2_InfoDivisionDataTable dttb_Get_x2_InfoDivision() { return dttb_Get<db.CII.x2_InfoDivisionDataTable>(Properties.Resources.x2_InfoDivision); }
 
         /// <summary>
         /// テーブル取得
@@ -66,13 +66,13 @@ namespace VALMEVIO {
 
             /* 表 CINET_TagList */
             /* スキーマ */
-            DB.CII.CINET_TagListDataTable dttb_CINET_TagList = new DB.CII.CINET_TagListDataTable();
+            db.CII.CINET_TagListDataTable dttb_CINET_TagList = new db.CII.CINET_TagListDataTable();
 
             // Each line is decoded as code page 932 (Shift_JIS). A line with fewer than nine
             // tab-separated fields throws IndexOutOfRangeException and aborts the whole build.
             foreach (string str in class_GalveVia_Aggregate.strA_GetLineByFile(FilePath_tsv, 932)) {
                 string[] strA_Splt = str.Split('\t');
-                DB.CII.CINET_TagListRow Row = dttb_CINET_TagList.NewCINET_TagListRow();
+                db.CII.CINET_TagListRow Row = dttb_CINET_TagList.NewCINET_TagListRow();
                 // The columns are read by position in this order: Tag, Name, attribute, byte,
                 // decimal, digit, MultiMax, MultiLevel, KMtype. Reordering the TSV columns
                 // silently shifts every field.
@@ -106,11 +106,11 @@ namespace VALMEVIO {
 
             /* 表 x2_InfoDivision */
             /* スキーマ */
-            DB.CII.x2_InfoDivisionDataTable dttb_x2_InfoDivision = new DB.CII.x2_InfoDivisionDataTable();
+            db.CII.x2_InfoDivisionDataTable dttb_x2_InfoDivision = new db.CII.x2_InfoDivisionDataTable();
 
             foreach (string str in class_GalveVia_Aggregate.strA_GetLineByFile(FilePath_tsv, 932)) {
                 string[] strA_Splt = str.Split('\t');
-                DB.CII.x2_InfoDivisionRow Row = dttb_x2_InfoDivision.Newx2_InfoDivisionRow();
+                db.CII.x2_InfoDivisionRow Row = dttb_x2_InfoDivision.Newx2_InfoDivisionRow();
                 // The five columns are read by position in this order: x2, No, Tag, Required,
                 // KMtype.
                 int i = 0;

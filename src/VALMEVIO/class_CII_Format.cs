@@ -14,19 +14,19 @@ namespace VALMEVIO {
         /// <summary>
         /// MGH分解結果
         /// </summary>
-        public DB.CII.CII_ElementDataTable dttb_MGH;
+        public db.CII.CII_ElementDataTable dttb_MGH;
         /// <summary>
         /// CMN分解結果
         /// </summary>
-        public DB.CII.CII_MessageDataTable dttb_CMN;
+        public db.CII.CII_MessageDataTable dttb_CMN;
         /// <summary>
         /// MGT分解結果
         /// </summary>
-        public DB.CII.CII_ElementDataTable dttb_MGT;
+        public db.CII.CII_ElementDataTable dttb_MGT;
         /// <summary>
         /// MGJ分解結果
         /// </summary>
-        public DB.CII.CII_ElementDataTable dttb_MGJ;
+        public db.CII.CII_ElementDataTable dttb_MGJ;
 
         /// <summary>
         /// CIIフルデータ
@@ -227,7 +227,7 @@ namespace VALMEVIO {
         /// MGHデータ分解
         /// </summary>
         private void fn_HeaderDisassembly() {
-            dttb_MGH = new DB.CII.CII_ElementDataTable();
+            dttb_MGH = new db.CII.CII_ElementDataTable();
             List<byte> CII_L_MessageGroupHeader = CII_MGH.ToList();
 
             /* ラムダ式 */
@@ -236,7 +236,7 @@ namespace VALMEVIO {
             // The lengths below add up to exactly 251.
             Action<string, int> fn_one = (string FormatName, int byteLengh) => {
                 byte[] ba_data = CII_L_MessageGroupHeader.GetRange(0, byteLengh).ToArray();
-                DB.CII.CII_ElementRow Row = dttb_MGH.NewCII_ElementRow();
+                db.CII.CII_ElementRow Row = dttb_MGH.NewCII_ElementRow();
 
                 Row.No = ++No;
                 Row.Name = FormatName;
@@ -306,7 +306,7 @@ namespace VALMEVIO {
         /// CNMデータ分解
         /// </summary>
         private void fn_MessageDisassembly() {
-            dttb_CMN = new DB.CII.CII_MessageDataTable();
+            dttb_CMN = new db.CII.CII_MessageDataTable();
             List<byte> CII_L_CNM = CII_CNM.ToList();
 
             bool flugJousho = false;
@@ -316,7 +316,7 @@ namespace VALMEVIO {
             /* ラムダ式 */
             Action<string, int> fn_one = (string FormatName, int byteLengh) => {
                 byte[] ba_data = CII_L_CNM.GetRange(0, byteLengh).ToArray();
-                DB.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
+                db.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
 
                 Row.No = ++No;
                 Row.data = ba_data;
@@ -355,16 +355,16 @@ namespace VALMEVIO {
             #endregion
 
             /* タグ参照 */
-            DB.CII.CINET_TagListDataTable TagDb = class_CII.dttb_Get_CINET_TagList();
+            db.CII.CINET_TagListDataTable TagDb = class_CII.dttb_Get_CINET_TagList();
 
             /* ラムダ式 */
-            Action<int, byte[], DB.CII.CII_MessageRow> fn_TagName = (int Tag, byte[] data, DB.CII.CII_MessageRow CII_MessageRow) => {
+            Action<int, byte[], db.CII.CII_MessageRow> fn_TagName = (int Tag, byte[] data, db.CII.CII_MessageRow CII_MessageRow) => {
                 // Tag numbers are looked up in the bundled list, and on a duplicate the first
                 // match wins. The attribute picks the decoder: "K" uses the JIS-escaped path, "M"
                 // uses code page 932, and anything else uses the 8-bit path.
-                EnumerableRowCollection<DB.CII.CINET_TagListRow> Query = TagDb.Where(w => w.Tag == Tag);
+                EnumerableRowCollection<db.CII.CINET_TagListRow> Query = TagDb.Where(w => w.Tag == Tag);
                 if (Query.Any()) {
-                    DB.CII.CINET_TagListRow ar = Query.ToArray()[0];
+                    db.CII.CINET_TagListRow ar = Query.ToArray()[0];
                     CII_MessageRow.TagName = ar.Name;
                     CII_MessageRow.attribute = ar.attribute;
                     switch (ar.attribute) {
@@ -402,7 +402,7 @@ namespace VALMEVIO {
                         int start = 250 * (i + 0);
                         byte[] b_SENTO = CII_L_CNM.GetRange(start + 0, 1).ToArray();
 
-                        DB.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
+                        db.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
                         Row.No = ++No;
                         Row.Tag = -1;
                         Row.MultiCount = -1;
@@ -493,7 +493,7 @@ namespace VALMEVIO {
                         byte[] Value = CII_L_CNM.GetRange(2, 0 + Length).ToArray();
                         byte[] All = CII_L_CNM.GetRange(0, 2 + Length).ToArray();
 
-                        DB.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
+                        db.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
                         Row.No = ++No;
                         Row.data = All;
                         Row.dataHex = class_GalveVia_Aggregate.ToHexString(All, HS);
@@ -519,7 +519,7 @@ namespace VALMEVIO {
                         byte[] Value = CII_L_CNM.GetRange(3, 0 + Length).ToArray();
                         byte[] All = CII_L_CNM.GetRange(0, 3 + Length).ToArray();
 
-                        DB.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
+                        db.CII.CII_MessageRow Row = dttb_CMN.NewCII_MessageRow();
                         Row.No = ++No;
                         Row.data = All;
                         Row.dataHex = class_GalveVia_Aggregate.ToHexString(All, HS);
@@ -544,14 +544,14 @@ namespace VALMEVIO {
         /// 受信確認メッセージデータ分解
         /// </summary>
         private void fn_jusinKakuninMessageDisassembly() {
-            dttb_MGJ = new DB.CII.CII_ElementDataTable();
+            dttb_MGJ = new db.CII.CII_ElementDataTable();
             List<byte> byteL = CII_CNM.ToList();
 
             /* ラムダ式 */
             int No = 0;
             Action<string, int> fn_one = (string FormatName, int byteLengh) => {
                 byte[] ba_data = byteL.GetRange(0, byteLengh).ToArray();
-                DB.CII.CII_ElementRow Row = dttb_MGJ.NewCII_ElementRow();
+                db.CII.CII_ElementRow Row = dttb_MGJ.NewCII_ElementRow();
 
                 Row.No = ++No;
                 Row.Name = FormatName;
@@ -635,14 +635,14 @@ namespace VALMEVIO {
         /// MGTデータ分解
         /// </summary>
         private void fn_TrailerDisassembly() {
-            dttb_MGT = new DB.CII.CII_ElementDataTable();
+            dttb_MGT = new db.CII.CII_ElementDataTable();
             List<byte> byteL = CII_MGT.ToList();
 
             /* ラムダ式 */
             int No = 0;
             Action<string, int> fn_one = (string FormatName, int byteLengh) => {
                 byte[] ba_data = byteL.GetRange(0, byteLengh).ToArray();
-                DB.CII.CII_ElementRow Row = dttb_MGT.NewCII_ElementRow();
+                db.CII.CII_ElementRow Row = dttb_MGT.NewCII_ElementRow();
 
                 Row.No = ++No;
                 Row.Name = FormatName;

@@ -1,7 +1,6 @@
 using System.Data;
-using VALMEVIO.db;
 
-namespace VALMEVIO.DB
+namespace VALMEVIO.db
 {
     /// <summary>
     /// CII（タグ一覧・情報区分・分解結果）
