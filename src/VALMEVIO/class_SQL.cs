@@ -511,19 +511,19 @@ namespace VALMEVIO
             return class_GalveVia_Aggregate.T_FunctionWatch<DataSet>(() =>
             {
                 str_Query = QF(str_Query, args);
-                using(SqlConnection sqd = new SqlConnection())
+                using(SqlConnection sqc = new SqlConnection())
                     using(SqlDataAdapter sqa = new SqlDataAdapter())
-                        using(SqlCommand sqc = new SqlCommand())
+                        using(SqlCommand sqd = new SqlCommand())
                         {
-                            sqd.ConnectionString = p_str_ConnectionString;
-                            sqc.Connection = sqd;
-                            sqc.CommandType = CommandType.Text;
-                            sqc.CommandText = str_Query;
-                            sqc.CommandTimeout = p_int_Timeout;
+                            sqc.ConnectionString = p_str_ConnectionString;
+                            sqd.Connection = sqc;
+                            sqd.CommandType = CommandType.Text;
+                            sqd.CommandText = str_Query;
+                            sqd.CommandTimeout = p_int_Timeout;
 
                             DataSet dts_Answer = new DataSet();
 
-                            sqa.SelectCommand = sqc;
+                            sqa.SelectCommand = sqd;
 
                             try
                             {// 本番用
@@ -535,7 +535,7 @@ namespace VALMEVIO
                             }
                             catch(Exception e)
                             {
-                                class_Developer_LorviDor.Console_Write("↓Failure Query↓ \r\n\r\n" + sqc.CommandText + "\r\n\r\n ***** \r\n  Connection : " + p_str_ConnectionString_Log + " \r\n", e);
+                                class_Developer_LorviDor.Console_Write("↓Failure Query↓ \r\n\r\n" + sqd.CommandText + "\r\n\r\n ***** \r\n  Connection : " + p_str_ConnectionString_Log + " \r\n", e);
                                 p_str_Error = e.Message;
                                 return null;
                             }
