@@ -139,14 +139,14 @@ namespace VALMEVIO
         public DataTable cls_dttb_Result = new DataTable();
 
         public class_SQL(){}
-        private DataTable dttb_S;
+        private DataTable dttb_AllColumns;
         public class_SQL(string str_ConnectionString, int int_Timeout = 30)
         {
             p_str_ConnectionString = str_ConnectionString;
             p_int_Timeout = int_Timeout;
             if(class_Developer_LorviDor.bol_SQL_Console)
             {
-	            dttb_S = dttb_SQL_Select(Standard_SQL_Query.QueryMR.GetColumnNameList_AllTables);
+	            dttb_AllColumns = dttb_SQL_Select(Standard_SQL_Query.QueryMR.GetColumnNameList_AllTables);
             }
         }
 
@@ -233,19 +233,19 @@ namespace VALMEVIO
             foreach(string o in cls_list_str_ColumnName)
                 int_LengthB.Add(class_GalveVia_Aggregate.LengthB(o));
 
-            int ipm = int_LengthB.Max();
-            int ipm2 = 0;
+            int int_ColumnNameWidth = int_LengthB.Max();
+            int int_ColumnInfoWidth = 0;
 
             Dictionary<string, string> dic_ColumnInfo = new Dictionary<string, string>();
 
-            if(class_Developer_LorviDor.bol_SQL_Console && dttb_S != null)
+            if(class_Developer_LorviDor.bol_SQL_Console && dttb_AllColumns != null)
             {
-                var no = from w in dttb_S.AsEnumerable()
+                var qry_ColumnInfo = from w in dttb_AllColumns.AsEnumerable()
                          where class_GalveVia_Aggregate.ToNarrow(w.Field<string>("table_name").ToLower()) == class_GalveVia_Aggregate.ToNarrow(str_TableName.ToLower())
                          select new { column_name = class_GalveVia_Aggregate.ToNarrow(w.Field<string>("column_name").ToLower()), info = string.Format("[{0} {1} {2}{3}]", w["data_type"], w["length"], w["prec"], w.Field<int>("isnullable") == 1 ? "" : " NN") };
 
                 int_LengthB = new List<int>();
-                foreach(var o in no.ToArray())
+                foreach(var o in qry_ColumnInfo.ToArray())
                     try
                     {
                         dic_ColumnInfo.Add(o.column_name, o.info);
@@ -256,7 +256,7 @@ namespace VALMEVIO
                         class_Developer_LorviDor.Console_Write(o.column_name + " / " + o.info, ex);
                     }
 
-                ipm2 = int_LengthB.DefaultIfEmpty().Max() + 1;
+                int_ColumnInfoWidth = int_LengthB.DefaultIfEmpty().Max() + 1;
             }
 
             if(str_where == null)
@@ -266,26 +266,26 @@ namespace VALMEVIO
                 p_str_SQL = "(";
                 for(int i = 0; i < cls_list_str_ColumnName.Count; i++)
                 {
-                    string fmp = " " + cls_list_str_ColumnName[i];
+                    string strMain = " " + cls_list_str_ColumnName[i];
                     string strAdd = "--";
-                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_S != null ? (dic_ColumnInfo.TryGetValue(class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]"), out string info) ? info : "").PadRight(ipm2) : "";
+                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_AllColumns != null ? (dic_ColumnInfo.TryGetValue(class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]"), out string info) ? info : "").PadRight(int_ColumnInfoWidth) : "";
 
                     if(i + 1 < cls_list_str_ColumnName.Count)
-                        fmp += ", ";
+                        strMain += ", ";
                     else
-                        fmp += "  ";
+                        strMain += "  ";
 
-                    for(int j = 0; j < ipm - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
-                        fmp += " ";
+                    for(int j = 0; j < int_ColumnNameWidth - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
+                        strMain += " ";
 
                     if(cls_list_SqlDbType[i] != SqlDbType.Udt)
                     {
-                        p_str_SQL = fmp + strAdd + "--@" + i.ToString(strC_ParameterDigit) + " " + (cls_aryl_Value[i] == null ? "null" : cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
+                        p_str_SQL = strMain + strAdd + "--@" + i.ToString(strC_ParameterDigit) + " " + (cls_aryl_Value[i] == null ? "null" : cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
                         if(cls_aryl_Value[i] == null)
                             cls_list_SqlDbType[i] = SqlDbType.Udt;
                     }
                     else
-                        p_str_SQL = fmp + strAdd;
+                        p_str_SQL = strMain + strAdd;
                 }
                 p_str_SQL = ")";
                 p_str_SQL = "output";
@@ -311,7 +311,7 @@ namespace VALMEVIO
                 {
                     string strMain = " " + cls_list_str_ColumnName[i] + " = ";
                     string strAdd = "--";
-                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_S != null ? (dic_ColumnInfo.TryGetValue(class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]"), out string info) ? info : "").PadRight(ipm2) : "";
+                    strAdd += class_Developer_LorviDor.bol_SQL_Console && dttb_AllColumns != null ? (dic_ColumnInfo.TryGetValue(class_GalveVia_Aggregate.Delete(class_GalveVia_Aggregate.ToNarrow(cls_list_str_ColumnName[i].ToLower()), "[", "]"), out string info) ? info : "").PadRight(int_ColumnInfoWidth) : "";
 
                     if(cls_list_SqlDbType[i] != SqlDbType.Udt)
                         strMain += "@" + i.ToString(strC_ParameterDigit);
@@ -323,7 +323,7 @@ namespace VALMEVIO
                     else
                         strMain += "  ";
 
-                    for(int j = 0; j < ipm - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
+                    for(int j = 0; j < int_ColumnNameWidth - class_GalveVia_Aggregate.LengthB(cls_list_str_ColumnName[i]); j++)
                         strMain += " ";
 
                     if(cls_list_SqlDbType[i] != SqlDbType.Udt)
@@ -496,7 +496,7 @@ namespace VALMEVIO
         /// <summary>
         /// クエリが null なら積み上げたＳＱＬ、引数があれば書式化したＳＱＬを返す
         /// </summary>
-        private string QF(string str_Query, params object[] args)
+        private string str_QueryFormat(string str_Query, params object[] args)
         {
             if(str_Query == null)
                 return p_str_SQL;
@@ -510,7 +510,7 @@ namespace VALMEVIO
         {
             return class_GalveVia_Aggregate.T_FunctionWatch<DataSet>(() =>
             {
-                str_Query = QF(str_Query, args);
+                str_Query = str_QueryFormat(str_Query, args);
                 using(SqlConnection sqc = new SqlConnection())
                     using(SqlDataAdapter sqa = new SqlDataAdapter())
                         using(SqlCommand sqd = new SqlCommand())
@@ -819,7 +819,7 @@ namespace VALMEVIO
         {
             return class_GalveVia_Aggregate.T_FunctionWatch(() =>
             {
-                str_Query = QF(str_Query, args);
+                str_Query = str_QueryFormat(str_Query, args);
                 if(class_GalveVia_Aggregate.IsNullOrWhiteSpace(str_Query, p_str_ConnectionString))
                     return -1;
                 using(SqlConnection sqc = new SqlConnection())

@@ -117,7 +117,7 @@ namespace VALMEVIO
         }
 
         #region "任意のSQLを実行する"
-        private string QF( string str_Query, params object[] args)
+        private string str_QueryFormat( string str_Query, params object[] args)
         {
             if (str_Query == null)
             {
@@ -144,7 +144,7 @@ namespace VALMEVIO
             {
                 this.p_str_Error = null;
                 //SQLを指定する
-                this._SqlCommand.CommandText = QF(str_Query, args);
+                this._SqlCommand.CommandText = str_QueryFormat(str_Query, args);
 
                 //前回のトランザクション処理が失敗しているか確認する
                 if (this.p_bol_ExecuteFailure)
@@ -407,7 +407,7 @@ namespace VALMEVIO
                 {
                     _SqlCommand.CommandType = CommandType.Text;
                     //SQLを指定する
-                    this._SqlCommand.CommandText = this.QF(str_Query, args);
+                    this._SqlCommand.CommandText = this.str_QueryFormat(str_Query, args);
 
                     //前回のトランザクション処理が失敗しているか確認する
                     if (this.p_bol_ExecuteFailure)
