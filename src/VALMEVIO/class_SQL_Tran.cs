@@ -203,7 +203,7 @@ namespace VALMEVIO
         public virtual bool Insert_Update_from( string str_TableName, string str_where = null, bool bol_Console = true)
         {
             this.p_str_Error = null;
-            bool boolReturn = class_GalveVia_Aggregate.T_FunctionWatch(
+            return class_GalveVia_Aggregate.T_FunctionWatch(
             () =>
             {
                 var li_int_Length = new List<int>();
@@ -222,24 +222,24 @@ namespace VALMEVIO
                     this.p_str_SQL = "(";
                     for (int i = 0; i < this.cls_list_str_ColumnName.Count; i++)
                     {
-                        string R1 = " " + this.cls_list_str_ColumnName[i];
+                        string strMain = " " + this.cls_list_str_ColumnName[i];
                         if (i + 1 < this.cls_list_str_ColumnName.Count)
                         {
-                            R1 += ", ";
+                            strMain += ", ";
                         }
                         else
                         {
-                            R1 += "  ";
+                            strMain += "  ";
                         }
 
                         for (int j = 0; j < max - class_GalveVia_Aggregate.LengthB(this.cls_list_str_ColumnName[i]); j++)
                         {
-                            R1 += " ";
+                            strMain += " ";
                         }
 
                         if (this.cls_list_SqlDbType[i] != SqlDbType.Udt)
                         {
-                            this.p_str_SQL = R1 + "--@" + i.ToString(strC_ParameterDigit) + " " + (this.cls_aryl_Value[i] == null ? "null" : this.cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
+                            this.p_str_SQL = strMain + "--@" + i.ToString(strC_ParameterDigit) + " " + (this.cls_aryl_Value[i] == null ? "null" : this.cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
                             if (this.cls_aryl_Value[i] == null)
                             {
                                 this.cls_list_SqlDbType[i] = SqlDbType.Udt;
@@ -247,7 +247,7 @@ namespace VALMEVIO
                         }
                         else
                         {
-                            this.p_str_SQL = R1;
+                            this.p_str_SQL = strMain;
                         }
                     }
 
@@ -255,20 +255,20 @@ namespace VALMEVIO
                     this.p_str_SQL = "output";
                     this.p_str_SQL = " inserted.*";
                     this.p_str_SQL = "values";
-                    string R2 = " (";
+                    string values = " (";
                     for (int i = 0; i < this.cls_list_str_ColumnName.Count; i++)
                     {
                         if (this.cls_list_SqlDbType[i] != SqlDbType.Udt)
                         {
-                            R2 = R2 + " @" + i.ToString(strC_ParameterDigit) + ",";
+                            values = values + " @" + i.ToString(strC_ParameterDigit) + ",";
                         }
                         else
                         {
-                            R2 = R2 + " " + (this.cls_aryl_Value[i] == null ? "null" : this.cls_aryl_Value[i].ToString()) + ",";
+                            values = values + " " + (this.cls_aryl_Value[i] == null ? "null" : this.cls_aryl_Value[i].ToString()) + ",";
                         }
                     }
 
-                    this.p_str_SQL = class_GalveVia_Aggregate.Right_Delete(R2, 1) + " )";
+                    this.p_str_SQL = class_GalveVia_Aggregate.Right_Delete(values, 1) + " )";
                 }
                 else
                 {
@@ -277,34 +277,34 @@ namespace VALMEVIO
                     this.p_str_SQL = "set";
                     for (int i = 0; i < this.cls_list_str_ColumnName.Count; i++)
                     {
-                        string R3 = " " + this.cls_list_str_ColumnName[i] + " = ";
+                        string strMain = " " + this.cls_list_str_ColumnName[i] + " = ";
 
                         if (this.cls_list_SqlDbType[i] != SqlDbType.Udt)
                         {
-                            R3 = R3 + "@" + i.ToString(strC_ParameterDigit);
+                            strMain = strMain + "@" + i.ToString(strC_ParameterDigit);
                         }
                         else
                         {
-                            R3 += this.cls_aryl_Value[i] == null ? "null" : (this.cls_aryl_Value[i]).ToString();
+                            strMain += this.cls_aryl_Value[i] == null ? "null" : (this.cls_aryl_Value[i]).ToString();
                         }
 
                         if (i + 1 < this.cls_list_str_ColumnName.Count)
                         {
-                            R3 += ", ";
+                            strMain += ", ";
                         }
                         else
                         {
-                            R3 += "  ";
+                            strMain += "  ";
                         }
 
                         for (int j = 0; j < max - class_GalveVia_Aggregate.LengthB(this.cls_list_str_ColumnName[i]); j++)
                         {
-                            R3 += " ";
+                            strMain += " ";
                         }
 
                         if (this.cls_list_SqlDbType[i] != SqlDbType.Udt)
                         {
-                            this.p_str_SQL = R3 + " --@" + i.ToString(strC_ParameterDigit) + " " + (this.cls_aryl_Value[i] == null ? "null" : this.cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
+                            this.p_str_SQL = strMain + " --@" + i.ToString(strC_ParameterDigit) + " " + (this.cls_aryl_Value[i] == null ? "null" : this.cls_aryl_Value[i].ToString().Replace("\r", "").Replace("\n", ""));
                             if (this.cls_aryl_Value[i] == null)
                             {
                                 this.cls_list_SqlDbType[i] = SqlDbType.Udt;
@@ -312,7 +312,7 @@ namespace VALMEVIO
                         }
                         else
                         {
-                            this.p_str_SQL = R3;
+                            this.p_str_SQL = strMain;
                         }
                     }
 
@@ -387,8 +387,6 @@ namespace VALMEVIO
                 }
             }
             , MethodBase.GetCurrentMethod());
-
-            return boolReturn;
         }
 
         /// <summary>
