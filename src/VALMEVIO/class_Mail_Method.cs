@@ -19,9 +19,9 @@ namespace VALMEVIO
         {
             this.fn_nws_Send(nws_Target, str_Command, bol_Secret);
 
-            string _str_CommandLog = this.str_nws_Recv(nws_Target);
-            this.p_str_CommandLog = _str_CommandLog;
-            return _str_CommandLog;
+            string str_Received = this.str_nws_Recv(nws_Target);
+            this.p_str_CommandLog = str_Received;
+            return str_Received;
         }
 
         /// <summary>
@@ -69,9 +69,9 @@ namespace VALMEVIO
             {
                 do
                 {
-                    int bias = nws_Target.Read(data, 0, data.Length);
-                    if (bias == 0) break; // 切断された
-                    ms.Write(data, 0, bias);
+                    int int_ReadLength = nws_Target.Read(data, 0, data.Length);
+                    if (int_ReadLength == 0) break; // 切断された
+                    ms.Write(data, 0, int_ReadLength);
                     str_ReceiveData = p_enc.GetString(ms.ToArray());
                 } while
                 (

@@ -258,8 +258,8 @@ namespace VALMEVIO
                                         this.PermissionCode(Code: new int[] { 334 });
 
                                         // userIdString, authId, password を NULL文字でつないだ文字列を Base64 エンコードして送ります。
-                                        var b = Send.SMTP.Account + '\x0000' + Send.SMTP.Account + '\x0000' + Send.SMTP.Password;
-                                        this.fn_nws_Send_And_Recv(stream, fn_ToBase64(b), true);
+                                        var str_AuthPlain = Send.SMTP.Account + '\x0000' + Send.SMTP.Account + '\x0000' + Send.SMTP.Password;
+                                        this.fn_nws_Send_And_Recv(stream, fn_ToBase64(str_AuthPlain), true);
                                         this.PermissionCode(Code: new int[] { 235 });
                                     }
                                     break;
