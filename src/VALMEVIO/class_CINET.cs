@@ -68,8 +68,8 @@ namespace VALMEVIO
 
             string str_MailDataPath = Path.Combine(str_OutputPath, "mail.txt");
             string time = "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_";
-            int ppCount = 0;
-            Func<string> ppAct = () => Path.Combine(str_OutputPath, time + (++ppCount).ToString("00") + "_");
+            int int_OutputNo = 0;
+            Func<string> fn_NextOutputPath = () => Path.Combine(str_OutputPath, time + (++int_OutputNo).ToString("00") + "_");
 
 
             string cii_Subject = "";
@@ -115,16 +115,16 @@ namespace VALMEVIO
                 return;
             }
 
-            class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_Mail, ppAct() + "p7m.dat");
+            class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_Mail, fn_NextOutputPath() + "p7m.dat");
 
-            using (var sw = new StreamWriter(ppAct() + "p7m_Hex.txt", false, Encoding.UTF8))
+            using (var sw = new StreamWriter(fn_NextOutputPath() + "p7m_Hex.txt", false, Encoding.UTF8))
             {
                 sw.Write(class_GalveVia_Aggregate.ToHexString(byteA_Mail, "-"));
             }
 
 
             var dttb_p7m_asn1 = class_Asn1.dttb_Asn1(byteA_Mail);
-            class_GalveVia_Aggregate.WriteTsv(dttb_p7m_asn1, ppAct() + "p7m_asn1.tsv", false, true);
+            class_GalveVia_Aggregate.WriteTsv(dttb_p7m_asn1, fn_NextOutputPath() + "p7m_asn1.tsv", false, true);
 
             var byteAL_DerOctetStrings = (from w in dttb_p7m_asn1.AsEnumerable()
                                           where w.Field<string>("DataType") == "DerOctetString"
@@ -151,14 +151,12 @@ namespace VALMEVIO
             string str_DecryptText = string.Empty;
             lw.Write("(DESキー) RSA_Encrypt_data.Lengh=" + RSA_EncryptByteAArray.Length);
 
-            string p12Path = string.Empty;
             foreach (var p12file in enumEX)
             {
                 lw.Write("RSA復号化 使用ファイル=" + p12file);
 
                 decrypt = new VALMEVIO.class_Decrypt_FromByteOrBase64String_ToPlainText(RSA_EncryptByteAArray, null);
-                p12Path = p12file;
-                str_DecryptText = decrypt.RSA(p12Path, Path.GetFileNameWithoutExtension(p12Path));
+                str_DecryptText = decrypt.RSA(p12file, Path.GetFileNameWithoutExtension(p12file));
                 if (!string.IsNullOrEmpty(str_DecryptText))
                 {
                     lw.Write("RSA復号化成功");
@@ -198,16 +196,16 @@ namespace VALMEVIO
                 lw.Write("(マルチパートデータ) T.Line[1]=" + sr.ReadLine());
             }
 
-            using (var sw = new StreamWriter(ppAct() + "MultiPartText_1.txt", false, Encoding.UTF8))
+            using (var sw = new StreamWriter(fn_NextOutputPath() + "MultiPartText_1.txt", false, Encoding.UTF8))
             {
                 sw.Write(MultiPartText);
             }
-            using (var sw = new StreamWriter(ppAct() + "MultiPartText_2.txt", false, Encoding.UTF8))
+            using (var sw = new StreamWriter(fn_NextOutputPath() + "MultiPartText_2.txt", false, Encoding.UTF8))
             {
                 sw.Write(Text);
             }
 
-            var ZS = class_GalveVia_Aggregate.byteA_str_Parse("Content-Type:", null);
+            var byteA_ContentType = class_GalveVia_Aggregate.byteA_str_Parse("Content-Type:", null);
 
             var mail = Smdn.Formats.Mime.Mail.LoadMail(Text);
 
@@ -222,7 +220,7 @@ namespace VALMEVIO
                 int attachNo = 0;
                 foreach (var file in mail.AttachedFiles)
                 {
-                    file.SaveContent(ppAct() + (++attachNo).ToString() + "_Attached_" + (Path.GetFileName(file.FileName) ?? ".exe"));
+                    file.SaveContent(fn_NextOutputPath() + (++attachNo).ToString() + "_Attached_" + (Path.GetFileName(file.FileName) ?? ".exe"));
                 }
 
 
@@ -237,10 +235,10 @@ namespace VALMEVIO
                 attachNo = 0;
                 foreach (var attached in mail.AttachedFiles)
                 {
-                    string a = "AttachedNo:" + (++attachNo) + ")";
-                    lw.Write(a + attached.MimeType.Type);
-                    lw.Write(a + attached.MimeType.SubType);
-                    lw.Write(a + attached.FileName);
+                    string str_AttachedNo = "AttachedNo:" + (++attachNo) + ")";
+                    lw.Write(str_AttachedNo + attached.MimeType.Type);
+                    lw.Write(str_AttachedNo + attached.MimeType.SubType);
+                    lw.Write(str_AttachedNo + attached.FileName);
                 }
 
 
@@ -254,18 +252,18 @@ namespace VALMEVIO
                 var cert = new System.Security.Cryptography.X509Certificates.X509Certificate2(cii_p7s_FileName);
                 byte[] byteA_cert = cert.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Cert);
 
-                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_cert, ppAct() + "signedData.cer");
-                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_cert, ppAct() + "signedData.der");
+                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_cert, fn_NextOutputPath() + "signedData.cer");
+                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_cert, fn_NextOutputPath() + "signedData.der");
 
-                using (var sw = new StreamWriter(ppAct() + "p7s_export_Hex.txt", false, Encoding.UTF8))
+                using (var sw = new StreamWriter(fn_NextOutputPath() + "p7s_export_Hex.txt", false, Encoding.UTF8))
                 {
                     sw.Write(class_GalveVia_Aggregate.ToHexString(byteA_cert, "-"));
                 }
 
 
                 var p7s_asn1 = class_Asn1.dttb_Asn1(mail.AttachedFiles[mail.AttachedFiles.Count-1].ReadContentAsBinary_MR());
-                class_GalveVia_Aggregate.WriteTsv(p7s_asn1, ppAct() + "p7s_asn1.tsv", false, true);
-                class_GalveVia_Aggregate.WriteMsv(p7s_asn1, ppAct() + "p7s_asn1.msv", false);
+                class_GalveVia_Aggregate.WriteTsv(p7s_asn1, fn_NextOutputPath() + "p7s_asn1.tsv", false, true);
+                class_GalveVia_Aggregate.WriteMsv(p7s_asn1, fn_NextOutputPath() + "p7s_asn1.msv", false);
 
 
                 var cii_dat_FileName = Directory.EnumerateFiles(str_OutputPath, "*.*", SearchOption.TopDirectoryOnly).
@@ -285,43 +283,43 @@ namespace VALMEVIO
                 lw.Write("CII_MessageCINET.Lengh=" + cii_CMN_Message.Length);
                 lw.Write("CII_MessageGroupTrailer.Lengh=" + cii_MessageGroupTrailer.Length);
 
-                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(cii_MessageGroupHeader, ppAct() + "CII_MessageGroupHeader.txt");
-                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(cii_CMN_Message, ppAct() + "CII_MessageCINET.txt");
-                File.WriteAllText(ppAct() + "CII_MessageCINET_Hex.txt", class_GalveVia_Aggregate.ToHexString(cii_CMN_Message, " "));
-                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(cii_MessageGroupTrailer, ppAct() + "CII_MessageGroupTrailer.txt");
+                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(cii_MessageGroupHeader, fn_NextOutputPath() + "CII_MessageGroupHeader.txt");
+                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(cii_CMN_Message, fn_NextOutputPath() + "CII_MessageCINET.txt");
+                File.WriteAllText(fn_NextOutputPath() + "CII_MessageCINET_Hex.txt", class_GalveVia_Aggregate.ToHexString(cii_CMN_Message, " "));
+                class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(cii_MessageGroupTrailer, fn_NextOutputPath() + "CII_MessageGroupTrailer.txt");
 
                 try
                 {
-                    var cx = new class_CII_Format(byteA_Cii_FullBinary, cii_Subject);
+                    var cls_CII_Format = new class_CII_Format(byteA_Cii_FullBinary, cii_Subject);
 
-                    if (cx != null)
+                    if (cls_CII_Format != null)
                     {
 
-                        File.WriteAllText(ppAct() + "CII.txt",
-                        string.Join("\r\n", cx.CII_251_HexLine) + "\r\n" +
+                        File.WriteAllText(fn_NextOutputPath() + "CII.txt",
+                        string.Join("\r\n", cls_CII_Format.CII_251_HexLine) + "\r\n" +
                         class_GalveVia_Aggregate.GetForString("■", 300) + "\r\n" +
-                        string.Join("\r\n", cx.CII_251_8bitLine) + "\r\n" +
+                        string.Join("\r\n", cls_CII_Format.CII_251_8bitLine) + "\r\n" +
                         class_GalveVia_Aggregate.GetForString("■", 300) + "\r\n" +
-                        class_GalveVia_Aggregate.GetTsv(cx.dttb_MGH, false, true) + "\r\n" +
+                        class_GalveVia_Aggregate.GetTsv(cls_CII_Format.dttb_MGH, false, true) + "\r\n" +
                         class_GalveVia_Aggregate.GetForString("■", 300) + "\r\n" +
-                        class_GalveVia_Aggregate.GetTsv(cx.dttb_CMN, false, true) + "\r\n" +
+                        class_GalveVia_Aggregate.GetTsv(cls_CII_Format.dttb_CMN, false, true) + "\r\n" +
                         class_GalveVia_Aggregate.GetForString("■", 300) + "\r\n" +
-                        class_GalveVia_Aggregate.GetTsv(cx.dttb_MGJ, false, true) + "\r\n" +
+                        class_GalveVia_Aggregate.GetTsv(cls_CII_Format.dttb_MGJ, false, true) + "\r\n" +
                         class_GalveVia_Aggregate.GetForString("■", 300) + "\r\n" +
-                        class_GalveVia_Aggregate.GetTsv(cx.dttb_MGT, false, true));
+                        class_GalveVia_Aggregate.GetTsv(cls_CII_Format.dttb_MGT, false, true));
 
 
-                        class_GalveVia_Aggregate.WriteTsv(cx.GetMGH_Artifact(), ppAct() + "CII_Header.tsv", false, true);
-                        File.WriteAllText(ppAct() + "CII_Header.msv", class_GalveVia_Aggregate.GetMsv(cx.GetMGH_Artifact()));
+                        class_GalveVia_Aggregate.WriteTsv(cls_CII_Format.GetMGH_Artifact(), fn_NextOutputPath() + "CII_Header.tsv", false, true);
+                        File.WriteAllText(fn_NextOutputPath() + "CII_Header.msv", class_GalveVia_Aggregate.GetMsv(cls_CII_Format.GetMGH_Artifact()));
 
-                        class_GalveVia_Aggregate.WriteTsv(cx.GetCMN_Artifact(), ppAct() + "CII_Message.tsv", false, true);
-                        File.WriteAllText(ppAct() + "CII_Message.msv", class_GalveVia_Aggregate.GetMsv(cx.GetCMN_Artifact()));
+                        class_GalveVia_Aggregate.WriteTsv(cls_CII_Format.GetCMN_Artifact(), fn_NextOutputPath() + "CII_Message.tsv", false, true);
+                        File.WriteAllText(fn_NextOutputPath() + "CII_Message.msv", class_GalveVia_Aggregate.GetMsv(cls_CII_Format.GetCMN_Artifact()));
 
-                        class_GalveVia_Aggregate.WriteTsv(cx.GetMGJ_Artifact(), ppAct() + "CII_受信確認メッセージ.tsv", false, true);
-                        File.WriteAllText(ppAct() + "CII_受信確認メッセージ.msv", class_GalveVia_Aggregate.GetMsv(cx.GetMGJ_Artifact()));
+                        class_GalveVia_Aggregate.WriteTsv(cls_CII_Format.GetMGJ_Artifact(), fn_NextOutputPath() + "CII_受信確認メッセージ.tsv", false, true);
+                        File.WriteAllText(fn_NextOutputPath() + "CII_受信確認メッセージ.msv", class_GalveVia_Aggregate.GetMsv(cls_CII_Format.GetMGJ_Artifact()));
 
-                        class_GalveVia_Aggregate.WriteTsv(cx.GetMGT_Artifact(), ppAct() + "CII_Trailer.tsv", false, true);
-                        File.WriteAllText(ppAct() + "CII_Trailer.msv", class_GalveVia_Aggregate.GetMsv(cx.GetMGT_Artifact()));
+                        class_GalveVia_Aggregate.WriteTsv(cls_CII_Format.GetMGT_Artifact(), fn_NextOutputPath() + "CII_Trailer.tsv", false, true);
+                        File.WriteAllText(fn_NextOutputPath() + "CII_Trailer.msv", class_GalveVia_Aggregate.GetMsv(cls_CII_Format.GetMGT_Artifact()));
                     }
 
 
@@ -353,16 +351,16 @@ namespace VALMEVIO
 
             try
             {
-                class_CII_Format xx = new class_CII_Format(byteA_GetCII(mail), mail.Subject);
-                class_GalveVia_Aggregate.WriteTsv(xx.GetCMN_Artifact(), class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII_Message.tsv", false, true);
+                class_CII_Format cls_CII_Format = new class_CII_Format(byteA_GetCII(mail), mail.Subject);
+                class_GalveVia_Aggregate.WriteTsv(cls_CII_Format.GetCMN_Artifact(), class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII_Message.tsv", false, true);
             }
             catch (Exception ex)
             {
                 class_Developer_LorviDor.Console_Write(ex);
             }
 
-            var b = byteA_Get_p7s(mail);
-            class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(b, class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII.p7s");
+            var byteA_p7s = byteA_Get_p7s(mail);
+            class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_p7s, class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII.p7s");
 
 
 
@@ -370,7 +368,7 @@ namespace VALMEVIO
 
 
 
-            class_GalveVia_Aggregate.WriteMsv(class_Asn1.dttb_Asn1(b), class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII_p7s.msv", false);
+            class_GalveVia_Aggregate.WriteMsv(class_Asn1.dttb_Asn1(byteA_p7s), class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII_p7s.msv", false);
 
             class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_Get_Cert_der(mail), class_GalveVia_Aggregate.p_str_GetPath_DeskTop + "CII.der");
         }
@@ -457,9 +455,7 @@ namespace VALMEVIO
 
         public static string str_OK_MultiPart(string NG_MultiPart)
         {
-            string st = NG_MultiPart;
-
-            return st.Remove(0, st.IndexOf(":")).Insert(0, "Content-Type");
+            return NG_MultiPart.Remove(0, NG_MultiPart.IndexOf(":")).Insert(0, "Content-Type");
         }
 
         public static Smdn.Formats.Mime.Mail smdn_OK_MultiPart(string OK_MultiPart)
@@ -504,30 +500,30 @@ namespace VALMEVIO
             {
                 int index_start = str_ASN1.IndexOf("[", i);
                 int index_end = str_ASN1.IndexOf("]", i);
-                string N = str_ASN1.Substring(index_start, index_end - index_start);
+                string str_Node = str_ASN1.Substring(index_start, index_end - index_start);
 
                 if (index_start > index_end || index_start == -1 && index_end != -1)
                 {
-                    var xxxx = new System.Windows.Forms.TreeNode("SEQUENCE");
+                    var tn_Sequence = new System.Windows.Forms.TreeNode("SEQUENCE");
 
-                    if (class_GalveVia_Aggregate.bol_Including(N, ","))
+                    if (class_GalveVia_Aggregate.bol_Including(str_Node, ","))
                     {
-                        var oid = new System.Security.Cryptography.Oid(N.Substring(0, N.IndexOf(",")));
-                        xxxx.Nodes.Add(oid.FriendlyName);
-                        xxxx.Nodes.Add(N.Substring(N.IndexOf(",")));
+                        var oid = new System.Security.Cryptography.Oid(str_Node.Substring(0, str_Node.IndexOf(",")));
+                        tn_Sequence.Nodes.Add(oid.FriendlyName);
+                        tn_Sequence.Nodes.Add(str_Node.Substring(str_Node.IndexOf(",")));
 
                     }
                     else
                     {
-                        xxxx.Nodes.Add(N);
+                        tn_Sequence.Nodes.Add(str_Node);
                     }
 
-                    tn.Nodes.Add(xxxx);
+                    tn.Nodes.Add(tn_Sequence);
                     i = index_end + 1;
                 }
                 else if (index_start < index_end)
                 {
-                    int n = class_GalveVia_Aggregate.int_CountString(N, new string[] { "[" });
+                    int n = class_GalveVia_Aggregate.int_CountString(str_Node, new string[] { "[" });
                     int IndexEnd_For = 0;
                     do
                     {
