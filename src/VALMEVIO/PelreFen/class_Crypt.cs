@@ -292,8 +292,8 @@ namespace VALMEVIO.PelreFen
                         {
                             using (StreamReader srDecrypt = new StreamReader(csDecrypt))
                             {
-                                string row = srDecrypt.ReadToEnd();
-                                encryption = Encoding.UTF8.GetBytes(row);
+                                string plaintext = srDecrypt.ReadToEnd();
+                                encryption = Encoding.UTF8.GetBytes(plaintext);
                             }
                         }
                     }
@@ -364,8 +364,7 @@ namespace VALMEVIO.PelreFen
             byte[] cipherTextCombined = new byte[IV.Length + encrypted.Length];
             Array.Copy(IV, 0, cipherTextCombined, 0, IV.Length);
             Array.Copy(encrypted, 0, cipherTextCombined, IV.Length, encrypted.Length);
-            encrypted = cipherTextCombined;
-            return encrypted;
+            return cipherTextCombined;
         }
         static protected string DecryptStringFromBytes_Aes(byte[] cipherTextCombined, byte[] Key)
         {
@@ -455,18 +454,18 @@ namespace VALMEVIO.PelreFen
         }
         public string RSA()
         {
-            bool DoOAEPPadding;
+            bool bol_IncludePrivateParameters;
             if (this.e == e_ED_Type.Decrypt)
             {
-                DoOAEPPadding = true;
+                bol_IncludePrivateParameters = true;
             }
             else
             {
-                DoOAEPPadding = false;
+                bol_IncludePrivateParameters = false;
             }
             try
             {
-                string _XML = this.p_x509.PrivateKey.ToXmlString(DoOAEPPadding);
+                string _XML = this.p_x509.PrivateKey.ToXmlString(bol_IncludePrivateParameters);
                 return this.RSA(_XML);
             }
             catch (Exception e)
