@@ -311,13 +311,13 @@ namespace VALMEVIO
                     // The fresh object is not assigned to this; values are copied property by
                     // property by name, skipping properties marked XmlIgnore, so the path, types
                     // and bound form set by fn_InfoSet survive the load.
-                    foreach (var prp1 in GetType().GetProperties())
+                    foreach (var prp_This in GetType().GetProperties())
                     {
-                        foreach (var prp2 in objXML.GetType().GetProperties())
+                        foreach (var prp_XML in objXML.GetType().GetProperties())
                         {
                             if (
-                                prp1.Name == prp2.Name &&
-                                prp1.GetCustomAttributes(typeof(XmlIgnoreAttribute)).Count() == 0
+                                prp_This.Name == prp_XML.Name &&
+                                prp_This.GetCustomAttributes(typeof(XmlIgnoreAttribute)).Count() == 0
                                 )
                             {
 
@@ -325,10 +325,10 @@ namespace VALMEVIO
                                 // XML reading normalizes line breaks to a bare newline, so txt_
                                 // values get CRLF back for multiline TextBoxes; for example "a\nb"
                                 // becomes "a\r\nb".
-                                if (prp1.Name.IndexOf("txt_") == 0)
-                                    prp1.SetValue(this, class_GalveVia_Aggregate.ToStr(prp2.GetValue(objXML)).Replace("\n", "\r\n"));
+                                if (prp_This.Name.IndexOf("txt_") == 0)
+                                    prp_This.SetValue(this, class_GalveVia_Aggregate.ToStr(prp_XML.GetValue(objXML)).Replace("\n", "\r\n"));
                                 else
-                                    prp1.SetValue(this, prp2.GetValue(objXML));
+                                    prp_This.SetValue(this, prp_XML.GetValue(objXML));
 
                             }
                         }
@@ -522,15 +522,15 @@ namespace VALMEVIO
         {
             // The new instance gives the serializer its type and is returned as is when the XML
             // cannot be parsed, so callers get default values, never null.
-            var prgRC = new T(); //初期化
+            var T_ReturnXML = new T(); //初期化
 
-            XmlSerializer serializer = new XmlSerializer(prgRC.GetType());
+            XmlSerializer serializer = new XmlSerializer(T_ReturnXML.GetType());
 
             try
             {
                 using (StringReader sr = new StringReader(str_XML))
                 {
-                    prgRC = (T)serializer.Deserialize(sr);
+                    T_ReturnXML = (T)serializer.Deserialize(sr);
                 }
             }
             catch (Exception ex)
@@ -538,7 +538,7 @@ namespace VALMEVIO
                 class_Developer_LorviDor.Console_Write("class_sXML :  T Deserialize<T> \r\n【str_XML】\r\n" + str_XML, ex);
             }
 
-            return prgRC;
+            return T_ReturnXML;
         }
     }
 
