@@ -64,7 +64,7 @@ namespace VALMEVIO
         {
             string str_OutputPath = str_DirPath;
 
-            IEnumerable<string> enumEX = Directory.EnumerateFiles(str_OutputPath, "*.p12", SearchOption.AllDirectories);
+            IEnumerable<string> enum_p12Files = Directory.EnumerateFiles(str_OutputPath, "*.p12", SearchOption.AllDirectories);
 
             string str_MailDataPath = Path.Combine(str_OutputPath, "mail.txt");
             string time = "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + "_";
@@ -76,7 +76,7 @@ namespace VALMEVIO
 
             class_LogWrite lw = new class_LogWrite(str_OutputPath, (time + "00_log.txt"));
 
-            if (!enumEX.Any())
+            if (!enum_p12Files.Any())
             {
                 lw.Write("秘密鍵(p12)が存在しない");
                 return;
@@ -151,7 +151,7 @@ namespace VALMEVIO
             string str_DecryptText = string.Empty;
             lw.Write("(DESキー) RSA_Encrypt_data.Lengh=" + RSA_EncryptByteAArray.Length);
 
-            foreach (var p12file in enumEX)
+            foreach (var p12file in enum_p12Files)
             {
                 lw.Write("RSA復号化 使用ファイル=" + p12file);
 
@@ -346,8 +346,8 @@ namespace VALMEVIO
         public static void TEST1(string ctradeEXPpath)
         {
             string str = File.ReadAllText(ctradeEXPpath);
-            var mail_ = str_OK_MultiPart(str);
-            var mail = smdn_OK_MultiPart(mail_);
+            var str_MultiPart = str_OK_MultiPart(str);
+            var mail = smdn_OK_MultiPart(str_MultiPart);
 
             try
             {
