@@ -17,9 +17,7 @@ namespace VALMEVIO.TxFileManager
 
 		public static string GetTempFileName(string extension)
 		{
-			Guid guid = Guid.NewGuid();
-			string str = guid.ToString().Substring(0, 16);
-			return Path.Combine(tempFolder, str) + extension;
+			return Path.Combine(tempFolder, Guid.NewGuid().ToString().Substring(0, 16)) + extension;
 		}
 	}
 }
