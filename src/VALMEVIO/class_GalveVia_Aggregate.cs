@@ -23,8 +23,8 @@ namespace VALMEVIO
         private static extern bool BitBlt(System.IntPtr hdcDest, // コピー先デバイスコンテキストのハンドル
                                           int nXDest, // コピー先長方形の左上隅の x 座標
                                           int nYDest, // コピー先長方形の左上隅の y 座標
-                                          int nWidth, // コピー元および copy_摘要先長方形の幅
-                                          int nHeight, // コピー元および copy_摘要先長方形の高さ
+                                          int nWidth, // コピー元および コピー先長方形の幅
+                                          int nHeight, // コピー元および コピー先長方形の高さ
                                           System.IntPtr hdcSrc, // コピー元デバイスコンテキストのハンドル
                                           int nXSrc, // コピー元長方形の左上隅の x 座標
                                           int nYSrc, // コピー元長方形の左上隅の y 座標
@@ -41,16 +41,15 @@ namespace VALMEVIO
         /// </summary>
         private static bool bol_Target_start_check(string str_fnName, string str_Target, System.Nullable<int> int_start = null)
         {
-            string str_fn = str_fnName;
             if (str_Target == null)
             {
-                class_Developer_LorviDor.Console_Write(str_fn + " : 引数 " + nameof(str_Target) + " が null");
+                class_Developer_LorviDor.Console_Write(str_fnName + " : 引数 " + nameof(str_Target) + " が null");
 
                 return false;
             }
             if (str_Target == "")
             {
-                class_Developer_LorviDor.Console_Write(str_fn + " : 引数 " + nameof(str_Target) + " が 空欄");
+                class_Developer_LorviDor.Console_Write(str_fnName + " : 引数 " + nameof(str_Target) + " が 空欄");
 
                 return false;
             }
@@ -58,14 +57,14 @@ namespace VALMEVIO
             {
                 if (int_start <= 0)
                 {
-                    class_Developer_LorviDor.Console_Write(str_fn + " : 引数 " + nameof(int_start) + " が 0以下");
+                    class_Developer_LorviDor.Console_Write(str_fnName + " : 引数 " + nameof(int_start) + " が 0以下");
 
                     return false;
                 }
                 // A start equal to Length is allowed, so Mid("abc", 3) still yields "c".
                 if (str_Target.Length < int_start)
                 {
-                    class_Developer_LorviDor.Console_Write(str_fn + " : 開始位置が対象の文字数を超過");
+                    class_Developer_LorviDor.Console_Write(str_fnName + " : 開始位置が対象の文字数を超過");
 
                     return false;
                 }
@@ -385,7 +384,7 @@ namespace VALMEVIO
             {
                 // The clamp above makes this condition always true, so Substring(0, int_Length) is
                 // the path taken.
-                str_Result = int_Length <= str_Target.Length ? str_Result = str_Target.Substring(0, int_Length) : str_Target;
+                str_Result = int_Length <= str_Target.Length ? str_Target.Substring(0, int_Length) : str_Target;
             }
             catch (System.Exception e)
             {
@@ -731,20 +730,20 @@ namespace VALMEVIO
             // rounded.
             string str_result = obj_Target.ToString().SubstringWord_Before(".");
 
-            double dbl_nmbe = 0.0F;
+            double dbl_Number = 0.0F;
 
             // Double型を小数無しの整数に丸め込む
             if (obj_Target.GetType().Name == "Double") // サーバー計算速度計測で小数点以下がでるから変換必要
             {
                 // Truncate moves toward zero, so 3.9 gives 3 and −3.9 gives −3.
-                dbl_nmbe = System.Math.Truncate((double)obj_Target);
-                str_result = dbl_nmbe.ToString("0");
+                dbl_Number = System.Math.Truncate((double)obj_Target);
+                str_result = dbl_Number.ToString("0");
             }
             // Float型を小数無しの整数に丸め込む
             if (obj_Target.GetType().Name == "Float")
             {
-                dbl_nmbe = System.Math.Truncate((double)obj_Target);
-                str_result = dbl_nmbe.ToString("0");
+                dbl_Number = System.Math.Truncate((double)obj_Target);
+                str_result = dbl_Number.ToString("0");
             } 
 
             // −1 is both a possible value and the failure result.
@@ -787,15 +786,15 @@ namespace VALMEVIO
 
             if (strResult == "")
             {
-                string str_HyphenIsMinus = str_RegexNumberOnly(obj_Target.ToString());
-                if (str_HyphenIsMinus.Length > 0)
+                string str_NumberOnly = str_RegexNumberOnly(obj_Target.ToString());
+                if (str_NumberOnly.Length > 0)
                 {
-                    foreach (var _char in str_HyphenIsMinus.Select((_char, i) => new { _char, i }))
+                    foreach (var _char in str_NumberOnly.Select((_char, i) => new { _char, i }))
                     {
                         // A comma goes before position i when the number of digits left is a
                         // multiple of 3. For "1234", a comma goes before index 1, giving "1,234".
                         // For "0", the result is "0".
-                        if (_char.i != 0 && (str_HyphenIsMinus.Length - _char.i) % 3 == 0) strResult += ",";
+                        if (_char.i != 0 && (str_NumberOnly.Length - _char.i) % 3 == 0) strResult += ",";
                         strResult += _char._char;
                     }
                 }
@@ -924,7 +923,7 @@ namespace VALMEVIO
             // This first pass keeps the hyphens only to see whether the number starts with one.
             var regex = new System.Text.RegularExpressions.Regex("[^0-9-" + (bol_float ? "." : "") + "]");
             bool bol_NumBool = false;
-            int int_Hyotto;
+            int int_HyphenCount;
             if (bol_HyphenIsMinus)
             {
                 // マイナスの判定
@@ -938,14 +937,14 @@ namespace VALMEVIO
 
                 // By default the number is treated as negative only when there is exactly one
                 // hyphen. With bol_RedundancyHyphenPermit, one or more hyphens are enough.
-                int_Hyotto = int_CountString(str_Target, "-");
+                int_HyphenCount = int_CountString(str_Target, "-");
                 if (bol_RedundancyHyphenPermit)
                 {
-                    if (int_Hyotto > 0) bol_NumBool = true;//「-」が1コ以上ある場合
+                    if (int_HyphenCount > 0) bol_NumBool = true;//「-」が1コ以上ある場合
                 }
                 else
                 {
-                    if (int_Hyotto == 1) bol_NumBool = true;//「-」が1コの場合
+                    if (int_HyphenCount == 1) bol_NumBool = true;//「-」が1コの場合
                 }
             }
 
@@ -975,11 +974,11 @@ namespace VALMEVIO
             string str_fn = nameof(int_NumericGet);
             if (!bol_Target_start_check(str_fn, str_Target)) return null;
 
-            string str_coldy = str_NumericGet(str_Target, bol_EmExclusion, bol_HyphenIsMinus, bol_HyphenEasingrelief, bol_RedundancyHyphenPermit);
+            string str_Numeric = str_NumericGet(str_Target, bol_EmExclusion, bol_HyphenIsMinus, bol_HyphenEasingrelief, bol_RedundancyHyphenPermit);
 
             int int_Result = 0;
             // Empty results and values outside the int range fail TryParse and return null.
-            if (int.TryParse(str_coldy, out int_Result))
+            if (int.TryParse(str_Numeric, out int_Result))
             {
                 return int_Result;
             }
@@ -992,11 +991,11 @@ namespace VALMEVIO
             string str_fn = nameof(lng_NumericGet);
             if (!bol_Target_start_check(str_fn, str_Target)) return null;
 
-            string str_coldy = str_NumericGet(str_Target, bol_EmExclusion, bol_HyphenIsMinus, bol_HyphenEasingrelief, bol_RedundancyHyphenPermit);
+            string str_Numeric = str_NumericGet(str_Target, bol_EmExclusion, bol_HyphenIsMinus, bol_HyphenEasingrelief, bol_RedundancyHyphenPermit);
 
             long lng_Target = 0;
             // Returns null when nothing numeric is found or the value does not fit in a long.
-            if (long.TryParse(str_coldy, out lng_Target))
+            if (long.TryParse(str_Numeric, out lng_Target))
             {
                 return lng_Target;
             }
