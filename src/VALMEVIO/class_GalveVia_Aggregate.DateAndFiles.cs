@@ -190,7 +190,7 @@ namespace VALMEVIO
 			{
 				socket.Connect(ipEndPoint);
 				//-- Receive Timeout 3sec -----------
-				socket.ReceiveTimeout = 3 * 1000;
+				socket.ReceiveTimeout = int_TimeOut_Second * 1000;
 				socket.Send(ntpData);               //  Sending Request
 				socket.Receive(ntpData);            //  Receive Request
 				socket.Close();                     //  Socket closing
@@ -202,7 +202,7 @@ namespace VALMEVIO
 			intPart = SwapEndianness(intPart);
 			fractPart = SwapEndianness(fractPart);
 			var milliseconds = intPart * 1000ul + (fractPart * 1000ul) / 0x100000000L;
-			var utcDateTime = new DateTime(int_BASE_YEAR, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((long)milliseconds);
+			var utcDateTime = new DateTime(int_BASE_YEAR, int_BASE_MONTH, int_BASE_DAY, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((long)milliseconds);
 
 			return utcDateTime.ToLocalTime();     //  Convert UTC to local time
 		}
@@ -461,11 +461,11 @@ namespace VALMEVIO
             DialogResult dlg_MsgBoxResult = DialogResult.Yes;
             if (bol_BeforeQuestion)
             {
-                string str2 = null;
-                if (bol_PerfectDelete) { str2 = "このファイルを完全に削除しますか？"; }
-                else { str2 = "このファイルをごみ箱に移動しますか？"; }
-                str2 = (Conversions.ToString(str2 + ("\r\n\r\n" + Path.GetFileName(str_Target_FullPath) + "")));
-                dlg_MsgBoxResult = MessageBox.Show(str2, APP_Title, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2); //  はいを既定にすると、読込中のファイルが削除できてしまう
+                string str_Message = null;
+                if (bol_PerfectDelete) { str_Message = "このファイルを完全に削除しますか？"; }
+                else { str_Message = "このファイルをごみ箱に移動しますか？"; }
+                str_Message = str_Message + ("\r\n\r\n" + Path.GetFileName(str_Target_FullPath) + "");
+                dlg_MsgBoxResult = MessageBox.Show(str_Message, APP_Title, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2); //  はいを既定にすると、読込中のファイルが削除できてしまう
             }
 
             if (dlg_MsgBoxResult == DialogResult.Yes)
