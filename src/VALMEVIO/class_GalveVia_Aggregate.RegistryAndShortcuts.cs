@@ -86,29 +86,29 @@ namespace VALMEVIO {
 					row["LastWriteTime1"] = (fi1.Exists ? ToString3(fi1.LastWriteTime) : @"-");
 					row["LastWriteTime2"] = (fi2.Exists ? ToString3(fi2.LastWriteTime) : @"-");
 
-					string n = "";
+					string str_Result = "";
 					if (fi1.Exists && fi2.Exists) {
 						if (fi1.LastWriteTime == fi2.LastWriteTime) {
-							n = "等しいです。";
+							str_Result = "等しいです。";
 						} else if (fi1.LastWriteTime > fi2.LastWriteTime) {
-							n = "1が新しいです。1を正とし、2に上書きします。";
-							string str_2 = fi2.FullName;
+							str_Result = "1が新しいです。1を正とし、2に上書きします。";
+							string str_CopyTo_FileName = fi2.FullName;
 							fi2.MoveTo(Path.Combine(dir2, ToString6(DateTime.Now) + fi2.Name));
-							fi1.CopyTo(str_2);
+							fi1.CopyTo(str_CopyTo_FileName);
 						} else {
-							n = "2が新しいです。2を正とし、1に上書きします。";
-							string str_2 = fi1.FullName;
+							str_Result = "2が新しいです。2を正とし、1に上書きします。";
+							string str_CopyTo_FileName = fi1.FullName;
 							fi1.MoveTo(Path.Combine(dir1, ToString6(DateTime.Now) + fi1.Name));
-							fi2.CopyTo(str_2);
+							fi2.CopyTo(str_CopyTo_FileName);
 						}
 					} else if (!fi1.Exists) {
-						n = "1に存在しません。2から1にコピーします。";
+						str_Result = "1に存在しません。2から1にコピーします。";
 						fi2.CopyTo(fi1.FullName);
 					} else if (!fi2.Exists) {
-						n = "2に存在しません。1から2にコピーします。";
+						str_Result = "2に存在しません。1から2にコピーします。";
 						fi1.CopyTo(fi2.FullName);
 					}
-					row["Result"] = n;
+					row["Result"] = str_Result;
 
 					// 出力用DataTableに行を追加
 					table.Rows.Add(row);
@@ -434,9 +434,9 @@ namespace VALMEVIO {
 			dynamic link = null;
 			try {
 				link = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(str_CreatePath);
-				link.TargetPath = (string)str_TargetPath;
+				link.TargetPath = str_TargetPath;
 				if (str_WorkingDirectory != null) {
-					link.WorkingDirectory = (string)str_WorkingDirectory;
+					link.WorkingDirectory = str_WorkingDirectory;
 				}
 				link.Save();
 			} catch (Exception er) {
