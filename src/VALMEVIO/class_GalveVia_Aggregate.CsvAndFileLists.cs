@@ -320,7 +320,7 @@ namespace VALMEVIO
             var outcsv = str_Get_DataTable_SV(dttb_Target, bol_DoubleQuotation, bol_Header, str_separator);
             try
             {
-                File.WriteAllText(str_FullPath_CSV, outcsv.ToString(), Encoding.UTF8);
+                File.WriteAllText(str_FullPath_CSV, outcsv, Encoding.UTF8);
                 return true;
             }
             catch (Exception ex)
@@ -505,23 +505,23 @@ namespace VALMEVIO
         public static DataTable dttb_GetTopDirectoryList(string str_DirectoryPath)
         {
             var dttb_DirectoryList = new TopDirectoryListDataTable();
-            foreach (var pair in Directory.EnumerateDirectories(str_DirectoryPath, "*.*", SearchOption.TopDirectoryOnly))
+            foreach (var str_SubDirectory in Directory.EnumerateDirectories(str_DirectoryPath, "*.*", SearchOption.TopDirectoryOnly))
             {
                 var dr = dttb_DirectoryList.NewTopDirectoryListRow();
-                dr.DirectoryName = Path.GetFileName(pair);
+                dr.DirectoryName = Path.GetFileName(str_SubDirectory);
                 // Both enumerations are lazy and run again for Count below, so the tree is walked
                 // twice and a change between walks can give counts that do not match the sizes.
-                var dirs = Directory.EnumerateDirectories(pair, "*.*", SearchOption.AllDirectories);
-                var files = Directory.EnumerateFiles(pair, "*.*", SearchOption.AllDirectories);
-                List<long> ind = new List<long>();
+                var dirs = Directory.EnumerateDirectories(str_SubDirectory, "*.*", SearchOption.AllDirectories);
+                var files = Directory.EnumerateFiles(str_SubDirectory, "*.*", SearchOption.AllDirectories);
+                List<long> list_FileLength = new List<long>();
                 foreach (var file in files)
                 {
-                    ind.Add(new FileInfo(file).Length);
+                    list_FileLength.Add(new FileInfo(file).Length);
                 }
-                dr.InFileSize_Total = ind.Sum();
+                dr.InFileSize_Total = list_FileLength.Sum();
                 // Max and Min throw on an empty list, so an empty folder reports zero for both.
-                dr.InFileSize_Max = ind.Count > 0 ? ind.Max() : 0;
-                dr.InFileSize_Min = ind.Count > 0 ? ind.Min() : 0;
+                dr.InFileSize_Max = list_FileLength.Count > 0 ? list_FileLength.Max() : 0;
+                dr.InFileSize_Min = list_FileLength.Count > 0 ? list_FileLength.Min() : 0;
                 dr.InDirectoryCount = dirs.Count();
                 dr.InFileCount = files.Count();
 
@@ -604,10 +604,10 @@ namespace VALMEVIO
                         // The file is read in one Read call and the length is cast to int, so
                         // files of 2 GB or more cannot be read whole.
                         fs.Read(buffer, 0, (int)tFileInfo.Length);
-                        var tmp = ToStr(buffer);
-                        dr.Length = tmp.Length;
+                        var str_Text = ToStr(buffer);
+                        dr.Length = str_Text.Length;
                         dr.LengthB = buffer.Length;
-                        dr.CRLF = int_CountCrLf(tmp);
+                        dr.CRLF = int_CountCrLf(str_Text);
                     }
                     var tFVI = FileVersionInfo.GetVersionInfo(str_Path);
                     dr.FileVersion = tFVI.FileVersion;
@@ -686,8 +686,8 @@ namespace VALMEVIO
                 return New;
             // The invalid path characters are removed first, then the separators and wildcard
             // characters that paths allow but file names do not.
-            foreach (var pair in Path.GetInvalidPathChars())
-                New = Delete(New, pair.ToString());
+            foreach (var chr_Invalid in Path.GetInvalidPathChars())
+                New = Delete(New, chr_Invalid.ToString());
             return Delete(New, "\\", "/", ":", "*", "?", "\"", "<", ">", "|");
         }
 
