@@ -99,13 +99,13 @@ namespace VALMEVIO
             using (FileStream Original_FileStream = new FileStream(str_Target, FileMode.Open, FileAccess.Read))
             {
                 // The whole file is held in memory before it is compressed.
-                byte[] str_Originalbuffer = new byte[Original_FileStream.Length];
-                Original_FileStream.Read(str_Originalbuffer, 0, str_Originalbuffer.Length);
+                byte[] byteA_Originalbuffer = new byte[Original_FileStream.Length];
+                Original_FileStream.Read(byteA_Originalbuffer, 0, byteA_Originalbuffer.Length);
 
                 FileStream Destination_FileStream = new FileStream(str_Output, FileMode.Create);
                 using (GZipStream CompressionStream = new GZipStream(Destination_FileStream, CompressionMode.Compress))
                 {
-                    CompressionStream.Write(str_Originalbuffer, 0, str_Originalbuffer.Length);
+                    CompressionStream.Write(byteA_Originalbuffer, 0, byteA_Originalbuffer.Length);
                 }
 
 
@@ -158,7 +158,7 @@ namespace VALMEVIO
 
             try
             {
-                return Process.Start(str_Path, str_Args).Id; ;
+                return Process.Start(str_Path, str_Args).Id;
 
             }
             catch (Exception ex)
@@ -435,13 +435,13 @@ namespace VALMEVIO
             Console.WriteLine("ServiceCount : " + services.Length);
 
             // サービスが見つかったかを示すフラグ
-            bool sernvice_hit_flag = str_DisplayName == null;
-            bool sernvice_hit2_flag = str_ServiceName == null;
+            bool bol_NoDisplayName = str_DisplayName == null;
+            bool bol_NoServiceName = str_ServiceName == null;
             bool bol_Result = false;
             foreach (var _Element in services)
             {
                 //部分マッチするサービスがある場合、サービスを操作する
-                if ((!sernvice_hit_flag && _Element.DisplayName.IndexOf(str_DisplayName) >= 0) || (!sernvice_hit2_flag && _Element.ServiceName.IndexOf(str_ServiceName) >= 0))
+                if ((!bol_NoDisplayName && _Element.DisplayName.IndexOf(str_DisplayName) >= 0) || (!bol_NoServiceName && _Element.ServiceName.IndexOf(str_ServiceName) >= 0))
                 {
                     //結果が出ない場合はタイムアウト
                     if (System.Threading.Tasks.Task.Run(new Action(() =>
@@ -500,12 +500,12 @@ namespace VALMEVIO
             Console.WriteLine("ServiceCount : " + services.Length);
 
             // サービスが見つかったかを示すフラグ
-            bool sernvice_hit_flag = str_DisplayName == null;
-            bool sernvice_hit2_flag = str_ServiceName == null;
+            bool bol_NoDisplayName = str_DisplayName == null;
+            bool bol_NoServiceName = str_ServiceName == null;
             foreach (var _Element in services)
             {
                 //部分マッチするサービスがある場合、その状態を返す
-                if ((!sernvice_hit_flag && _Element.DisplayName.IndexOf(str_DisplayName) >= 0) || (!sernvice_hit2_flag && _Element.ServiceName.IndexOf(str_ServiceName) >= 0))
+                if ((!bol_NoDisplayName && _Element.DisplayName.IndexOf(str_DisplayName) >= 0) || (!bol_NoServiceName && _Element.ServiceName.IndexOf(str_ServiceName) >= 0))
                 {
                     return _Element.Status;
                 }
@@ -554,7 +554,7 @@ namespace VALMEVIO
                     {
                         // For more than 100 runs only 25%, 50% and 75% markers are printed. Each
                         // marker is printed once, through its flag.
-                        double Rate = (double)i /  (double)int_LoopCount;
+                        double Rate = (double)i / int_LoopCount;
 
                         if (Rate > 0.25 && past25_flag == false)
                         {
@@ -588,7 +588,7 @@ namespace VALMEVIO
 
                 }
                 // The average is total milliseconds over runs, e.g. 30 ms over 4 runs gives 7.500.
-                double Show_ms_Ave = (double)Show_ms / (double)int_LoopCount;
+                double Show_ms_Ave = (double)Show_ms / int_LoopCount;
                 if (int_LoopCount != 1) class_Developer_LorviDor.Console_Write("●●" + str_Title + "\t平均\t" + Show_ms_Ave.ToString("0.000") + "ms");
 
             }
@@ -703,22 +703,22 @@ namespace VALMEVIO
                 {
                     // The bitmap is created compatible with the control's Graphics so that BitBlt
                     // copies into a matching surface.
-                    var pictureBox1 = new Bitmap(_Control.ClientRectangle.Width, _Control.ClientRectangle.Height, FormgraphicsObj);
-                    using (Graphics BitmapgraphicsObj = Graphics.FromImage(pictureBox1))
+                    var _Bitmap = new Bitmap(_Control.ClientRectangle.Width, _Control.ClientRectangle.Height, FormgraphicsObj);
+                    using (Graphics BitmapgraphicsObj = Graphics.FromImage(_Bitmap))
                     {
                         //DCを取得 
                         IntPtr hdcFormGraphic = FormgraphicsObj.GetHdc();
                         IntPtr hdcBitmapGraphic = BitmapgraphicsObj.GetHdc();
 
                         // 転送 (コントロールから抽出したハードコピーをBitmapに貼り付ける)
-                        BitBlt(hdcBitmapGraphic, 0, 0, pictureBox1.Width, pictureBox1.Height, hdcFormGraphic, 0, 0, SRCCOPY);
+                        BitBlt(hdcBitmapGraphic, 0, 0, _Bitmap.Width, _Bitmap.Height, hdcFormGraphic, 0, 0, SRCCOPY);
 
                         //DCを解放
                         FormgraphicsObj.ReleaseHdc(hdcFormGraphic);
                         BitmapgraphicsObj.ReleaseHdc(hdcBitmapGraphic);
                     }
                     // The caller owns the returned bitmap and must dispose it.
-                    return pictureBox1;
+                    return _Bitmap;
                 }
             }, "CreateBitmapFromControl");
         }
@@ -1039,7 +1039,7 @@ namespace VALMEVIO
         /// <returns></returns>
         public static T NumericHeadNumberRound<T>(this T x, int int_HeadNumber = 1) where T : struct
         {
-            int _int = 0;
+            int int_DigitCount = 0;
             var sb = new StringBuilder();
 
             // The value is rewritten as text. Every character except '.' and '-' counts as a position,
@@ -1056,8 +1056,8 @@ namespace VALMEVIO
                 }
                 else
                 {
-                    _int++;
-                    if (int_HeadNumber < _int)
+                    int_DigitCount++;
+                    if (int_HeadNumber < int_DigitCount)
                     {
                         sb.Append(0);
                     }
