@@ -24,17 +24,17 @@ namespace VALMEVIO
         {
             try
             {
-                using (ManagementClass CaptionWin32_OS = new ManagementClass(str_ManagementPath))
+                using (ManagementClass managementClass = new ManagementClass(str_ManagementPath))
                 {
-                    using (ManagementObjectCollection CaptionObject = CaptionWin32_OS.GetInstances())
+                    using (ManagementObjectCollection instances = managementClass.GetInstances())
                     {
-                        foreach (ManagementObject CaptionObject2 in CaptionObject)
+                        foreach (ManagementObject instance in instances)
                         {
                             // Only the first instance is read; for classes such as Win32_Processor
                             // on a multi-socket machine, later instances are ignored. The return
                             // inside the using blocks still disposes both the collection and the
                             // class.
-                            return CaptionObject2[str_PropertyName];
+                            return instance[str_PropertyName];
                         }
                     }
                 }
@@ -492,8 +492,7 @@ namespace VALMEVIO
                     // This takes the first dotted-quad in the page. Indexing [0] on an empty match
                     // collection throws ArgumentOutOfRangeException, which the catch turns into
                     // null.
-                    resHTML = new Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}").Matches(resHTML)[0].ToString();
-                    return resHTML;
+                    return new Regex(@"\d{1,3}\.\d{1,3}\.\d{1,3}\.\d{1,3}").Matches(resHTML)[0].ToString();
                 }
                 catch (Exception ERR)
                 {
@@ -516,8 +515,7 @@ namespace VALMEVIO
         {
             try
             {
-                var res = Dns.GetHostEntry(str_IP).HostName;
-                return res;
+                return Dns.GetHostEntry(str_IP).HostName;
             }
             catch (Exception ERR)
             {
