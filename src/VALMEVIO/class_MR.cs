@@ -229,12 +229,12 @@ namespace VALMEVIO
                 // The key is looked up as a field named "Event" + eventName. For example, "Click"
                 // searches for a field EventClick. IgnoreCase in All lets the case of eventName
                 // differ from the field name.
-                var method = objType.GetField("Event" + eventName, All);
-                if (method == null && objType.BaseType != null)
+                var field = objType.GetField("Event" + eventName, All);
+                if (field == null && objType.BaseType != null)
                 {
-                    method = callback(objType.BaseType, eventName, callback);
+                    field = callback(objType.BaseType, eventName, callback);
                 }
-                return method;
+                return field;
             });
             var fi = localDelegate(obj.GetType(), eventName, localDelegate);
 
