@@ -207,7 +207,6 @@ namespace VALMEVIO
             Point Form_TopRight = new Point(frm_this.Location.X + frm_this.Width, frm_this.Location.Y);
             Point Form_lowerRight = new Point(frm_this.Location.X + frm_this.Width, frm_this.Location.Y + frm_this.Height);
 
-            var m = new class_Monitor();
             // 角がフォームを持つディスプレイの外にあれば、その作業領域の中へ移す
             Rectangle area = Screen.FromRectangle(frm_this.Bounds).WorkingArea;
             if (!area.Contains(Form_StartPoint) || !area.Contains(Form_LowerLEFT) || !area.Contains(Form_TopRight) || !area.Contains(Form_lowerRight))
@@ -231,46 +230,46 @@ namespace VALMEVIO
             // dragging.
             frm_this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 
-            List<PictureBox> A = new List<PictureBox>();
+            List<PictureBox> list_Frame = new List<PictureBox>();
             for (int i = 0; i < 4; ++i)
-                A.Add(new PictureBox());
+                list_Frame.Add(new PictureBox());
 
             // All four strips register with one mover, so dragging any edge moves the form.
             var ofm = new class_From_Control_DefaultSettings_instance.ObjectMove_FormMove(frm_this, false);
             for (int i = 0; i < 4; ++i)
             {
-                A[i].BackColor = color;
-                A[i].TabIndex = 0;
-                A[i].TabStop = false;
-                frm_this.Controls.Add(A[i]);
+                list_Frame[i].BackColor = color;
+                list_Frame[i].TabIndex = 0;
+                list_Frame[i].TabStop = false;
+                frm_this.Controls.Add(list_Frame[i]);
                 // BringToFront keeps the strips above existing controls so they stay clickable.
-                A[i].BringToFront();
+                list_Frame[i].BringToFront();
 
-                ofm.Add(A[i]);
+                ofm.Add(list_Frame[i]);
 
                 // Indices 0–3 are top, bottom, left and right. Sizes are fixed from the form's
                 // current size and do not follow later resizing.
                 switch (i)
                 {
                     case 0:
-                        A[i].Width = frm_this.Width;
-                        A[i].Height = int_border;
-                        A[i].Location = new Point(0, 0);
+                        list_Frame[i].Width = frm_this.Width;
+                        list_Frame[i].Height = int_border;
+                        list_Frame[i].Location = new Point(0, 0);
                         break;
                     case 1:
-                        A[i].Width = frm_this.Width;
-                        A[i].Height = int_border;
-                        A[i].Location = new Point(0, frm_this.Height - int_border);
+                        list_Frame[i].Width = frm_this.Width;
+                        list_Frame[i].Height = int_border;
+                        list_Frame[i].Location = new Point(0, frm_this.Height - int_border);
                         break;
                     case 2:
-                        A[i].Width = int_border;
-                        A[i].Height = frm_this.Height;
-                        A[i].Location = new Point(0, 0);
+                        list_Frame[i].Width = int_border;
+                        list_Frame[i].Height = frm_this.Height;
+                        list_Frame[i].Location = new Point(0, 0);
                         break;
                     case 3:
-                        A[i].Width = int_border;
-                        A[i].Height = frm_this.Height;
-                        A[i].Location = new Point(frm_this.Width - int_border, 0);
+                        list_Frame[i].Width = int_border;
+                        list_Frame[i].Height = frm_this.Height;
+                        list_Frame[i].Location = new Point(frm_this.Width - int_border, 0);
                         break;
                 }
             }
