@@ -52,9 +52,9 @@ namespace VALMEVIO
         {
             // A null array passed as the only argument throws here. A single null given to params
             // arrives as a null array, not as a one-element array.
-            foreach (var attr_Target in objA_Target)
+            foreach (var obj_Target in objA_Target)
             {
-                if (attr_Target == null)
+                if (obj_Target == null)
                 {
                     if (class_Developer_LorviDor.bol_ArgsCheck_Console)
                     {
@@ -63,7 +63,7 @@ namespace VALMEVIO
                     return false;
                 }
                 // Any value whose ToString returns "" counts as empty, not only strings.
-                if (attr_Target.ToString() == "")
+                if (obj_Target.ToString() == "")
                 {
                     if (class_Developer_LorviDor.bol_ArgsCheck_Console)
                     {
