@@ -366,14 +366,14 @@ namespace VALMEVIO
             this.CreateFile(VALMEVIO.class_GalveVia_Aggregate.ToStr(obj_Content, null), ToFile_Name);
         }
 
-        public void CreateFile(byte[] str_Content, string ToFile_Name)
+        public void CreateFile(byte[] byteA_Content, string ToFile_Name)
         {
             if (!this.bol_ExecuteOK)
             {
                 return;
             }
 
-            VALMEVIO.class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(str_Content, this.CopyMoveTo_DirName + ToFile_Name);
+            VALMEVIO.class_GalveVia_Aggregate.Save_byteA_To_BinaryFile(byteA_Content, this.CopyMoveTo_DirName + ToFile_Name);
         }
 
         #endregion  ファイル操作
