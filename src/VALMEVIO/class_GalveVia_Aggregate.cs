@@ -837,7 +837,7 @@ namespace VALMEVIO
         {
             // Keeps only the leading digit. Example: 4567 stops at i = 4 (10000 > 4567), so the
             // base is 1000 and the result is 4567 / 1000 × 1000 = 4000.
-            int usht_i = 0;
+            int int_i = 0;
             long lng_Base = 1;
             for (int i = 0; i < 18; i++)
             {
@@ -846,14 +846,14 @@ namespace VALMEVIO
                 if (lng_Target < lng_Base)
                 {
                     lng_Base /= 10;
-                    usht_i = i;
+                    int_i = i;
                     break;
                 }
             }
 
             // Values below 1 hit i = 0 and come back unchanged. So do values too large for the
             // 18-step loop to find a bound.
-            if (usht_i == 0) return lng_Target;
+            if (int_i == 0) return lng_Target;
 
             // 末尾のゼロを数える単位まで、対象を割った商を取る
             lng_Target /= lng_Base;
