@@ -434,7 +434,7 @@ namespace VALMEVIO
             var services = ServiceController.GetServices(System.Environment.MachineName);
             Console.WriteLine("ServiceCount : " + services.Length);
 
-            // サービスが見つかったかを示すフラグ
+            // 名前が指定されていないことを示すフラグ
             bool bol_NoDisplayName = str_DisplayName == null;
             bool bol_NoServiceName = str_ServiceName == null;
             bool bol_Result = false;
@@ -499,7 +499,7 @@ namespace VALMEVIO
             var services = ServiceController.GetServices(System.Environment.MachineName);
             Console.WriteLine("ServiceCount : " + services.Length);
 
-            // サービスが見つかったかを示すフラグ
+            // 名前が指定されていないことを示すフラグ
             bool bol_NoDisplayName = str_DisplayName == null;
             bool bol_NoServiceName = str_ServiceName == null;
             foreach (var _Element in services)
