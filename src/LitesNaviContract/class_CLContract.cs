@@ -303,7 +303,7 @@ namespace LitesNaviContract
             // digits.
             string str_DirPath_Outupt = Path.Combine(str_DirPath, "GENPON_ClearFile_ALL_Export_" + DateTime.Now.ToString("yyyyMMddHHmmssfff"));
             VALMEVIO.class_GalveVia_Aggregate.bol_CreateDirectory(str_DirPath_Outupt);
-            // The 30 passed here is used by class_SQL; its meaning is not shown.
+            // 30 is class_SQL's command timeout in seconds.
             var sql = new VALMEVIO.class_SQL(LitesNaviCommon.class_Share.p_str_Local_LitesNavi_ConnectionString, 30);
             // The whole table is loaded in one query before any file is written.
             foreach (System.Data.DataRow _System_Data_DataRow in sql.dttb_SQL_Select("select * from 原本").Rows)
