@@ -426,7 +426,7 @@ _ma.CensNo, _ma.CompanyCode, _ma.CompanyName, _ma.PC_Name, _ma.UUID, _ma.Message
                     // Sorting by full path descending picks the file whose path sorts last, which
                     // is taken as the newest.
                     List<String> lst = Directory.EnumerateFiles(class_Path_And_Name.Dir.HardEDI, "*.log", SearchOption.AllDirectories)
-                                        .AsEnumerable().Where(w => class_GalveVia_Aggregate.bol_Including(w, SearchWord)).OrderByDescending(o => o).Select(s => s).ToList();
+                                        .Where(w => class_GalveVia_Aggregate.bol_Including(w, SearchWord)).OrderByDescending(o => o).ToList();
 
                     if (lst.Any())
                     {
