@@ -159,7 +159,7 @@ namespace LitesNavi_AuthIniUpdate
             foreach (IniUpdateItem item in items)
             {
                 bool exists = ini.KeyExists(item.Section, item.Key);
-                string current = exists ? ini.GetValue(item.Section, item.Key, "") : (string)null;
+                string current = exists ? ini.GetValue(item.Section, item.Key, "") : null;
 
                 // The comparison is exact and case-sensitive, so "plain" differs from "PLAIN" and
                 // is rewritten. An absent key is always written.
