@@ -157,8 +157,8 @@ namespace LitesNavi_AuthIniUpdate
             {
                 // The ANSI entry point is used, so names are decoded with the system code page.
                 // Names past the 32768-byte buffer are not returned.
-                string tmp = Encoding.Default.GetString(bytes, 0, len);
-                foreach (string s in tmp.Split('\0'))
+                string names = Encoding.Default.GetString(bytes, 0, len);
+                foreach (string s in names.Split('\0'))
                 {
                     if (s.Length > 0) sectionList.Add(s);
                 }
