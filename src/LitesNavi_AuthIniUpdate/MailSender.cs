@@ -171,13 +171,13 @@ namespace LitesNavi_AuthIniUpdate
             log("  ralsaren アカウントで送信します: " + ralsarenSet.Host + ":" + ralsarenSet.Port +
                 " (SSL=" + ralsarenSet.SmtpSsl + ", 差出人=" + ralsarenSet.From + ")");
 
-            string err2;
-            if (MailSendSSL(ralsarenSet, to, subject, body, attachmentPath, verify, out err2))
+            string ralsarenErr;
+            if (MailSendSSL(ralsarenSet, to, subject, body, attachmentPath, verify, out ralsarenErr))
             {
                 log("  [送信成功] ralsaren アカウント");
                 return true;
             }
-            log("  [送信失敗] ralsaren アカウント: " + err2);
+            log("  [送信失敗] ralsaren アカウント: " + ralsarenErr);
             return false;
         }
 
