@@ -22,7 +22,7 @@ namespace LitesNavi_CertUpdate_201801
         /// <summary>
         /// Mail送信時のメール本文に挿入する追記用クラス　ソースより追記下さい。
         /// </summary>
-        private class ma
+        private class MailAppend
         {
             public String Title;
             public String CensNo;
@@ -33,7 +33,7 @@ namespace LitesNavi_CertUpdate_201801
             public String Message;
             public Int32 RecvCount;
 
-            public ma()
+            public MailAppend()
             {
                 this.CensNo = @"CensNo";
                 this.CompanyCode = @"CompanyCode";
@@ -55,7 +55,7 @@ namespace LitesNavi_CertUpdate_201801
         /// <summary>
         /// Mail送信時のメール本文に挿入する追記用クラス　ソースより追記下さい。
         /// </summary>
-        private ma _ma = new ma();
+        private MailAppend _MailAppend = new MailAppend();
         /// <summary>
         /// 他社Mテーブル　※途中で参照できるように、グローバルに参照できるようにします。
         /// </summary>
@@ -174,7 +174,7 @@ namespace LitesNavi_CertUpdate_201801
             class_Share.fn_set_ini();
             class_Share.fn_set_ini_mail();
 
-            _ma.Title = @"【LitesNavi_CertUpdate_201801/WEBCON証明書更新】完了報告";
+            _MailAppend.Title = @"【LitesNavi_CertUpdate_201801/WEBCON証明書更新】完了報告";
             fn_SendMail_And_End(true);
         }
 
@@ -203,7 +203,7 @@ namespace LitesNavi_CertUpdate_201801
                 fn_CriticalError("LitesNavi設定ファイルが存在しません。");
                 return false;
             }
-            _ma.CensNo = new class_ini(class_Path_And_Name.Ini.EuUcw, "Agreement").str_getValue("CensNo");
+            _MailAppend.CensNo = new class_ini(class_Path_And_Name.Ini.EuUcw, "Agreement").str_getValue("CensNo");
 
             List<String> LitesNaviGenbaName = new List<String>
             {
@@ -266,8 +266,8 @@ where
             {
                 // Only the first own-company row is used; any others are ignored.
                 jisha = dttb.Rows[0];
-                _ma.CompanyCode = class_GalveVia_Aggregate.ToStr(jisha["自社CD"]);
-                _ma.CompanyName = class_GalveVia_Aggregate.ToStr(jisha["自社名"]);
+                _MailAppend.CompanyCode = class_GalveVia_Aggregate.ToStr(jisha["自社CD"]);
+                _MailAppend.CompanyName = class_GalveVia_Aggregate.ToStr(jisha["自社名"]);
             }
 
             tasha = SQL.dttb_SQL_Select("select 他社CD, 他社証明書標準企業CD, 他社名, 他社メールアドレス from 他社M where 他社CD <> '0'");
@@ -355,15 +355,15 @@ where
 
             // 株式会社 is removed from the message; an empty result means no partner row matched the
             // address.
-            _ma.Message = class_GalveVia_Aggregate.Delete(strb.ToString(), @"株式会社");
+            _MailAppend.Message = class_GalveVia_Aggregate.Delete(strb.ToString(), @"株式会社");
 
-            if (String.IsNullOrWhiteSpace(_ma.Message))
+            if (String.IsNullOrWhiteSpace(_MailAppend.Message))
             {
                 log.Write(class_GalveVia_Aggregate.ToStr(strb));
                 fn_CriticalError("他社Mに更新対象企業が存在しませんでした。");
                 return false;
             }
-            else if (class_GalveVia_Aggregate.bol_Including(_ma.Message, "失敗"))
+            else if (class_GalveVia_Aggregate.bol_Including(_MailAppend.Message, "失敗"))
             {
                 log.Write(class_GalveVia_Aggregate.ToStr(strb));
                 fn_CriticalError("証明書の更新が1件以上失敗しています。");
@@ -371,7 +371,7 @@ where
             }
             else
             {
-                class_GalveVia_Aggregate.MsgBox_I(_ma.Message);
+                class_GalveVia_Aggregate.MsgBox_I(_MailAppend.Message);
                 return true;
             }
         }
@@ -385,8 +385,8 @@ where
             class_GalveVia_Aggregate.MsgBox_E(str_Message + "\r\n致命的なエラーです。\r\nサンプル社までお問い合わせ下さい。");
             // Written first so that the failure report attaches this run's own log.
             log.Write(str_Message);
-            _ma.Title = @"【LitesNavi_CertUpdate_201801/WEBCON証明書更新】×失敗報告";
-            _ma.Message = String.Concat(str_Message, "\r\n", Error);
+            _MailAppend.Title = @"【LitesNavi_CertUpdate_201801/WEBCON証明書更新】×失敗報告";
+            _MailAppend.Message = String.Concat(str_Message, "\r\n", Error);
             fn_SendMail_And_End(false);
         }
 
@@ -399,7 +399,7 @@ where
             String strContext = String.Format
                 (
                 "差出人 : {0} / {1} / {2}\r\n\r\nPC名：{3}\r\nUUID：{4}\r\n\r\n{5}\r\n\r\n※このメールは自動送信です。\r\n\r\n{6}",
-_ma.CensNo, _ma.CompanyCode, _ma.CompanyName, _ma.PC_Name, _ma.UUID, _ma.Message, _ma.RecvCount
+_MailAppend.CensNo, _MailAppend.CompanyCode, _MailAppend.CompanyName, _MailAppend.PC_Name, _MailAppend.UUID, _MailAppend.Message, _MailAppend.RecvCount
                 );
 
             log.Write(strContext);
@@ -444,7 +444,7 @@ _ma.CensNo, _ma.CompanyCode, _ma.CompanyName, _ma.PC_Name, _ma.UUID, _ma.Message
                             mail.Address = @"report@vendor.example";
                             mail.p_bol_SMTP_Same = true;
 
-                            if (mail.bol_Send_SMTP_AUTH(strC_MailTo, _ma.Title, str_Context(), true))
+                            if (mail.bol_Send_SMTP_AUTH(strC_MailTo, _MailAppend.Title, str_Context(), true))
                             {
                                 if (bol_MessageBox) { class_GalveVia_Aggregate.MsgBox_I("完了報告をサンプル社宛に送信しました。"); }
                             }
@@ -483,12 +483,12 @@ _ma.CensNo, _ma.CompanyCode, _ma.CompanyName, _ma.PC_Name, _ma.UUID, _ma.Message
                     mail.Send.SMTP.Password = class_LitesNavi_DLL_Declare.str_Decryption_S(class_GalveVia_Aggregate.ToStr(jisha["SMTPパスワード"]));
 
                     // Runs the POP3 LIST before sending, and its count goes into the report.
-                    _ma.RecvCount = mail.int_POP3(class_Mail.e_GetType.LIST);
+                    _MailAppend.RecvCount = mail.int_POP3(class_Mail.e_GetType.LIST);
 
                     // An SMTP認証 value of "1" selects authenticated SMTP; any other value selects
                     // plain SMTP.
-                    if (((class_GalveVia_Aggregate.ToStr(jisha["SMTP認証"]) == "1") && mail.bol_Send_SMTP_AUTH(strC_MailTo, _ma.Title, str_Context(), true))
-                        || ((class_GalveVia_Aggregate.ToStr(jisha["SMTP認証"]) != "1") && mail.bol_Send_SMTP(strC_MailTo, _ma.Title, str_Context(), true)))
+                    if (((class_GalveVia_Aggregate.ToStr(jisha["SMTP認証"]) == "1") && mail.bol_Send_SMTP_AUTH(strC_MailTo, _MailAppend.Title, str_Context(), true))
+                        || ((class_GalveVia_Aggregate.ToStr(jisha["SMTP認証"]) != "1") && mail.bol_Send_SMTP(strC_MailTo, _MailAppend.Title, str_Context(), true)))
                     {
                         if (bol_MessageBox) { class_GalveVia_Aggregate.MsgBox_I("完了報告をサンプル社宛に送信しました。"); }
                     }
