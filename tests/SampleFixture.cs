@@ -83,7 +83,7 @@ namespace Tests
         }
 
         /// <summary>The messages in the (shared) mailbox, read by POP3 as support@vendor.example; clear deletes them.</summary>
-        public static List<MimeMessage> Mails(bool clear = false)
+        public static List<MimeMessage> Mails(bool clear = false, int tries = 100)
         {
             var list = new List<MimeMessage>();
             using (var c = new TcpClient("127.0.0.1", MailServerFixture.Pop3))
@@ -100,6 +100,8 @@ namespace Tests
                 }
                 Pop3(c, r, "QUIT");
             }
+            // delivery is queued, so a read waits up to 10 s for the first message
+            if (!clear && list.Count == 0 && tries > 0) { System.Threading.Thread.Sleep(100); return Mails(false, tries - 1); }
             return list;
         }
 
