@@ -32,11 +32,10 @@ namespace Tests
 
         bool Sql(string q, params object[] a) { return new class_SQL(f.Local).bol_SQL(q, a); }
 
-        /// <summary>The delivered mails, once n have arrived (tenths / 10 s at most); clears the mailbox.</summary>
-        static System.Collections.Generic.List<MimeKit.MimeMessage> Mails(int n, int tenths = 100)
+        /// <summary>The delivered mails, once the first has arrived; clears the mailbox.</summary>
+        static System.Collections.Generic.List<MimeKit.MimeMessage> Mails()
         {
             var l = SampleFixture.Mails();
-            for (int i = 0; i < tenths && l.Count < n; i++) { System.Threading.Thread.Sleep(100); l = SampleFixture.Mails(); }
             SampleFixture.Mails(true);
             return l;
         }
@@ -47,7 +46,7 @@ namespace Tests
         public void C13_CompanyAccount_PopBeforeSmtpThenAuthOrPlain_FallbackWhenItFails()
         {
             Assert.Contains(Sent, Send());
-            var m = Mails(1).Single();
+            var m = Mails().Single();
             Assert.Equal(new[] { "完了報告", SI.MailAccount }, new[] { m.Subject, m.From.Mailboxes.Single().Address });
             // 本文: CensNo / 自社CD / 自社名、本文、POP before SMTP で見た件数(受信箱は空)
             Assert.Equal("差出人 : " + SI.CensNo + " / 1 / " + SI.OwnName + "\n\n更新しました。\n\n0", m.TextBody.Replace("\r\n", "\n").TrimEnd());
@@ -55,14 +54,14 @@ namespace Tests
             {
                 Sql("update 自社M set SMTP認証 = '0'");                                  // 認証無しの送信
                 Assert.Equal("", Send(false));
-                Assert.Single(Mails(1));
+                Assert.Single(Mails());
                 Sql("update 自社M set 送信ポート = 1");                                   // 自社の送信が失敗 → 固定の送信者(mail.example:587)
                 string o = Send();
                 Assert.True(o.Contains(Sent) && !o.Contains(Failed), o);
-                Assert.Equal("sender@mail.example", Mails(1).Single().From.Mailboxes.Single().Address);
+                Assert.Equal("sender@mail.example", Mails().Single().From.Mailboxes.Single().Address);
                 Sql("update 自社M set 自社CD = '0'");                                     // 自社M が無い → 固定の送信者
                 Assert.DoesNotContain(Failed, Send(false));
-                Assert.Equal("更新しました。", Mails(1).Single().TextBody.Trim());
+                Assert.Equal("更新しました。", Mails().Single().TextBody.Trim());
             }
             finally { Sql("update 自社M set SMTP認証 = '1', 送信ポート = {0}, 自社CD = '1'", MailServerFixture.Smtp); }
         }
